@@ -8,13 +8,9 @@ using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
-using WelsaLin.Com.QUAVITO.Api;
 using WelsaLin.Com.QUAVITO.Contract;
 using WelsaLin.Com.QUAVITO.ViewModels;
-using WelsaLin.Com.QUAVITO.DatabaseModels;
-using WelsaLin.Com.QUAVITO.DependencyServices;
 using WelsaLin.Com.QUAVITO.Services;
-using WelsaLin.Com.QUAVITO.Services.LogServices;
 using WelsaLin.Com.QUAVITO.Navigation;
 using WelsaLin.Com.QUAVITO.Strings;
 using WelsaLin.Com.QUAVITO.Settings;
@@ -65,6 +61,14 @@ namespace WelsaLin.Com.QUAVITO
         public bool IsToTrySyncRefresh { get; set; } = true;
 
         public static bool IsMultiSelectMode { get; set; } = true;
+
+        public static bool IsPaused { get; set; } = false;
+        /// <summary>
+        /// Set false when the home page appears and true once a sync of the local data succeeds.
+        /// </summary>
+        public static bool DataRefreshed { get; set; } = false;
+        public static int TipMessageIndex { get; set; }
+        public static string TipMessage { get; set; } = string.Empty;
 
         public DateTime LastSyncDateTime { get; set; }
         public bool IsLastSyncSuccess { get; set; }
@@ -137,7 +141,7 @@ namespace WelsaLin.Com.QUAVITO
         {
             // Any activity recorded since the last tick counts. The stack is cleared below, so
             // each tick sees only what happened since the previous one.
-            if (Activity.Stack.Count > 0 || IsServerPullSyncDetected)
+            if (Utilities.Activity.Stack.Count > 0 || IsServerPullSyncDetected)
             {
                 if (IsServerPullSyncDetected)
                 {
@@ -149,7 +153,7 @@ namespace WelsaLin.Com.QUAVITO
                     IsToTrySyncRefresh = true;
                 }
 
-                Activity.Stack.Clear();
+                Utilities.Activity.Stack.Clear();
             }
             else if (AppSettings.IsCheckUpdateEnabled && !Instance.HasCheckedForAppUpdate)
             {

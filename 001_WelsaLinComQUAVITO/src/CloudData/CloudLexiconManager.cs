@@ -246,6 +246,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                 await CurrentClient.SyncContext.PushAsync(); // This sends all local changes to the server
                 App.Instance.IsLastSyncSuccess = true;
                 App.Instance.LastSyncDateTime = DateTime.UtcNow;
+                App.DataRefreshed = true;
                 return;
             }
             catch (MobileServicePushFailedException e) when (e.PushResult != null)

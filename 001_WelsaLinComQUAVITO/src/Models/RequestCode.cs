@@ -21,5 +21,18 @@ namespace WelsaLin.Com.QUAVITO.Models
         /// </summary>
         [Description("Forgot password")]
         ForgotPassword = 9,
+
+        /// <summary>
+        /// Implicitly 10, 11 and 12, after ForgotPassword; code 3 stays the admin-only code that
+        /// Notification.OnReceived checks first.
+        /// </summary>
+        [Description("Test notification")]
+        Test,
+
+        [Description("Self-test log of this user")]
+        SelfTestLog,
+
+        [Description("Get member id by nickname")]
+        GetMemberId,
     }
 }

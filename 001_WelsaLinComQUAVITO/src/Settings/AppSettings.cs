@@ -44,6 +44,15 @@ namespace WelsaLin.Com.QUAVITO.Settings
             set => Preferences.Set(nameof(AppSettings.IsAdminModeEnabled), value);
         }
 
+        /// <summary>
+        /// Whether the account is an administrator; the home page switches admin mode to it.
+        /// </summary>
+        public static bool IsAdmin
+        {
+            get => Preferences.Get(nameof(AppSettings.IsAdmin), false);
+            set => Preferences.Set(nameof(AppSettings.IsAdmin), value);
+        }
+
         public static bool IsDemoDataAdded
         {
             get => Preferences.Get(nameof(AppSettings.IsDemoDataAdded), false);
@@ -263,6 +272,15 @@ namespace WelsaLin.Com.QUAVITO.Settings
         {
             get => Preferences.Get(nameof(AppSettings.IsStartupStatusCheckEnabled), false);
             set => Preferences.Set(nameof(AppSettings.IsStartupStatusCheckEnabled), value);
+        }
+
+        /// <summary>
+        /// 0 means the local data is refreshed every time the home page appears.
+        /// </summary>
+        public static int AutoSyncFrequency
+        {
+            get => Preferences.Get(nameof(AppSettings.AutoSyncFrequency), 0);
+            set => Preferences.Set(nameof(AppSettings.AutoSyncFrequency), value);
         }
 
         public static bool IsNetworkEnabledSetting

@@ -59,6 +59,24 @@ namespace WelsaLin.Com.QUAVITO.Strings {
             }
         }
         
+        internal static string AppRunNtimes {
+            get {
+                return ResourceManager.GetString("AppRunNtimes", resourceCulture);
+            }
+        }
+        
+        internal static string AppRunOnce {
+            get {
+                return ResourceManager.GetString("AppRunOnce", resourceCulture);
+            }
+        }
+        
+        internal static string AppRunTwice {
+            get {
+                return ResourceManager.GetString("AppRunTwice", resourceCulture);
+            }
+        }
+        
         internal static string AreYouSureToDeleteDb {
             get {
                 return ResourceManager.GetString("AreYouSureToDeleteDb", resourceCulture);
@@ -311,6 +329,144 @@ namespace WelsaLin.Com.QUAVITO.Strings {
             }
         }
         
+        internal static string Label_GrammarFor {
+            get {
+                return ResourceManager.GetString("Label_GrammarFor", resourceCulture);
+            }
+        }
+        
+        internal static string Label_GrammarText {
+            get {
+                return ResourceManager.GetString("Label_GrammarText", resourceCulture);
+            }
+        }
+        
+        internal static string Label_LexiconCategory {
+            get {
+                return ResourceManager.GetString("Label_LexiconCategory", resourceCulture);
+            }
+        }
+        
+        internal static string Label_LexiconEntry {
+            get {
+                return ResourceManager.GetString("Label_LexiconEntry", resourceCulture);
+            }
+        }
+        
+        internal static string Label_LexiconTarget {
+            get {
+                return ResourceManager.GetString("Label_LexiconTarget", resourceCulture);
+            }
+        }
+        
+        internal static string Label_MessageCasting {
+            get {
+                return ResourceManager.GetString("Label_MessageCasting", resourceCulture);
+            }
+        }
+        
+        internal static string Label_MessageDetails {
+            get {
+                return ResourceManager.GetString("Label_MessageDetails", resourceCulture);
+            }
+        }
+        
+        internal static string Label_MessageText {
+            get {
+                return ResourceManager.GetString("Label_MessageText", resourceCulture);
+            }
+        }
+        
+        internal static string Label_MessageTitle {
+            get {
+                return ResourceManager.GetString("Label_MessageTitle", resourceCulture);
+            }
+        }
+        
+        internal static string Label_NewGrammar {
+            get {
+                return ResourceManager.GetString("Label_NewGrammar", resourceCulture);
+            }
+        }
+        
+        internal static string Label_NewLexicon {
+            get {
+                return ResourceManager.GetString("Label_NewLexicon", resourceCulture);
+            }
+        }
+        
+        internal static string Label_NewOroText {
+            get {
+                return ResourceManager.GetString("Label_NewOroText", resourceCulture);
+            }
+        }
+        
+        internal static string Label_NewOroTipText {
+            get {
+                return ResourceManager.GetString("Label_NewOroTipText", resourceCulture);
+            }
+        }
+        
+        internal static string Label_NewQuestion {
+            get {
+                return ResourceManager.GetString("Label_NewQuestion", resourceCulture);
+            }
+        }
+        
+        internal static string Label_OroNotesFor {
+            get {
+                return ResourceManager.GetString("Label_OroNotesFor", resourceCulture);
+            }
+        }
+        
+        internal static string Label_OroNotesText {
+            get {
+                return ResourceManager.GetString("Label_OroNotesText", resourceCulture);
+            }
+        }
+        
+        internal static string Label_PleaseWait {
+            get {
+                return ResourceManager.GetString("Label_PleaseWait", resourceCulture);
+            }
+        }
+        
+        internal static string Label_PropMessage {
+            get {
+                return ResourceManager.GetString("Label_PropMessage", resourceCulture);
+            }
+        }
+        
+        internal static string Label_QuestionText {
+            get {
+                return ResourceManager.GetString("Label_QuestionText", resourceCulture);
+            }
+        }
+        
+        internal static string Label_QuestionTitle {
+            get {
+                return ResourceManager.GetString("Label_QuestionTitle", resourceCulture);
+            }
+        }
+        
+        internal static string Label_Remarks {
+            get {
+                return ResourceManager.GetString("Label_Remarks", resourceCulture);
+            }
+        }
+        
+        internal static string Label_SaveAsNew {
+            get {
+                return ResourceManager.GetString("Label_SaveAsNew", resourceCulture);
+            }
+        }
+        
+        internal static string Label_Submit {
+            get {
+                return ResourceManager.GetString("Label_Submit", resourceCulture);
+            }
+        }
+        
         internal static string LandingPageInfo {
             get {
                 return ResourceManager.GetString("LandingPageInfo", resourceCulture);
@@ -326,6 +482,24 @@ namespace WelsaLin.Com.QUAVITO.Strings {
         internal static string MenuSettings {
             get {
                 return ResourceManager.GetString("MenuSettings", resourceCulture);
+            }
+        }
+        
+        internal static string NavToolbarDictionary {
+            get {
+                return ResourceManager.GetString("NavToolbarDictionary", resourceCulture);
+            }
+        }
+        
+        internal static string NavToolbarHome {
+            get {
+                return ResourceManager.GetString("NavToolbarHome", resourceCulture);
+            }
+        }
+        
+        internal static string NavToolbarList {
+            get {
+                return ResourceManager.GetString("NavToolbarList", resourceCulture);
             }
         }
         
@@ -491,6 +665,12 @@ namespace WelsaLin.Com.QUAVITO.Strings {
             }
         }
         
+        internal static string PromptNewUserName {
+            get {
+                return ResourceManager.GetString("PromptNewUserName", resourceCulture);
+            }
+        }
+        
         internal static string RestoreHiddenTips {
             get {
                 return ResourceManager.GetString("RestoreHiddenTips", resourceCulture);
@@ -620,6 +800,36 @@ namespace WelsaLin.Com.QUAVITO.Strings {
         internal static string SwitchNow {
             get {
                 return ResourceManager.GetString("SwitchNow", resourceCulture);
+            }
+        }
+        
+        internal static string TabTitleGrammar {
+            get {
+                return ResourceManager.GetString("TabTitleGrammar", resourceCulture);
+            }
+        }
+        
+        internal static string TabTitleLexicon {
+            get {
+                return ResourceManager.GetString("TabTitleLexicon", resourceCulture);
+            }
+        }
+        
+        internal static string TabTitleMessage {
+            get {
+                return ResourceManager.GetString("TabTitleMessage", resourceCulture);
+            }
+        }
+        
+        internal static string TabTitleOroNotes {
+            get {
+                return ResourceManager.GetString("TabTitleOroNotes", resourceCulture);
+            }
+        }
+        
+        internal static string TabTitleQuestions {
+            get {
+                return ResourceManager.GetString("TabTitleQuestions", resourceCulture);
             }
         }
         

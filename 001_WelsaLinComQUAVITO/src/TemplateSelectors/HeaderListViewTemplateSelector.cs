@@ -1,5 +1,4 @@
 using WelsaLin.Com.QUAVITO.Settings;
-using WelsaLin.Com.QUAVITO.Singletons;
 using Xamarin.Forms;
 
 namespace WelsaLin.Com.QUAVITO.TemplateSelectors

@@ -1,7 +1,5 @@
 using WelsaLin.Com.QUAVITO.Models;
-using WelsaLin.Com.QUAVITO.Singletons;
 using WelsaLin.Com.QUAVITO.Settings;
-using Microsoft.Azure.Mobile.Client;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using WelsaLin.Com.QUAVITO.Utilities;
-using WelsaLin.Com.QUAVITO.Utilities.Activity;
+using static WelsaLin.Com.QUAVITO.Utilities.Activity;
 using WelsaLin.Com.QUAVITO.ViewModels;
 using System;
 using Xamarin.Forms;
