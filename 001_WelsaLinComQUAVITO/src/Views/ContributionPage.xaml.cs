@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using WelsaLin.Com.QUAVITO.Strings;
+using WelsaLin.Com.QUAVITO.Resources;
 using WelsaLin.Com.QUAVITO.CloudData;
 using WelsaLin.Com.QUAVITO.Models;
 using WelsaLin.Com.QUAVITO.CustomControls;
