@@ -1,0 +1,186 @@
+// Stand-in for Android.Views and Android.Views.InputMethods of Mono.Android: views in a tree, the
+// window with its decor view and tree observer, touch events, and the soft keyboard's input method
+// manager.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+
+namespace Android.Views
+{
+    public class View : Java.Lang.Object
+    {
+        public const int NoId = -1;
+
+        IOnTouchListener touchListener;
+
+        public View(Context context)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+
+        public int Id { get; set; } = NoId;
+
+        public ViewGroup Parent { get; internal set; }
+
+        public int Left { get; set; }
+
+        public int Right { get; set; }
+
+        /// <summary>The observer of the window the view is in (the root view's).</summary>
+        public ViewTreeObserver ViewTreeObserver => Parent?.ViewTreeObserver ?? (observer ?? (observer = new ViewTreeObserver()));
+
+        ViewTreeObserver observer;
+
+        public virtual void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
+
+        /// <summary>Delivers a touch: the touch listener gets it first.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e) => touchListener?.OnTouch(this, e) ?? false;
+
+        public virtual T FindViewById<T>(int id) where T : View => Id == id ? this as T : null;
+
+        public interface IOnTouchListener
+        {
+            bool OnTouch(View v, MotionEvent e);
+        }
+    }
+
+    public class ViewGroup : View
+    {
+        readonly List<View> children = new List<View>();
+
+        public ViewGroup(Context context) : base(context)
+        {
+        }
+
+        public event EventHandler<ChildViewAddedEventArgs> ChildViewAdded;
+
+        public int ChildCount => children.Count;
+
+        public View GetChildAt(int index) => children[index];
+
+        public virtual void AddView(View child)
+        {
+            children.Add(child);
+            child.Parent = this;
+            OnViewAdded(child);
+            ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
+        }
+
+        public virtual void RemoveAllViews()
+        {
+            foreach (var child in children)
+                child.Parent = null;
+            children.Clear();
+        }
+
+        public virtual void OnViewAdded(View child)
+        {
+        }
+
+        public override T FindViewById<T>(int id) => base.FindViewById<T>(id) ?? children.Select(c => c.FindViewById<T>(id)).FirstOrDefault(v => v != null);
+
+        public class ChildViewAddedEventArgs : EventArgs
+        {
+            public ChildViewAddedEventArgs(View parent, View child)
+            {
+                Parent = parent;
+                Child = child;
+            }
+
+            public View Parent { get; }
+
+            public View Child { get; }
+        }
+    }
+
+    public sealed class ViewTreeObserver : Java.Lang.Object
+    {
+        readonly List<IOnGlobalLayoutListener> listeners = new List<IOnGlobalLayoutListener>();
+
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => listeners.Add(listener);
+
+        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => listeners.Remove(listener);
+
+        /// <summary>A layout pass of the window ended: every global-layout listener runs.</summary>
+        public void DispatchOnGlobalLayout()
+        {
+            foreach (var listener in listeners.ToList())
+                listener.OnGlobalLayout();
+        }
+
+        public interface IOnGlobalLayoutListener
+        {
+            void OnGlobalLayout();
+        }
+    }
+
+    public class Window : Java.Lang.Object
+    {
+        public Window(Context context)
+        {
+            DecorView = new ViewGroup(context);
+        }
+
+        public View DecorView { get; }
+
+        public virtual void SetContentView(View view)
+        {
+            var decor = (ViewGroup)DecorView;
+            decor.RemoveAllViews();
+            decor.AddView(view);
+        }
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+        Cancel = 3,
+    }
+
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        public MotionEventActions Action { get; private set; }
+
+        public float RawX { get; private set; }
+
+        public float RawY { get; private set; }
+
+        /// <summary>A touch at screen position (x, y).</summary>
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
+            new MotionEvent { Action = action, RawX = x, RawY = y };
+    }
+
+    [Flags]
+    public enum GravityFlags
+    {
+        CenterHorizontal = 0x01,
+        Top = 0x30,
+        Bottom = 0x50,
+        Center = 0x11,
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction
+    {
+        Unspecified = 0,
+        None = 1,
+        Go = 2,
+        Search = 3,
+        Send = 4,
+        Next = 5,
+        Done = 6,
+    }
+
+    /// <summary>The soft keyboard: it accepts text while an editor has the focus.</summary>
+    public class InputMethodManager : Java.Lang.Object
+    {
+        public virtual bool IsAcceptingText { get; internal set; }
+    }
+}
