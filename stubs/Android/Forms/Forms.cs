@@ -59,7 +59,7 @@ namespace Xamarin.Forms
                 if (new[] { "System", "Microsoft", "netstandard", "mscorlib", "xunit", "testhost" }.Any(name.Name.StartsWith) || found.Any(a => a.GetName().Name == name.Name))
                     continue;
                 try { found.Add(Assembly.Load(name)); }
-                catch (FileNotFoundException) { continue; }
+                catch (IOException) { continue; }
                 names.AddRange(found[found.Count - 1].GetReferencedAssemblies());
             }
             return found;
