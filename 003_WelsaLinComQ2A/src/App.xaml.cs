@@ -3,7 +3,7 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using WelsaLin.Com.Q2A.Views;
-using WelsaLin.Com.Q2A.Contract;
+using WelsaLin.Com.QUAVITO.Contract;
 using System.Globalization;
 using WelsaLin.Com.Q2A.Settings;
 

@@ -2,7 +2,7 @@
 using System.Threading.Tasks;
 using WelsaLin.Com.Popup.Services;
 using Xamarin.Essentials;
-using WelsaLin.Com.Q2A.Extensions;
+using WelsaLin.Com.QUAVITO.Extensions;
 using WelsaLin.Com.Q2A.Views;
 
 namespace WelsaLin.Com.Q2A

@@ -8,7 +8,7 @@ namespace WelsaLin.Com.QUAVITO.Converters
     /// <summary>
     /// Colours a row by its position in the ListView passed as the converter parameter.
     /// </summary>
-    class AlternatingListBackColor : IValueConverter
+    public class AlternatingListBackColor : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

@@ -1,4 +1,3 @@
-using WelsaLin.Com.Q2A.Behavior;
 
 namespace WelsaLin.Com.Q2A.UserControls
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
-using WelsaLin.Com.Q2A.Extensions;
-using WelsaLin.Com.Q2A.Mvvm;
+using WelsaLin.Com.QUAVITO.Extensions;
+using WelsaLin.Com.QUAVITO.Mvvm;
 using WelsaLin.Com.Q2A.Settings;
 using WelsaLin.Com.Q2A.Strings;
 using Xamarin.Forms;

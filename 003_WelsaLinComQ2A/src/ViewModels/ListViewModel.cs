@@ -1,5 +1,5 @@
 using WelsaLin.Com.Q2A.Models;
-using WelsaLin.Com.Q2A.Mvvm;
+using WelsaLin.Com.QUAVITO.Mvvm;
 using Xamarin.Forms;
 
 namespace WelsaLin.Com.Q2A.ViewModels

@@ -1,6 +1,6 @@
 using System.Windows.Input;
-using WelsaLin.Com.Q2A.Contract;
-using WelsaLin.Com.Q2A.Mvvm;
+using WelsaLin.Com.QUAVITO.Contract;
+using WelsaLin.Com.QUAVITO.Mvvm;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 
@@ -85,7 +85,7 @@ namespace WelsaLin.Com.Q2A.ViewModels
                     }
                     else
                     {
-                        await TextInput.GetAsync("Enter your coupon and try again.", message: message);
+                        await TextInput.GetAsync("Enter your coupon and try again.", HeaderText: message);
                         Settings.AppSettings.ValidationCode = App.Instance.PopUpInputText?.Trim();
 
                         if (string.IsNullOrEmpty(Settings.AppSettings.ValidationCode)) break;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using WelsaLin.Com.Q2A.Mvvm;
+using WelsaLin.Com.QUAVITO.Mvvm;
 using WelsaLin.Com.Q2A.Models;
 using WelsaLin.Com.Q2A.Settings;
 using Xamarin.Forms;

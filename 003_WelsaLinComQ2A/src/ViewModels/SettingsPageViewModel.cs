@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using WelsaLin.Com.Q2A.Mvvm;
+using WelsaLin.Com.QUAVITO.Mvvm;
 using WelsaLin.Com.Q2A.Settings;
 using WelsaLin.Com.Q2A.Strings;
 using Xamarin.Forms;

@@ -1,6 +1,4 @@
-using WelsaLin.Com.Q2A.Enumerators;
-using WelsaLin.Com.Q2A.Helpers;
-using WelsaLin.Com.Q2A.Mvvm;
+using WelsaLin.Com.QUAVITO.Mvvm;
 using WelsaLin.Com.Q2A.Settings;
 using Xamarin.Forms;
 

@@ -1,4 +1,4 @@
-using WelsaLin.Com.Q2A.Converters;
+using WelsaLin.Com.QUAVITO.Converters;
 using WelsaLin.Com.Q2A.Extensions;
 using WelsaLin.Com.Q2A.ViewModels;
 using Xamarin.Forms;

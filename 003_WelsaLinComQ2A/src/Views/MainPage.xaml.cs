@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using WelsaLin.Com.Q2A.Contract;
 using WelsaLin.Com.Q2A.CustomControls;
-using WelsaLin.Com.Q2A.Extensions;
+using WelsaLin.Com.QUAVITO.Extensions;
 using WelsaLin.Com.Q2A.Models;
 using WelsaLin.Com.Q2A.Settings;
 using WelsaLin.Com.Q2A.Strings;

@@ -1,6 +1,5 @@
 using WelsaLin.Com.Q2A.Extensions;
 using WelsaLin.Com.Q2A.Settings;
-using WelsaLin.Com.Q2A.Storage;
 using WelsaLin.Com.Q2A.Utilities;
 using System;
 using System.Text;
@@ -136,31 +135,6 @@ namespace WelsaLin.Com.Q2A.Views
             {
                 await DisplayAlert(App.Name, Strings.AppStrings.PassCodeIncorrect, Strings.AppStrings.OK);
             }
-        }
-
-        private static UInt32 GetMagicNumber(string email, DateTime date)
-        {
-            var decodeMail = email.MD5Hash();
-            var weekNumber = WeekNumber.Get(date.AddDays(8));
-            string numberPart = string.Empty;
-
-            foreach (var digit in decodeMail.ToCharArray())
-            {
-                if (Char.IsDigit(digit))
-                {
-                    numberPart += digit.ToString();
-                }
-            }
-            // Padding guarantees at least three characters for Substring(0, 3). With no digits at
-            // all, the part becomes "000".
-            if (numberPart.Length < 3)
-            {
-                numberPart += ("0000");
-            }
-            // The number is the week number, then the year mod 2000, then "11", then three hash
-            // digits. For example, week 5 with a year remainder of 24 and digits "123" gives
-            // 52411123.
-            return Convert.ToUInt32(string.Format("{0}{1}{2}{3}", weekNumber, date.Year % 2000, "11", numberPart.Substring(0, 3)));
         }
 
         private async void EasterEggButton()

@@ -1,0 +1,58 @@
+using System;
+using System.Globalization;
+using System.Resources;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using WelsaLin.Com.QUAVITO.Contract;
+using System.Reflection;
+
+namespace WelsaLin.Com.Q2A.Extensions
+{
+    /// <summary>
+    /// XAML markup extension that looks up Text in the AppStrings resources and falls back to the
+    /// key itself when no entry exists.
+    /// </summary>
+    [ContentProperty("Text")]
+    public class StringExtension : IMarkupExtension
+    {
+        readonly CultureInfo ci;
+        const string ResourceId = "WelsaLin.Com.Q2A.Strings.AppStrings";
+
+        public string Text { get; set; }
+
+        public StringExtension()
+        {
+            // The culture is fetched only on iOS and Android. On other platforms ci stays null,
+            // which means the current UI culture.
+            if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
+            {
+                ci = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
+            }
+        }
+
+        public object ProvideValue(IServiceProvider serviceProvider)
+        {
+            if (Text == null)
+            {
+                return string.Empty;
+            }
+
+            var translation = ResMgr.Value.GetString(Text, ci);
+
+            // This second lookup overwrites the culture-specific result above, so the string that
+            // is returned always uses the current UI culture.
+            translation = ResMgr.Value.GetString(Text);
+
+            if (translation == null)
+            {
+                translation = Text;
+            }
+
+            return translation;
+        }
+
+        static readonly Lazy<ResourceManager> ResMgr = new Lazy<ResourceManager>(() =>
+            new ResourceManager(ResourceId, typeof(StringExtension).GetTypeInfo().Assembly));
+    }
+}
