@@ -48,6 +48,11 @@ namespace Java.Lang
 
         public RuntimeException(string message) : base(message) { }
     }
+
+    public class IndexOutOfBoundsException : RuntimeException
+    {
+        public IndexOutOfBoundsException(string message) : base(message) { }
+    }
 }
 
 namespace Java.Util

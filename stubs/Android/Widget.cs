@@ -52,6 +52,17 @@ namespace Android.Widget
         public EditText(Context context) : base(context)
         {
         }
+
+        /// <summary>Where the caret is.</summary>
+        public int SelectionStart { get; private set; }
+
+        /// <summary>Moves the caret; past the end of the text is out of bounds, as on Android.</summary>
+        public virtual void SetSelection(int index)
+        {
+            if (index < 0 || index > (Text?.Length ?? 0))
+                throw new Java.Lang.IndexOutOfBoundsException($"setSelection({index}) out of bounds");
+            SelectionStart = index;
+        }
     }
 
     public class ImageView : View

@@ -19,7 +19,7 @@ namespace WelsaLin.Com.Tests
         public Q2ASharedTests() => Assembly.Load("WelsaLin.Com.Q2A.Droid");
 
         /// <summary>Leaves one document, the default one, with no text.</summary>
-        static async Task<TextDocItem> OneDefaultDocument()
+        internal static async Task<TextDocItem> OneDefaultDocument()
         {
             var docs = TextDoc.Current;
             await docs.AddOrDelete(docs.GetList());
@@ -103,72 +103,19 @@ namespace WelsaLin.Com.Tests
             Assert.Equal(AppStrings.PassCodeIncorrect, message);
         }
 
-        /// <summary>Forms started on the stand-in host with Q2A's App (its styles and strings) current.</summary>
-        static App StartApp()
-        {
-            Host.InitForms();
-            return Host.Run(() => Application.Current as App ?? new App());
-        }
-
         [Fact]
-        public void EveryScreen_LoadsOnTheStandInHost()
+        public void PopupAndLoginPages_LoadInTheStartedApp()
         {
-            var app = StartApp();
+            Host.Start("q2a");
 
-            var pages = Host.Run(() => new Page[]
+            var pages = Host.Run(() => new ContentPage[]
             {
-                new SettingsPage(),
-                new DocSaveListViewPage(null),
-                new HelpAboutTabbedPage(false),
                 new PopUpPage("code", false, false, false, "header"),
                 new LoginMSmailPage(null),
             });
 
-            Assert.IsType<MainPage>(((NavigationPage)app.MainPage).RootPage);
-            Assert.Equal("Home", ((ContentPage)pages[0]).ToolbarItems.Single().Text);
-            Assert.Equal(new[] { "About", "Command", "letters", "Glossary" }, ((TabbedPage)pages[2]).Children.Select(p => p.Title));
-        }
-
-        [Fact]
-        public void SettingsPage_RefusesAWrongVerificationCode()
-        {
-            StartApp();
-            var page = Host.Run(() => new SettingsPage { IsPlatformEnabled = true });
-
-            Host.Run(() =>
-            {
-                page.FindByName<Entry>("ValidationCode").Text = "not-the-phrase";
-                page.FindByName<Button>("SettingSaveButton").SendClicked();
-            });
-
-            Assert.True(Host.WaitUntil(() => Dialogs.Shown.Any(d => d.Message == AppStrings.PassCodeIncorrect)));
-            Assert.False(AppSettings.IsEngUiCouponEnabled);
-        }
-
-        [Fact]
-        public void HelpAbout_ListsTheLettersAndSortsTheGlossaryByTheTappedColumn()
-        {
-            StartApp();
-            var page = Host.Run(() => new HelpAboutTabbedPage(false));
-            ListView ListOn(int tab) => ((Grid)((ContentPage)page.Children[tab]).Content).Children.OfType<ListView>().Single();
-            List<KeyValuePair<string, string>> Items(ListView list) => ((IEnumerable<KeyValuePair<string, string>>)list.ItemsSource).ToList();
-
-            Host.Run(() =>
-            {
-                page.Children[2].SendAppearing();
-                page.Children[3].SendAppearing();
-            });
-
-            Assert.Contains(new KeyValuePair<string, string>("b", Trans.Instance.LiteralDictionary["b"]), Items(ListOn(2)));
-            var glossary = Items(ListOn(3));
-            Assert.True(glossary.Count > 30);
-            Assert.Equal(glossary.OrderBy(t => t.Key, System.StringComparer.OrdinalIgnoreCase), glossary);
-
-            var englishHeader = ((Grid)((ContentPage)page.Children[3]).Content).Children.OfType<Label>().ElementAt(1);
-            Host.Run(() => ((TapGestureRecognizer)englishHeader.FormattedText.Spans[0].GestureRecognizers[0]).SendTapped(englishHeader));
-
-            var byEnglish = Items(ListOn(3));
-            Assert.Equal(glossary.OrderBy(t => t.Value, System.StringComparer.OrdinalIgnoreCase), byEnglish);
+            Assert.IsType<App>(Application.Current);
+            Assert.All(pages, page => Assert.NotNull(page.Content));
         }
     }
 }

@@ -442,7 +442,7 @@ namespace WelsaLin.Com.Q2A.Views
                 {
                     checkInputLanguage = true;
 
-                    return true;
+                    return false;
                 });
             }
 
@@ -453,7 +453,7 @@ namespace WelsaLin.Com.Q2A.Views
             }
 
             // Add spaces around words so that they can be distinguished as they exist independently
-            string spaceLatinWords = Regex.Replace(LatinTextEditor.Text, @"[a-zA-Z_.:-]+['â€™â€" + "-—-‘—’-]*(?=[a-zA-Z0-9_.:-])|('-)+", match =>
+            string spaceLatinWords = Regex.Replace(LatinTextEditor.Text, @"(?>[a-zA-Z_.:-]+)['’–-—-‘—’-]*(?=[a-zA-Z0-9_.:-])|('-)+", match =>
             {
                 return " " + match.Value + " ";
             });
@@ -601,6 +601,7 @@ namespace WelsaLin.Com.Q2A.Views
                         {
                             try
                             {
+                                if (!Trans.Instance.WordCache.ContainsKey(quoteList[k].ToLower())) await Trans.Instance.Literate(quoteList[k], isYieldProc);
                                 SabeanTextEditor.Text += Trans.Instance.WordCache[quoteList[k].ToLower()];
                             }
                             catch (System.Exception)

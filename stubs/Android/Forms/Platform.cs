@@ -1,6 +1,6 @@
-// Stand-in for the Xamarin.Forms Android platform's page handling, without native renderers: the
-// pages of the loaded application are platform-enabled and get Appearing/Disappearing as they come
-// on and off the screen (main page, navigation push/pop, tab change, modal push/pop); each page
+// Stand-in for the Xamarin.Forms Android platform's page handling, with native renderers only where
+// a head exports one (ExportRenderer; GetRenderer finds it): the pages of the loaded application
+// are platform-enabled and get Appearing/Disappearing as they come on and off the screen (main page, navigation push/pop, tab change, modal push/pop); each page
 // that shows is printed with its title and toolbar items. DisplayAlert/DisplayActionSheet are
 // printed, kept in Dialogs.Shown and answered: with an answer a caller queued (Dialogs.Answer), or
 // else the accept button (an action sheet: its first button). Focusing an Entry/Editor shows the
@@ -58,6 +58,7 @@ namespace Xamarin.Forms.Platform.Android
     public static class Platform
     {
         static readonly ConditionalWeakTable<Element, object> tracked = new ConditionalWeakTable<Element, object>();
+        static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly object subscriber = new object();
         static VisualElement focused;
 
@@ -157,6 +158,13 @@ namespace Xamarin.Forms.Platform.Android
                 if (!(element is VisualElement visual))
                     continue;
                 visual.IsPlatformEnabled = true;
+                var rendererType = Registrar.Registered.GetHandlerTypeForObject(visual);
+                if (rendererType != null && typeof(IVisualElementRenderer).IsAssignableFrom(rendererType))
+                {
+                    var renderer = (IVisualElementRenderer)Activator.CreateInstance(rendererType, Forms.Context);
+                    renderers.Add(visual, renderer);
+                    renderer.SetElement(visual);
+                }
                 if (((IElementController)visual).EffectControlProvider == null)
                     ((IElementController)visual).EffectControlProvider = new NativeView(visual);
                 if (visual is InputView)
@@ -177,16 +185,22 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The renderer the platform made for the element, or null.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => renderers.TryGetValue(element, out var renderer) ? renderer : null;
+
         static void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs args)
         {
             var element = (VisualElement)sender;
-            if (args.Focus && focused != null && focused != element)
-                ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
+            var previous = focused;
+            // The focus and the keyboard change first, so a handler of the focus events that moves
+            // the focus again has the last word.
             focused = args.Focus ? element : null;
             args.Result = true;
             var keyboard = (InputMethodManager)Forms.Context.GetSystemService(global::Android.Content.Context.InputMethodService);
             keyboard.IsAcceptingText = args.Focus;
+            if (args.Focus && previous != null && previous != element)
+                ((IElementController)previous).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
             // The window is laid out again for the keyboard, after the focus change.
             Looper.MainLooper.Post(() => Launcher.Current?.Window.DecorView.ViewTreeObserver.DispatchOnGlobalLayout());
         }

@@ -1,7 +1,8 @@
 // Stand-in for the Xamarin.Forms Android platform's activity, renderer and effect base classes
-// (FormsAppCompatActivity, VisualElementRenderer, ViewRenderer, EditorRenderer,
-// AppCompat.NavigationPageRenderer, PlatformEffect, ElementChangedEventArgs).
+// (FormsAppCompatActivity, IVisualElementRenderer, VisualElementRenderer, ViewRenderer,
+// EditorRenderer, AppCompat.NavigationPageRenderer, PlatformEffect, ElementChangedEventArgs).
 using System;
+using System.ComponentModel;
 using Android.Content;
 using Android.OS;
 using AView = Android.Views.View;
@@ -89,7 +90,18 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public abstract class VisualElementRenderer<TElement> : FormsViewGroup where TElement : VisualElement
+    /// <summary>The native side of an element: the platform makes one for an element whose type has
+    /// a renderer exported (ExportRenderer).</summary>
+    public interface IVisualElementRenderer
+    {
+        VisualElement Element { get; }
+
+        AView View { get; }
+
+        void SetElement(VisualElement element);
+    }
+
+    public abstract class VisualElementRenderer<TElement> : FormsViewGroup, IVisualElementRenderer where TElement : VisualElement
     {
         protected VisualElementRenderer(Context context) : base(context)
         {
@@ -97,14 +109,29 @@ namespace Xamarin.Forms.Platform.Android
 
         public TElement Element { get; private set; }
 
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        AView IVisualElementRenderer.View => this;
+
+        void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
+
         public void SetElement(TElement element)
         {
             var old = Element;
+            if (old != null)
+                old.PropertyChanged -= OnElementPropertyChanged;
             Element = element;
+            if (element != null)
+                element.PropertyChanged += OnElementPropertyChanged;
             OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+        }
+
+        /// <summary>A property of the element changed.</summary>
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
         }
     }
@@ -143,6 +170,24 @@ namespace Xamarin.Forms.Platform.Android
             base.OnElementChanged(e);
             if (e.NewElement != null && Control == null)
                 SetNativeControl(new FormsEditText(Context));
+            UpdateText();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == Editor.TextProperty.PropertyName)
+                UpdateText();
+        }
+
+        /// <summary>Text set on the element goes to the native editor, with the caret after it.</summary>
+        void UpdateText()
+        {
+            var text = Element?.Text ?? string.Empty;
+            if (Control == null || Control.Text == text)
+                return;
+            Control.Text = text;
+            Control.SetSelection(text.Length);
         }
     }
 
