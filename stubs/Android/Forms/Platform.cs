@@ -1,11 +1,12 @@
 // Stand-in for the Xamarin.Forms Android platform's page handling, with native renderers only where
 // a head exports one (ExportRenderer; GetRenderer finds it): the pages of the loaded application
-// are platform-enabled and get Appearing/Disappearing as they come on and off the screen (main page, navigation push/pop, tab change, modal push/pop); each page
-// that shows is printed with its title and toolbar items. DisplayAlert/DisplayActionSheet are
-// printed, kept in Dialogs.Shown and answered: with an answer a caller queued (Dialogs.Answer), or
-// else the accept button (an action sheet: its first button). Focusing an Entry/Editor shows the
-// soft keyboard, unfocusing hides it, and the window's global-layout listeners run. Effects attach
-// to stand-in native views (an EditText for an Entry/Editor).
+// are platform-enabled and get Appearing/Disappearing as they come on and off the screen (main
+// page, navigation push/pop, tab change, modal push/pop); each page that shows is printed with its
+// title and toolbar items. DisplayAlert/DisplayActionSheet are printed, kept in Dialogs.Shown and
+// answered: with an answer a caller queued (Dialogs.Answer), or else the accept button (an action
+// sheet: its first button). Focusing an Entry/Editor shows the soft keyboard, unfocusing hides it,
+// and the window's global-layout listeners run. Effects attach to stand-in native views (an
+// EditText for an Entry/Editor).
 using System;
 using System.Collections.Generic;
 using System.Linq;
