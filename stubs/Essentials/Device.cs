@@ -4,7 +4,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
+
+[assembly: InternalsVisibleTo("Microsoft.Azure.Mobile.Client")]
 
 namespace Xamarin.Essentials
 {

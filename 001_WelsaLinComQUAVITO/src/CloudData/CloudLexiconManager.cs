@@ -309,7 +309,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             {
                 // The address is lower-cased before hashing, so case variants map to the same
                 // hash.
-                emailHash = MD5Hash(UserIdEmail.ToLower());
+                emailHash = UserIdEmail.ToLower().MD5Hash();
             }
 
             foreach (PropItem item in items)
@@ -394,7 +394,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         }
         public async Task<string> GetNickNameByEmailAsync()
         {
-            var emailMd5Hash = MD5Hash(Settings.AppSettings.EmailAddress);
+            var emailMd5Hash = Settings.AppSettings.EmailAddress.MD5Hash();
             try
             {
                 if (IsOfflineEnabled)
@@ -421,7 +421,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             }
             // Pass isHashed when the caller already holds the MD5 form. Hashing again would never
             // match the stored Email.
-            string emailMd5Hash = isHashed ? email : MD5Hash(email);
+            string emailMd5Hash = isHashed ? email : email.MD5Hash();
             try
             {
                 if (IsOfflineEnabled)
@@ -615,7 +615,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             createdAt ??= now;
 
             // Member email needs to be Md5 hashed
-            string hashEmail = MD5Hash(email);
+            string hashEmail = email.MD5Hash();
 
             string firstName = userData.GivenName ?? string.Empty;
             string lastName = userData.FamilyName ?? string.Empty;
@@ -748,7 +748,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                         MessageText = item.ProposalRemarks,
                         CreatedAt = now,
                         SubmittedAt = now,
-                        UserEmail = MD5Hash(Settings.AppSettings.EmailAddress),
+                        UserEmail = Settings.AppSettings.EmailAddress.MD5Hash(),
                         SortingDateTime = now.UtcDateTime.ToString("yy-MM-dd HH:mm:ss.fff")
                     };
                     await SaveMessageAsync(message);

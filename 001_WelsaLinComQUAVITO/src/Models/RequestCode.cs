@@ -21,5 +21,17 @@ namespace WelsaLin.Com.QUAVITO.Models
         /// </summary>
         [Description("Forgot password")]
         ForgotPassword = 9,
+
+        /// <summary>
+        /// 10 to 12. Code 3 stays the admin-only code that Notification.OnReceived checks by number.
+        /// </summary>
+        [Description("Test notification")]
+        Test,
+
+        [Description("Self-test log for the sending user")]
+        SelfTestLog,
+
+        [Description("Get member id by nickname")]
+        GetMemberId,
     }
 }
