@@ -23,12 +23,13 @@ namespace WelsaLin.Com.QUAVITO.Models
         ForgotPassword = 9,
 
         /// <summary>
-        /// 10 to 12. Code 3 stays the admin-only code that Notification.OnReceived checks by number.
+        /// Implicitly 10, 11 and 12, after ForgotPassword; code 3 stays the admin-only code that
+        /// Notification.OnReceived checks first.
         /// </summary>
         [Description("Test notification")]
         Test,
 
-        [Description("Self-test log for the sending user")]
+        [Description("Self-test log of this user")]
         SelfTestLog,
 
         [Description("Get member id by nickname")]
