@@ -62,6 +62,9 @@ namespace WelsaLin.Com.QUAVITO.Views
         {
             InitializeComponent();
 
+            // The panel holds CustomMenuMessageItem rows, which the code-built template binds.
+            CustomMessageMenuPanel.ItemTemplate = CreateCustomMessageMenuTemplate();
+
             isPageStartup = true;
 
             App.CurrentPageName = "MainPage";
