@@ -154,7 +154,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             if ( Device.RuntimePlatform == "UWP" && string.IsNullOrEmpty(AppSettings.NickName))
             {
-                await this.DisplayDialogBox(String.Format( AppStrings.PromptNewUserName, Environment.UserName));
+                await this.DisplayAlert(App.Name, String.Format( AppStrings.PromptNewUserName, Environment.UserName), AppStrings.OK);
             }
 
             // When online and admin mode is not already on, admin mode is switched on for accounts
