@@ -25,7 +25,7 @@ namespace Microsoft.WindowsAzure.MobileServices
             SyncContext = new MobileServiceSyncContext(this);
         }
 
-        public Uri MobileAppUri { get; }
+        internal Uri MobileAppUri { get; }
 
         public IMobileServiceSyncContext SyncContext { get; }
 
@@ -65,17 +65,11 @@ namespace Microsoft.WindowsAzure.MobileServices
     public class MobileServiceInvalidOperationException : InvalidOperationException
     {
         public MobileServiceInvalidOperationException(string message, HttpRequestMessage request, HttpResponseMessage response)
-            : base(message)
+            : base($"{message} ({(int)response.StatusCode} {response.StatusCode})")
         {
-            Request = request;
-            Response = response;
         }
 
-        public HttpRequestMessage Request { get; }
-
-        public HttpResponseMessage Response { get; }
-
         /// <summary>The server's copy of the item, when it answered with one.</summary>
-        public JObject Value { get; internal set; }
+        internal JObject Value { get; set; }
     }
 }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Net;
 using System.Threading.Tasks;
 using Microsoft.Azure.Mobile.Client;
 using Microsoft.WindowsAzure.MobileServices.Eventing;
@@ -97,24 +96,21 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         readonly MobileServiceSyncContext context;
         readonly string operationId;
 
-        internal MobileServiceTableOperationError(MobileServiceSyncContext context, JObject operation, HttpStatusCode? status, JObject result)
+        internal MobileServiceTableOperationError(MobileServiceSyncContext context, JObject operation, JObject result)
         {
             this.context = context;
             operationId = (string)operation["id"];
             OperationKind = (MobileServiceTableOperationKind)(long)operation["kind"];
             TableName = (string)operation["tableName"];
             ItemId = (string)operation["itemId"];
-            Status = status;
             Result = result;
         }
 
         public MobileServiceTableOperationKind OperationKind { get; }
 
-        public string TableName { get; }
+        internal string TableName { get; }
 
         internal string ItemId { get; }
-
-        public HttpStatusCode? Status { get; }
 
         /// <summary>The server's copy of the item, when it answered with one.</summary>
         public JObject Result { get; }
@@ -249,7 +245,7 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
                     }
                     catch (MobileServiceInvalidOperationException e)
                     {
-                        errors.Add(new MobileServiceTableOperationError(this, operation, e.Response?.StatusCode, e.Value));
+                        errors.Add(new MobileServiceTableOperationError(this, operation, e.Value));
                     }
                 }
             }
