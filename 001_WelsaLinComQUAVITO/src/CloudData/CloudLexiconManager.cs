@@ -744,9 +744,10 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                     {
                         MessageGuid = Guid.NewGuid().ToString(),
                         MessageCategory = item.MemberId,
-                        MessageOriginator = item.ProposedSolution,
+                        MessageOriginator = NickName,
                         MessageTitle = item.ProposalEntry,
-                        MessageText = item.ProposalRemarks,
+                        MessageText = item.ProposedSolution,
+                        Comment = item.ProposalRemarks,
                         CreatedAt = now,
                         SubmittedAt = now,
                         UserEmail = Settings.AppSettings.EmailAddress.MD5Hash(),

@@ -41,10 +41,6 @@ namespace WelsaLin.Com.QUAVITO.Extensions
 
             var translation = ResMgr.Value.GetString(Text, ci);
 
-            // This second lookup overwrites the culture-specific result above, so the string that
-            // is returned always uses the current UI culture.
-            translation = ResMgr.Value.GetString(Text);
-
             if (translation == null)
             {
                 translation = Text;

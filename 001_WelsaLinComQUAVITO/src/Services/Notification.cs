@@ -165,7 +165,8 @@ namespace WelsaLin.Com.QUAVITO.Services
         /// </summary>
         public async static Task SendAndLog(List<PropItem> sendItems)
         {
-            string userName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(Settings.AppSettings.NickName);
+            // "Use Full Name instead" names the sender by the full name when one is set.
+            string userName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(Settings.AppSettings.UseFullNameInsteadOfNickname && !Settings.AppSettings.FullName.IsBlank() ? Settings.AppSettings.FullName : Settings.AppSettings.NickName);
             string title = $"Test message";
             string message = $"Test message";
 

@@ -50,7 +50,11 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
         }
 
-        private void MembersListButton_Clicked(object sender, EventArgs e)
+        /// <summary>
+        /// "Delete" deletes the selected members; "Refresh" takes each selected member's nickname
+        /// from its entries again. The list is reloaded afterwards.
+        /// </summary>
+        private async void MembersListButton_Clicked(object sender, EventArgs e)
         {
             List<Member> members = new List<Member>();
             // memberList is null until the members tab has appeared once; iterating before that
@@ -59,11 +63,31 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 if (item.IsSelected) members.Add(item.MemberObject);
             }
+
+            foreach (var member in members)
+            {
+                if ((string)((Button)sender).CommandParameter == "Delete")
+                {
+                    await CloudLexiconManager.DefaultManager.DeleteMemberAsync(member);
+                }
+                else
+                {
+                    var nickName = await CloudLexiconManager.DefaultManager.GetNickNameByEmailAsync(member.Email, false);
+                    if (!string.IsNullOrEmpty(nickName) && nickName != member.NickName)
+                    {
+                        member.NickName = nickName;
+                        await CloudLexiconManager.DefaultManager.SaveMemberAsync(member);
+                    }
+                }
+            }
+
+            await ShowMembers(null, true);
         }
 
         public AdminTabbedPage()
         {
             this.InitializeComponent();
+            MembersList.ItemTapped += ListView_ItemTapped;
         }
 
         protected async override void OnAppearing()
@@ -119,7 +143,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             if (menuItem == null)
                 return;
 
-            var member = menuItem.CommandParameter as Member;
+            var member = (menuItem.CommandParameter as MemberViewModel)?.MemberObject;
             if (member == null)
                 return;
 
@@ -217,11 +241,6 @@ namespace WelsaLin.Com.QUAVITO.Views
                 MembersLabel.Text = $"List of Members [{members.Count} persons]";
 
                 MembersList.ItemsSource = memberList;
-                // Each call adds another handler, and this method runs on every appearance of the
-                // members tab and after each delete. With two handlers the second toggles
-                // IsSelected back, so a tap's net effect depends on how many times the list was
-                // loaded.
-                MembersList.ItemTapped += ListView_ItemTapped;
                 MembersList.IsVisible = true;
             }
         }

@@ -1375,11 +1375,12 @@ namespace WelsaLin.Com.QUAVITO.Views
         }
 
         /// <summary>
-        /// Manages the startup list load, followed by data sync
+        /// Manages the startup list load, followed by data sync; with "Sync data on startup" on,
+        /// the first load syncs with the cloud.
         /// </summary>
         /// <returns>The startup sync.</returns>
         private async Task ManageStartupSync() {
-            var itemCount = await RefreshItems(false, false);
+            var itemCount = await RefreshItems(AppSettings.IsStartupStatusCheckEnabled, false);
             if (itemCount == 0) {
                 // list not initialized yet
                 itemCount = await RefreshItems(true, true); //  forced true on missing local system database

@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using WelsaLin.Com.QUAVITO.Data;
+using WelsaLin.Com.QUAVITO.Extensions;
 using WelsaLin.Com.QUAVITO.Models;
 using WelsaLin.Com.QUAVITO.Utilities;
 using WelsaLin.Com.QUAVITO.CloudData;
@@ -21,10 +22,11 @@ namespace WelsaLin.Com.QUAVITO.Views
 
 		/// <summary>
 		/// Row shape bound by the message list template; LinkerString is the text placed between
-		/// the bold sender and the message text.
+		/// the bold sender and the message text. Message is the stored message the row shows.
 		/// </summary>
 		public class ServerMessageObject
 		{
+			public Message Message { get; set; }
 			public string MessageTime { get; set; }
 			public string MessageOriginator { get; set; }
 			public string LinkerString { get; set; }
@@ -78,18 +80,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
 			App.CurrentPageName = "MessageTabbedPage";
 			await GetMessages();
-		}
-
-		protected override void OnDisappearing()
-		{
-			base.OnDisappearing();
-
-			// The handler is detached when the page hides but the item stays in the toolbar, so
-			// its button does nothing until the page is shown again.
-			if(adminToolBarItem!=null)
-			{
-				adminToolBarItem.Clicked -= ToolbarAdmin_Clicked;
-			}
+			await GetServerMessages();
 		}
 
 		private void TabbedPage_Appearing(object sender, EventArgs e)
@@ -97,15 +88,27 @@ namespace WelsaLin.Com.QUAVITO.Views
 			
 		}
 
-		private void ContextMenu_Clicked(object sender, EventArgs e)
+		/// <summary>
+		/// A message kept on this device is deleted there; a server message is deleted on the
+		/// server when it is addressed to this user or in admin mode, otherwise it only leaves
+		/// the list.
+		/// </summary>
+		private async void ContextMenu_Clicked(object sender, EventArgs e)
 		{
+			if (!((sender as MenuItem)?.CommandParameter is ServerMessageObject row))
+				return;
 
+			if (row.Message.DbId > 0)
+				await MessageDatabase.Instance.DeleteItemAsync(row.Message);
+			else if (row.Message.MessageCategory != "D41D8CD98F00B204E9800998ECF8427E" || AppSettings.IsAdminModeEnabled)
+				await CloudLexiconManager.DefaultManager.DeleteMessageAsync(row.Message);
+
+			(MessagesList.ItemsSource as ObservableCollection<ServerMessageObject>)?.Remove(row);
 		}
 
 		/// <summary>
 		/// Reads only the local database. SubmittedAt must hold a value for every stored message,
-		/// or Value throws. An empty result leaves the old ItemsSource in place and shows the "no
-		/// messages" status.
+		/// or Value throws. An empty result shows the "no messages" status.
 		/// </summary>
 		private async Task GetMessages(bool showActivityIndicator = true)
 		{
@@ -117,6 +120,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 			{
 				msgList.Add(new ServerMessageObject
 				{
+					Message = messages[i],
 					MessageTime = messages[i].SubmittedAt.Value.ToLocalTime().ToString("MM-dd HH:mm:ss"),
 					MessageOriginator = messages[i].MessageOriginator,
 					LinkerString = " ",
@@ -128,11 +132,11 @@ namespace WelsaLin.Com.QUAVITO.Views
 			// does.
 			await Task.Delay(1000);
 
+			MessagesList.ItemsSource = new ObservableCollection<ServerMessageObject>(msgList);
 			if (msgList.Count == 0)
 				StatusLabel.Text = "There are no messages.";
 			else
 			{
-				MessagesList.ItemsSource = new ObservableCollection<ServerMessageObject>(msgList);
 				StatusLabel.IsVisible = false;
 			}
 
@@ -140,6 +144,10 @@ namespace WelsaLin.Com.QUAVITO.Views
 			MessagesList.IsVisible = true;
 		}
 
+		/// <summary>
+		/// Adds the server messages for everyone and those addressed to this user to the rows
+		/// already listed.
+		/// </summary>
 		private async Task GetServerMessages(bool showActivityIndicator = true)
 		{
 			MessagesList.IsVisible = false;
@@ -152,13 +160,14 @@ namespace WelsaLin.Com.QUAVITO.Views
 					StatusLabel.Text = "Please wait while checking for messages ...";
 				}
 				
-				List<Message> messages = await CloudLexiconManager.DefaultManager.GetMessagesAsync("", false);
+				List<Message> messages = await CloudLexiconManager.DefaultManager.GetMessagesAsync(AppSettings.UserIdEmail.ToLower().MD5Hash(), false);
 
-				var msgList = new List<ServerMessageObject>();
+				var msgList = new List<ServerMessageObject>(MessagesList.ItemsSource as IEnumerable<ServerMessageObject>);
 				for (int i = 0; i < messages.Count; i++)
 				{
 					msgList.Add(new ServerMessageObject
 					{
+						Message = messages[i],
 						MessageTime = messages[i].SubmittedAt.Value.ToLocalTime().ToString("MM-dd HH:mm:ss"),
 						MessageOriginator = messages[i].MessageOriginator,
 						LinkerString = " ",
