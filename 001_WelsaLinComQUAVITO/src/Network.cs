@@ -104,8 +104,8 @@ namespace WelsaLin.Com.QUAVITO
         }
 
         /// <summary>
-        /// A null or empty hostname falls back to the application URL and a negative port to 443;
-        /// the check times out after 5000 ms.
+        /// A null or empty hostname falls back to the application URL and a negative port to the
+        /// URL's own port (443 for a plain host name); the check times out after 5000 ms.
         /// </summary>
         public async Task<bool> IsReachable(string hostname = null, int port = -1)
         {
@@ -115,7 +115,7 @@ namespace WelsaLin.Com.QUAVITO
             }
             if (port < 0)
             {
-                port = 443;
+                port = Uri.TryCreate(hostname, UriKind.Absolute, out var uri) ? uri.Port : 443;
             }
             var IsReachable = await CrossConnectivity.Current.IsRemoteReachable(hostname, port, 5000);
             return IsReachable;

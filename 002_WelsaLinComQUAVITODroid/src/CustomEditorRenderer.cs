@@ -3,6 +3,7 @@ using WelsaLin.Com.QUAVITO.Droid;
 using Android.Content;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(WelsaLin.Com.QUAVITO.CustomControls.CustomEditor), typeof(CustomEditorRenderer))]
 namespace WelsaLin.Com.QUAVITO.Droid
 {
     public class CustomEditorRenderer : EditorRenderer

@@ -36,7 +36,7 @@ namespace WelsaLin.Com.QUAVITO.Droid
         {
             base.Dispose(disposing);
 
-            if (disposing)
+            if (disposing && _toolbar != null)
             {
                 _toolbar.ChildViewAdded -= Toolbar_ChildViewAdded;
             }

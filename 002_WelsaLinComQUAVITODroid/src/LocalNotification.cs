@@ -43,11 +43,11 @@ namespace WelsaLin.Com.QUAVITO.Droid
         }
 
         /// <summary>
-        /// Long duration is the default; the toast sits at the top center with no offset.
+        /// Short duration is the default; the toast sits at the top center with no offset.
         /// </summary>
-        public void ShowToast(string msg, string title = "", bool isShortDuration = false)
+        public void ShowToast(string msg, string title = "", bool isLongDuration = false)
         {
-            var toast = isShortDuration ?
+            var toast = !isLongDuration ?
             global::Android.Widget.Toast.MakeText(MainActivity.Instance, msg, global::Android.Widget.ToastLength.Short) :
             global::Android.Widget.Toast.MakeText(MainActivity.Instance, msg, global::Android.Widget.ToastLength.Long);
             toast.SetGravity(global::Android.Views.GravityFlags.Top | global::Android.Views.GravityFlags.CenterHorizontal

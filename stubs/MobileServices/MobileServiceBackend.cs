@@ -2,16 +2,19 @@
 // tables are JSON files in a folder on this machine, so data outlives the process and every run
 // pointed at the same URL shares it. Folder: MOBILE_SERVICE_DATA (default under the system temp
 // folder), one sub-folder per application URL host and port. Also its custom API "Notification"
-// and the sign-in endpoint. Not a port of the service.
+// and the sign-in endpoint. A URL on this machine (localhost) is answered at its port. Not a port
+// of the service.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.WindowsAzure.MobileServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -31,7 +34,44 @@ namespace Microsoft.Azure.Mobile.Client
                 root = Path.Combine(Path.GetTempPath(), "mobile-service-data");
             folder = Path.Combine(root, $"{applicationUri.Host}_{applicationUri.Port}");
             Directory.CreateDirectory(Path.Combine(folder, "tables"));
+            if (applicationUri.IsLoopback)
+                Listen(applicationUri.Port);
         }
+
+        #region Address
+        static readonly Dictionary<int, TcpListener> listeners = new Dictionary<int, TcpListener>();
+
+        /// <summary>
+        /// The service answers at its URL on this machine: connections to the port are accepted (and
+        /// closed), so a reachability probe finds it. The client itself reaches the service in-process.
+        /// When another process on this machine already answers there, that one is left to answer.
+        /// </summary>
+        static void Listen(int port)
+        {
+            lock (listeners)
+            {
+                if (listeners.ContainsKey(port))
+                    return;
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                try
+                {
+                    listener.Start();
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
+                listeners[port] = listener;
+                Task.Run(async () =>
+                {
+                    while (true)
+                        using (var connection = await listener.AcceptTcpClientAsync())
+                        {
+                        }
+                });
+            }
+        }
+        #endregion
 
         #region Tables
         public List<JObject> Read(string table) => WithTable(table, false, rows => rows.Select(r => (JObject)r.DeepClone()).ToList());

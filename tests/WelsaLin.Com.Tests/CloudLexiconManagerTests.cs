@@ -11,18 +11,14 @@ namespace WelsaLin.Com.Tests
     /// <summary>The cloud manager keeping lexicon items in the sync store and syncing them with the server tables.</summary>
     public class CloudLexiconManagerTests
     {
-        /// <summary>QUAVITO's App on the stand-in host, created as its head's activity creates it.</summary>
-        public CloudLexiconManagerTests()
-        {
-            Host.InitForms();
-            Host.Run(() => new App());
-        }
+        /// <summary>QUAVITO on the stand-in host, started as tapping its icon does.</summary>
+        public CloudLexiconManagerTests() => Host.UseQuavito();
 
         /// <summary>
-        /// The same app on a second device: its own data folder (so its own sync store), the same
-        /// backend folder.
+        /// The same app on a device of its own: its own data folder (so its own sync store), the same
+        /// backend folder. The running app's manager syncs on its own schedule, so the tests keep theirs apart.
         /// </summary>
-        static CloudLexiconManager OnSecondDevice()
+        static CloudLexiconManager OnDevice()
         {
             var data = Environment.GetEnvironmentVariable("ANDROID_DATA");
             Environment.SetEnvironmentVariable("ANDROID_DATA", System.IO.Path.Combine(Device.Root, "device-" + Guid.NewGuid().ToString("N")));
@@ -47,7 +43,7 @@ namespace WelsaLin.Com.Tests
         [Fact]
         public async Task SavedLexiconItem_IsReadBackAndReachesAnotherDeviceThroughSync()
         {
-            var manager = CloudLexiconManager.DefaultManager;
+            var manager = OnDevice();
             var item = NewLexiconItem();
 
             await manager.SaveLexiconItemAsync(item);
@@ -62,7 +58,7 @@ namespace WelsaLin.Com.Tests
             Assert.NotNull(synced.Single(i => i.Id == item.Id).CreatedAt);
             Assert.DoesNotContain(item.Id, await manager.GetPendingOperationsAsync());
 
-            var other = OnSecondDevice();
+            var other = OnDevice();
             Assert.DoesNotContain(await other.GetLocalSyncLexiconAsync(), i => i.Id == item.Id);
             Assert.Contains(await other.GetLexiconItemsTableAsync(true), i => i.Id == item.Id && i.ProposalEntry == item.ProposalEntry);
             Assert.Equal($"{item.ProposalEntry} => water|{item.Id}", (await other.GetDictionaryEntriesAsync())[item.ProposalEntry]);
@@ -71,12 +67,12 @@ namespace WelsaLin.Com.Tests
         [Fact]
         public async Task EditOfAnItemDeletedOnTheServer_IsDiscardedAtSync()
         {
-            var manager = CloudLexiconManager.DefaultManager;
+            var manager = OnDevice();
             var item = NewLexiconItem();
             await manager.SaveLexiconItemAsync(item);
             await manager.SynchronizeLexiconAsync();
 
-            var other = OnSecondDevice();
+            var other = OnDevice();
             var theirs = (await other.GetLexiconItemsTableAsync(true)).Single(i => i.Id == item.Id);
             Assert.True(await other.DeleteLexiconItemAsync(theirs));
             await other.SynchronizeLexiconAsync();

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using Xunit;
 
@@ -26,8 +25,5 @@ namespace WelsaLin.Com.Tests
                 Environment.SetEnvironmentVariable(variable, Path.Combine(Root, folder));
             }
         }
-
-        /// <summary>Loads QUAVITO's head so the stand-in device runs that app.</summary>
-        public static void UseQuavito() => Assembly.Load("WelsaLin.Com.QUAVITO.Droid");
     }
 }

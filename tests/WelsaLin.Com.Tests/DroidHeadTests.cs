@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -123,6 +124,30 @@ namespace WelsaLin.Com.Tests
         }
 
         [Fact]
+        public void CustomNavigationPageRenderer_DisposesWhenNoToolbarWasAdded()
+        {
+            var renderer = new CustomNavigationPageRenderer(Host.InitForms());
+
+            renderer.Dispose();
+        }
+
+        [Fact]
+        public void LocalNotification_ToastIsShortUnlessALongOneIsAskedFor()
+        {
+            Host.InitForms();
+            var notification = DependencyService.Get<ILocalNotification>();
+
+            notification.ShowToast("Entry added to Favorites List.", "");
+            notification.ShowToast("Blank NickName detected.", "", true);
+
+            lock (Toast.Shown)
+            {
+                Assert.Equal(ToastLength.Short, Toast.Shown.Last(t => t.Text == "Entry added to Favorites List.").Duration);
+                Assert.Equal(ToastLength.Long, Toast.Shown.Last(t => t.Text == "Blank NickName detected.").Duration);
+            }
+        }
+
+        [Fact]
         public void CustomEditorRenderer_GivesTheKeyboardADoneKey()
         {
             var renderer = new CustomEditorRenderer(Host.InitForms());
@@ -130,6 +155,7 @@ namespace WelsaLin.Com.Tests
             renderer.SetElement(new Editor());
 
             Assert.Equal(ImeAction.Done, renderer.Control.ImeOptions);
+            Assert.Equal(typeof(CustomEditorRenderer), Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(new WelsaLin.Com.QUAVITO.CustomControls.CustomEditor()));
         }
 
         sealed class Provider : IEffectControlProvider

@@ -17,6 +17,23 @@ namespace WelsaLin.Com.Tests
         public static Activity Start(string app) =>
             Launcher.Start(Assembly.Load(app == "quavito" ? "WelsaLin.Com.QUAVITO.Droid" : "WelsaLin.Com.Q2A.Droid"));
 
+        /// <summary>Starts QUAVITO as tapping its icon does and returns its MainActivity once the splash
+        /// has started it (the App loaded).</summary>
+        public static WelsaLin.Com.QUAVITO.Droid.MainActivity StartQuavito()
+        {
+            Start("quavito");
+            if (!WaitUntil(() => Launcher.Current is WelsaLin.Com.QUAVITO.Droid.MainActivity))
+                throw new TimeoutException("QUAVITO's splash did not start its MainActivity.");
+            return (WelsaLin.Com.QUAVITO.Droid.MainActivity)Launcher.Current;
+        }
+
+        /// <summary>QUAVITO on the screen: the running one, else started.</summary>
+        public static void UseQuavito()
+        {
+            if (!(Launcher.Current is WelsaLin.Com.QUAVITO.Droid.MainActivity))
+                StartQuavito();
+        }
+
         /// <summary>Forms initialised by the running activity (starting Q2A's when none runs), as a head's OnCreate does.</summary>
         public static Activity InitForms()
         {

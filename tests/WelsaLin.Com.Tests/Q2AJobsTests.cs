@@ -38,7 +38,7 @@ namespace WelsaLin.Com.Tests
         }
 
         /// <summary>Makes Q2A the app the device runs, so its settings and documents are the ones set up.</summary>
-        static void UseQ2A()
+        internal static void UseQ2A()
         {
             if (Launcher.Head?.GetName().Name != "WelsaLin.Com.Q2A.Droid")
                 Host.Start("q2a");

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using WelsaLin.Com.Q2A;
 using WelsaLin.Com.Q2A.Models;
@@ -16,7 +15,7 @@ namespace WelsaLin.Com.Tests
 {
     public class Q2ASharedTests
     {
-        public Q2ASharedTests() => Assembly.Load("WelsaLin.Com.Q2A.Droid");
+        public Q2ASharedTests() => Q2AJobsTests.UseQ2A();
 
         /// <summary>Leaves one document, the default one, with no text.</summary>
         internal static async Task<TextDocItem> OneDefaultDocument()

@@ -11,7 +11,7 @@ namespace WelsaLin.Com.Tests
 {
     public class QuavitoDataTests
     {
-        public QuavitoDataTests() => Device.UseQuavito();
+        public QuavitoDataTests() => Host.UseQuavito();
 
         [Fact]
         public async Task CheckDatabase_SeedsSettingsAndListsTables()

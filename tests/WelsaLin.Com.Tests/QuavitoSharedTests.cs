@@ -74,12 +74,8 @@ namespace WelsaLin.Com.Tests
             Assert.Equal(count == 1 ? "App ran once." : count == 2 ? "App ran twice." : $"App ran {count} times.", text);
         }
 
-        /// <summary>QUAVITO's App on the stand-in host, created as its head's activity creates it.</summary>
-        static void StartQuavito()
-        {
-            Host.InitForms();
-            Host.Run(() => new App());
-        }
+        /// <summary>QUAVITO on the stand-in host, started as tapping its icon does.</summary>
+        static void StartQuavito() => Host.UseQuavito();
 
         /// <summary>The tap recognizer of a span in the page whose command parameter is given.</summary>
         static TapGestureRecognizer Tap(Element element, string parameter)

@@ -6,11 +6,13 @@ namespace WelsaLin.Com.Tests
 {
     public class TransTests
     {
-        static async Task<string> Literate(string word, bool yieldProc = false)
+        /// <summary>Run on the main thread, as the app's page runs it, so a running app's use of the
+        /// shared cache does not come in between.</summary>
+        static Task<string> Literate(string word, bool yieldProc = false) => Host.Run(async () =>
         {
             await Trans.Instance.Literate(word, yieldProc);
             return Trans.Instance.WordCache[word.ToLower()];
-        }
+        });
 
         [Theory]
         [InlineData("nama", "ነመ")]          // plain: short a is the first order
