@@ -1,11 +1,9 @@
-using System;
-using System.Linq;
 using Android.OS;
+using System.Linq;
 using WelsaLin.Com.Popup.Services;
 using WelsaLin.Com.QUAVITO;
 using WelsaLin.Com.QUAVITO.Views;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace WelsaLin.Com.Tests
@@ -13,21 +11,6 @@ namespace WelsaLin.Com.Tests
     /// <summary>Each page of QUAVITO opened in the running app on the stand-in host.</summary>
     public class QuavitoPagesTests
     {
-        /// <summary>What the head's main activity does: Forms.Init, then the app.</summary>
-        public class QuavitoActivity : FormsAppCompatActivity
-        {
-            public App App { get; private set; }
-
-            protected override void OnCreate(Bundle savedInstanceState)
-            {
-                base.OnCreate(savedInstanceState);
-                Forms.Init(this, savedInstanceState);
-                LoadApplication(App = new App());
-            }
-        }
-
-        static App app;
-
         /// <summary>Opens the page over the home page of the running app, as its callers do, and
         /// waits for what its OnAppearing sets: the current page name (a popup: its header; the
         /// listing: its item count).</summary>
@@ -46,8 +29,7 @@ namespace WelsaLin.Com.Tests
         [InlineData("PopUpPage", null)]
         public void Page_LoadsItsXamlAndRunsOnAppearing(string name, string currentPageName)
         {
-            if (app == null || Host.Run(() => Application.Current) != app)
-                app = ((QuavitoActivity)Android.App.Launcher.Start(typeof(QuavitoActivity))).App;
+            Host.UseQuavito();
             int crashes = Host.Run(() => Looper.Crashes.Count);
             Page page = null;
 
