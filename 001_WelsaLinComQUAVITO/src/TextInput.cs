@@ -21,10 +21,10 @@ namespace WelsaLin.Com.QUAVITO
                                           )
         {
             var page = new PopUpPage(placeHolder, IsPassword, IsToShowIncorrectPwd, IsValidateMatch, HeaderText);
-            await PopupNavigation.Instance.PushAsync(page, true);
-            // Cleared after the push, so a value left over from an earlier prompt cannot end the
-            // wait at once.
+            // Cleared before the push, so a value left over from an earlier prompt cannot end the
+            // wait at once, and an answer given while the pop-up still animates is kept.
             App.Instance.PopUpInputText = null;
+            await PopupNavigation.Instance.PushAsync(page, true);
 
             while (App.Instance.PopUpInputText == null)
             {

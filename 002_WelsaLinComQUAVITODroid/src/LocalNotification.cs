@@ -60,9 +60,13 @@ namespace WelsaLin.Com.QUAVITO.Droid
             return true;
         }
 
+        /// <summary>
+        /// Registers this device's current Firebase token with the notification hub, as a new
+        /// token does, off the main thread.
+        /// </summary>
         public async Task SubscribeNotifications()
         {
-
+            await Task.Run(() => new MyFirebaseMessagingService().OnNewToken(Firebase.Iid.FirebaseInstanceId.Instance.Token));
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Microsoft.WindowsAzure.MobileServices
         }
 
         public IMobileServiceTableQuery<T> Where(Expression<Func<T, bool>> predicate) =>
-            new MobileServiceTableQuery<T>(rows, q => steps(q).Where(predicate));
+            new MobileServiceTableQuery<T>(rows, q => steps(q).Where((Expression<Func<T, bool>>)new NullPropagation().Visit(predicate)));
 
         public IMobileServiceTableQuery<T> OrderBy<TKey>(Expression<Func<T, TKey>> keySelector) =>
             new MobileServiceTableQuery<T>(rows, q => steps(q).OrderBy(keySelector));
@@ -65,6 +65,22 @@ namespace Microsoft.WindowsAzure.MobileServices
         public async Task<List<T>> ToListAsync() => Apply(await rows());
 
         public async Task<IEnumerable<T>> ToEnumerableAsync() => await ToListAsync();
+    }
+
+    /// <summary>
+    /// A filter runs on the server (OData) or in the local store (SQL), where a function of a null
+    /// column is null and a test on it false, not an error: a call on a null object gives the same here.
+    /// </summary>
+    internal class NullPropagation : ExpressionVisitor
+    {
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            var call = (MethodCallExpression)base.VisitMethodCall(node);
+            if (call.Object == null || call.Object.Type.IsValueType || (call.Type.IsValueType && call.Type != typeof(bool)))
+                return call;
+            return Expression.Condition(Expression.Equal(call.Object, Expression.Constant(null, call.Object.Type)),
+                call.Type == typeof(bool) ? Expression.Constant(false) : Expression.Constant(null, call.Type), call);
+        }
     }
 
     internal class MobileServiceTable<T> : IMobileServiceTable<T>

@@ -465,8 +465,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             {
                 if (IsOfflineEnabled)
                 {
-                    // The match ignores case. A null NickName in a row throws, and the caller then
-                    // sees (null, 0).
+                    // The match ignores case; a row without a nickname never matches.
                     var result = await localLexiconTable.Where(item => item.NickName.ToLower() == nickName.ToLower()).ToListAsync();
                     if (result.Count == 0)
                     {

@@ -52,9 +52,14 @@ namespace WelsaLin.Com.QUAVITO.Views
             Settings.AppSettings.IsStartupStatusCheckEnabled = e.Value;
         }
 
-        private void IsNotificationEnabledSetting_Toggled(object sender, ToggledEventArgs e)
+        private async void IsNotificationEnabledSetting_Toggled(object sender, ToggledEventArgs e)
         {
             Settings.AppSettings.IsPushNotificationEnabled = e.Value;
+
+            if (e.Value)
+            {
+                await DependencyService.Get<Contract.ILocalNotification>().SubscribeNotifications();
+            }
         }
 
         private void IsNetworkEnabledSetting_Toggled(object sender, ToggledEventArgs e)
