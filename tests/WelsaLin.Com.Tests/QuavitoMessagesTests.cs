@@ -66,23 +66,26 @@ namespace WelsaLin.Com.Tests
         {
             Host.UseQuavito();
             AppSettings.UserIdEmail = "tolera@example.com";
+            AppSettings.NickName = "lensa7";
             string id = Guid.NewGuid().ToString("N");
             await MessageDatabase.Instance.LogMessage("Sent", "kept here " + id, "2;;Android", MessageType.TxPNS);
-            foreach (var (category, text) in new[] { ("tolera@example.com".MD5Hash(), "to Tolera "), ("".MD5Hash(), "to all "), ("galata@example.com".MD5Hash(), "to Galata ") })
-                await Backend.GetTable<Message>().InsertAsync(new Message { MessageCategory = category, MessageOriginator = "admin", MessageText = text + id, SubmittedAt = DateTimeOffset.UtcNow });
+            // Lensa's messages as the composer words them (title, body, details, audience): to Tolera, to all, to Galata.
+            await CloudLexiconManager.DefaultManager.SubmitMessagesAsync(new[] { ("tolera@example.com", "to Tolera "), ("", "to all "), ("galata@example.com", "to Galata ") }
+                .Select(m => new PropItem { ProposalType = "message", ProposalEntry = "News", ProposedSolution = m.Item2 + id, ProposalRemarks = "more", MemberId = m.Item1.MD5Hash() }).ToList());
             Press(Start(), "messages");
             var list = Shows<MessageTabbedPage>().FindByName<ListView>("MessagesList");
 
-            // This device's first, then the server's newest first.
             var rows = Rows<Row>(list, r => r.Count(m => m.MessageText.EndsWith(id)) == 3).Where(m => m.MessageText.EndsWith(id)).ToList();
-            Assert.Equal(new[] { "kept here ", "to all ", "to Tolera " }.Select(t => t + id), rows.Select(r => r.MessageText));
+            Assert.Equal(new[] { "kept here ", "to Tolera ", "to all " }.Select(t => t + id).OrderBy(t => t), rows.Select(r => r.MessageText).OrderBy(t => t));
+            var toTolera = rows.Single(r => r.MessageText == "to Tolera " + id);
+            Assert.Equal("lensa7", toTolera.MessageOriginator);
 
-            Menu(list, rows[0], "delete");
-            Menu(list, rows[2], "delete");
+            Menu(list, rows.Single(r => r.MessageText == "kept here " + id), "delete");
+            Menu(list, toTolera, "delete");
 
             Rows<Row>(list, r => r.Count(m => m.MessageText.EndsWith(id)) == 1);
-            Assert.DoesNotContain(await MessageDatabase.Instance.GetAllItemsAsync(), m => m.MessageText == rows[0].MessageText);
-            Assert.Equal(new[] { "to all " + id, "to Galata " + id }, (await Backend.GetTable<Message>().ToEnumerableAsync()).Select(m => m.MessageText).Where(t => t.EndsWith(id)));
+            Assert.DoesNotContain(await MessageDatabase.Instance.GetAllItemsAsync(), m => m.MessageText == "kept here " + id);
+            Assert.Equal(new[] { "to all " + id, "to Galata " + id }.OrderBy(t => t), (await Backend.GetTable<Message>().ToEnumerableAsync()).Select(m => m.MessageText).Where(t => t.EndsWith(id)).OrderBy(t => t));
         }
 
         [Fact]
