@@ -64,6 +64,13 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             // The panel holds CustomMenuMessageItem rows, which the code-built template binds.
             CustomMessageMenuPanel.ItemTemplate = CreateCustomMessageMenuTemplate();
+            // Feed rows are the code-built cells with their menus: entries get the full menu,
+            // questions the one with Reply, comments and replies the one headed by their kind.
+            var rowTemplates = (ListItemsTemplateSelector)Resources["listItemsTemplateSelector"];
+            rowTemplates.DefaultTemplate = new DataTemplate(new cu(this).LoadDataTemplate);
+            rowTemplates.QuestionTemplate = CreateListItemDataTemplate();
+            rowTemplates.ReplyTemplate = CreatePropListItemTemplate();
+            PropList3.ItemTemplate = new DataTemplate(CreateAuthorCell);
 
             isPageStartup = true;
 
@@ -294,52 +301,6 @@ namespace WelsaLin.Com.QUAVITO.Views
                 } 
             });
 
-            // Rebuilds the per-author contribution counts that the Contributors tab reads. The
-            // do-while always runs once, even when offline, then repeats every 600 * 60 = 36000 ms
-            // (36 seconds) for as long as the device stays online.
-            Task contributorStat = Task.Run(async () =>
-            { 
-                do
-                {
-                    List<PropItem> propItemList = await CloudLexiconManager.DefaultManager.GetLocalSyncLexiconAsync();
-
-                    // The dictionary is cleared and refilled in place on a worker thread, while
-                    // TabbedPage_Appearing reads the same instance from the UI thread.
-                    AuthorContrib.Clear();
-
-                    foreach (PropItem propItem in propItemList)
-                    {
-                        // Only proposals count. Entries whose proposal type starts with "negative",
-                        // "comment" or "_" are left out of every author's total.
-                        if( propItem.ProposalType.StartsWith("negative") || propItem.ProposalType.StartsWith("comment") || propItem.ProposalType.StartsWith("_"))
-                        {
-                            continue;
-                        }
-
-                        string authorName = propItem.NickName;
-                        // Empty author names and any name starting with "anon" are merged into one
-                        // bucket under the default username.
-                        if (string.IsNullOrEmpty(authorName) || authorName.StartsWith("anon"))
-                        {
-                            authorName = CONSTANT.DEFAULT_USERNAME;
-                        }
-
-                        // First sighting of a name stores 1; each later sighting adds 1. For
-                        // example, three proposals by one author give a count of 3.
-                        if (AuthorContrib.ContainsKey(authorName))
-                        {
-                            AuthorContrib[authorName] = AuthorContrib[authorName] + 1;
-                        }
-                        else
-                        {
-                            AuthorContrib[authorName] = 1;
-                        }
-                    }
-
-                    await Task.Delay(600 * 60);
-                } while (Network.Current.IsInternetAvailable);
-            });
-
             if (isPageStartup)
             {
                 await ManageStartupSync().ConfigureAwait(true);
@@ -373,7 +334,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
 
             // Stops this page receiving notification-key messages once it is off screen.
-            MessagingCenter.Unsubscribe<Object>(this, CONSTANT.MessagingCenterNotificationKey);
+            MessagingCenter.Unsubscribe<object, string>(this, CONSTANT.MessagingCenterNotificationKey);
             
         }
 
@@ -1096,9 +1057,9 @@ namespace WelsaLin.Com.QUAVITO.Views
                 var allPropItems = await CloudLexiconManager.DefaultManager.GetLexiconItemsTableAsync();
                 items = allPropItems.Where(x => AppSettings.TentativeEntries.ContainsKey(x.Id)).ToList();
             }
-            // An empty list, or a favorite or tentative filter that matches nothing, falls back to
-            // the whole table. Such a listing then shows every entry.
-            if (items == null || items.Count == 0) {
+            // An empty list falls back to the whole table; a favorite or tentative filter that
+            // matches nothing stays empty.
+            if (items == null || items.Count == 0 && !isFavoritesOrTentatives) {
                 items = await CloudLexiconManager.DefaultManager.GetLexiconItemsTableAsync();
             }
 
@@ -1108,9 +1069,8 @@ namespace WelsaLin.Com.QUAVITO.Views
             // lookup for reply's RelatedGuid
             var targetList = new Dictionary<string, PropItem>();
 
-            // Favorite and tentative listings show only a subset, so the per-author counts are
-            // kept from the last full listing. Those listings add to the counts again without
-            // clearing them.
+            // Favorite and tentative listings show only a subset, so the per-author counts that
+            // the Contributors tab reads are kept from the last full listing.
             if (!isFavoritesOrTentatives) {
                 AuthorContrib.Clear();
             }
@@ -1134,6 +1094,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     switch (item.ProposalType) {
                         case "suggestion":
                             verb = "posted a suggestion";
+                            targetList.Add(item.EntryGuid, item);
                             break;
                         case "lexicon":
                             verb = "posted a translation";
@@ -1148,6 +1109,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                             break;
                         case "oronotes":
                             verb = "posted OroNotes";
+                            targetList.Add(item.EntryGuid, item);
                             break;
                         case "question":
                             verb = "posted a question";
@@ -1165,6 +1127,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                             break;
                         default:
                             verb = "posted a suggestion";
+                            targetList.Add(item.EntryGuid, item);
                             break;
                     }
                 } catch (Exception) {
@@ -1172,7 +1135,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
                 // Questions are excluded from the contribution count. Each other entry with a
                 // nickname adds one to its author's count.
-                if (item.ProposalType != "question" && !string.IsNullOrEmpty(item.NickName)) {
+                if (!isFavoritesOrTentatives && item.ProposalType != "question" && !string.IsNullOrEmpty(item.NickName)) {
                     // accumulate number of QnA entries per NickName
                     // report it as a contributionCount and
                     // have them show in the About Page, 'About the Authors' list
@@ -1224,7 +1187,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     // some replies are orphaned, no reason found yet
                     // just delete them if admin mode is enabled
                     if (relatedTableGuid?.Length > 20 && !targetList.ContainsKey(relatedTableGuid)) {
-                        if (AppSettings.IsAdminModeEnabled) {
+                        if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
                             await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
                         }
                         continue;
@@ -1240,7 +1203,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     } else {
                         if (!targetList.ContainsKey(pi.RelatedGuid)) {
                             // handle missing target
-                            if (AppSettings.IsAdminModeEnabled) {
+                            if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
                                 await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
                             }
                             continue;
@@ -1273,7 +1236,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     // the first comment starts from that state. Only a comment with a different
                     // RelatedGuid resets insertAfter and offSet.
                     if (relatedTableGuid?.Length > 20 && !targetList.ContainsKey(relatedTableGuid)) {
-                        if (AppSettings.IsAdminModeEnabled) {
+                        if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
                             await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
                         }
                         continue;
@@ -1286,7 +1249,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     } else {
                         if (!targetList.ContainsKey(pi.RelatedGuid)) {
                             // handle missing target
-                            if (AppSettings.IsAdminModeEnabled) {
+                            if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
                                 await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
                             }
                             continue;
@@ -1817,7 +1780,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
                 var labelHeader = new Label
                 {
-                    Style = this.Resources["SmallTextFontStyle"] as Style,
+                    Style = FindStyle("SmallTextFontStyle"),
                     LineBreakMode = LineBreakMode.NoWrap,
                     Text = String.Empty, //This is title
                     TextColor = Color.White,
@@ -1833,7 +1796,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // Create & Add Count Label to grid
                 var labelH1_CL = new Label
                 {
-                    Style = this.Resources["TinyTextFontStyle"] as Style,
+                    Style = FindStyle("TinyTextFontStyle"),
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     LineBreakMode = LineBreakMode.NoWrap,
                     Text = String.Empty, //This is like and response count string
@@ -1869,7 +1832,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 var labelChangableComplementContentIndicator_Question = new Label
                 {
                     Margin = new Thickness(3, 0),
-                    Style = this.Resources["SmallTextFontStyle"] as Style,
+                    Style = FindStyle("SmallTextFontStyle"),
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     HorizontalOptions = LayoutOptions.Start,
 
@@ -1904,7 +1867,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 var labelChangableComplementContentIndicator_Response = new Label
                 {
                     Margin = new Thickness(3),
-                    Style = this.Resources["SmallTextFontStyle"] as Style,
+                    Style = FindStyle("SmallTextFontStyle"),
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     HorizontalOptions = LayoutOptions.Start,
 
