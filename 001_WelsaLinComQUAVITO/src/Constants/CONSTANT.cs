@@ -23,10 +23,5 @@ namespace WelsaLin.Com.QUAVITO.Constants
         /// MessagingCenter message name for push registration news (e.g. "PnsFail").
         /// </summary>
         public const string MessagingCenterNotificationKey = "PushNotificationRegistration";
-
-        /// <summary>
-        /// Author name shown for contributions without a nickname or with an "anon…" one.
-        /// </summary>
-        public const string DEFAULT_USERNAME = "Anonymous";
     }
 }
