@@ -192,6 +192,8 @@ namespace WelsaLin.Com.Tests
             // While the greeting shows, the other tips wait.
             AppSettings.IsLandingPageGreetingShown = true;
             AppSettings.NickName = "chaltu7";
+            // Signed out, as in an app just started.
+            User.Current.IsLoggedIn = false;
             var main = Start();
             Label tip = null;
             Assert.True(Host.WaitUntil(() => (tip = Host.Run(() => main.FindByName<StackLayout>("TipMessagePanel").Children.OfType<Label>()
@@ -225,6 +227,9 @@ namespace WelsaLin.Com.Tests
             }
             finally
             {
+                // The device's Google account is signed in again for the tests that follow.
+                Environment.SetEnvironmentVariable("GOOGLE_ACCOUNT_EMAIL", "Chaltu.Test@example.com");
+                await Plugin.GoogleClient.CrossGoogleClient.Current.LoginAsync();
                 Environment.SetEnvironmentVariable("GOOGLE_ACCOUNT_EMAIL", null);
             }
         }
