@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.App;
 using Microsoft.WindowsAzure.MobileServices;
 using WelsaLin.Com.QUAVITO;
 using WelsaLin.Com.QUAVITO.CloudData;
@@ -71,7 +70,7 @@ namespace WelsaLin.Com.Tests
             ((IElementController)element).LogicalChildren.SelectMany(c => c is T found ? new[] { found } : Descendants<T>(c));
 
         /// <summary>The tap recognizer of a span under the element whose command parameter is given.</summary>
-        internal static TapGestureRecognizer Tap(Element element, string parameter)
+        static TapGestureRecognizer Tap(Element element, string parameter)
         {
             if (element is Label label && label.FormattedText != null)
             {
@@ -82,11 +81,11 @@ namespace WelsaLin.Com.Tests
             return ((IElementController)element).LogicalChildren.Select(c => Tap(c, parameter)).FirstOrDefault(t => t != null);
         }
 
-        static SettingsPage OpenSettings(string nickName = "", string fullName = "")
+        /// <summary>Settings opened from the main page, with no nickname or full name set yet.</summary>
+        static SettingsPage OpenSettings()
         {
             Host.UseQuavito();
-            AppSettings.NickName = nickName;
-            AppSettings.FullName = fullName;
+            AppSettings.NickName = AppSettings.FullName = string.Empty;
             Press(Start(), "settings");
             return Shows<SettingsPage>();
         }
