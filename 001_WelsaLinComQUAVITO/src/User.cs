@@ -28,7 +28,7 @@ namespace WelsaLin.Com.QUAVITO
 
         /// <summary>
         /// Returns true only when the user is signed in, the account email matches a saved address
-        /// and the nickname is longer than 5 characters; otherwise it may open the login page or
+        /// and the nickname has at least 5 characters; otherwise it may open the login page or
         /// prompt for a nickname.
         /// </summary>
         public async Task<bool> IsAuthenticated()
@@ -121,9 +121,9 @@ namespace WelsaLin.Com.QUAVITO
                 }
             }
 
-            // Example: the nickname "abcdef" (6 characters) passes and "abcde" fails; an email
-            // must also be longer than 5.
-            return (!string.IsNullOrEmpty(AppSettings.NickName) && AppSettings.NickName.Length > 5) &&
+            // The nickname needs at least the 5 characters Settings asks for, e.g. "abcde"; an
+            // email must be longer than 5.
+            return (!string.IsNullOrEmpty(AppSettings.NickName) && AppSettings.NickName.Length > 4) &&
                    ((AppSettings.EmailAddress.Length > 5) || (AppSettings.EmailAddressAlternate.Length > 5)) &&
                    IsLoggedIn;
         }
@@ -134,7 +134,7 @@ namespace WelsaLin.Com.QUAVITO
         /// </summary>
         public async Task<bool> TryToGetPreviousNickName(bool noPrompt = false)
         {
-            var nickName4UserEmail = await CloudLexiconManager.DefaultManager.GetNickNameByEmailAsync(AppSettings.UserIdEmail, false);
+            var nickName4UserEmail = await CloudLexiconManager.DefaultManager.GetNickNameByEmailAsync(AppSettings.UserIdEmail.ToLower(), false);
             if (string.IsNullOrEmpty(nickName4UserEmail))
             {
                 if (noPrompt)

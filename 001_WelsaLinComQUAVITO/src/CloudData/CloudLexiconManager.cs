@@ -280,8 +280,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             App.Instance.LastSyncDateTime = DateTime.UtcNow;
         }
         /// <summary>
-        /// This returns the input count, not the number of items written. See
-        /// SubmitLexiconItemsAsync.
+        /// This returns the number of items written. See SubmitLexiconItemsAsync.
         /// </summary>
         public async Task<int> SubmitLexiconItemAsync(PropItem item, bool isOwnEdit = false, bool promptFeedback = true)
         {
@@ -291,7 +290,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         /// Items are stamped and saved one by one. Any failure is swallowed per item. Only when
         /// every item was saved are they copied to MyItemDatabase and synced. Otherwise the user is
         /// alerted, and the items already saved stay queued for the next sync. The return value is
-        /// always items.Count.
+        /// the number of items saved.
         /// </summary>
         public async Task<int> SubmitLexiconItemsAsync(List<PropItem> items, bool isOwnEdit = false, 
             bool promptFeedback = true, string bulkUploadNickName = "")
@@ -391,7 +390,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                 // DisplayAlert needs the UI thread, so this assumes the call came from it.
                 await Application.Current.MainPage.DisplayAlert(App.Name, FailedToSubmitAll, OK);
             }
-            return items.Count;
+            return count;
         }
         public async Task<string> GetNickNameByEmailAsync()
         {
@@ -749,7 +748,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                         MessageText = item.ProposalRemarks,
                         CreatedAt = now,
                         SubmittedAt = now,
-                        UserEmail = Settings.AppSettings.EmailAddress.MD5Hash(),
+                        UserEmail = Settings.AppSettings.UserIdEmail.ToLower().MD5Hash(),
                         SortingDateTime = now.UtcDateTime.ToString("yy-MM-dd HH:mm:ss.fff")
                     };
                     await SaveMessageAsync(message);

@@ -16,7 +16,7 @@ namespace WelsaLin.Com.QUAVITO.Utilities
         public static async Task Edit(PropItem item)
         {
             if (!await User.Current.IsAuthenticated()) return;
-            var me = QuavitoExtensions.MD5Hash(AppSettings.UserIdEmail);
+            var me = QuavitoExtensions.MD5Hash(AppSettings.UserIdEmail.ToLower());
             // Editing is blocked when the hashed email is neither the item's owner nor one of two
             // fixed hashes, or whenever bit 2 of the access flags is set, even for the owner.
             if ((item.Email != me && me != "F4F2DC466999BF0492BE86F06C1376C6" && me != "3B264F4D44B2235861F677ADF903DD9F") || (AppSettings.UserAccessFlags & 2) > 0)

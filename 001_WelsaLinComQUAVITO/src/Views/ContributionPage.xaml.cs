@@ -82,6 +82,9 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             LexiconPleaseWaitPanel.IsVisible = false;
             GrammarPleaseWaitPanel.IsVisible = false;
+            OroNotesPleaseWaitPanel.IsVisible = false;
+            QuestionPleaseWaitPanel.IsVisible = false;
+            MessagePleaseWaitPanel.IsVisible = false;
 
             // SetAdminTab always receives the opposite of the admin-mode flag.
             if (AppSettings.IsAdminModeEnabled == true)
@@ -107,6 +110,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     LexiconTitle.Text = viewingBoundItem.ProposalEntry;
                     LexiconEntry.Text = viewingBoundItem.ProposedSolution ?? string.Empty;
                     LexiconRemarks.Text = viewingBoundItem.ProposalRemarks ?? string.Empty;
+                    LexiconCategories.Text = viewingBoundItem.MemberId ?? string.Empty;
                 }
                 else if (viewingBoundItem.ProposalType == "grammar")
                 {
@@ -153,13 +157,13 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 // The admin tab is the fifth child (index 4). Demoting removes it but keeps a
                 // reference so it can be inserted again later.
-                case true when Children.Count > standardTabCount:
+                case true when Children.Count >= standardTabCount:
                     adminTabbedPage = Children[4] as ContentPage;
                     Children.Remove(adminTabbedPage);
                     break;
                 // Re-insert only when the admin tab is not already present and was captured
-                // earlier. The literal 5 matches standardTabCount.
-                case false when Children.Count <= 5 && adminTabbedPage is not null:
+                // earlier.
+                case false when Children.Count < standardTabCount && adminTabbedPage is not null:
                     Children.Insert(4, adminTabbedPage);
                     break;
             }
@@ -293,12 +297,12 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // proposal.
                 isEditSubmitted = false;
                 await DisplayAlert(App.Name, AppStrings.Submited1Item, AppStrings.OK);
-                // Return to the dictionary only when the user came from it, refreshing its list to
-                // hold only unsubmitted words first.
+                // Return to the dictionary only when the user came from it, refreshing its list of
+                // words first.
                 if (App.Instance.WhereAt.Contains("DictionaryPage"))
                 {
                     var dictWordList = await CloudLexiconManager.DefaultManager.GetLocalSyncLexiconAsync();
-                    DictPageViewModel.DictionaryWords = dictWordList.Where(w => !w.IsSubmitted).ToList();
+                    DictPageViewModel.DictionaryWords = dictWordList.Where(w => w.ProposalType == "lexicon").ToList();
                     await Navigation.PushAsync(new DictionaryPage(checkWhereAt: true));
                 }
                 else
@@ -332,7 +336,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     boundData = null;
                 }
                 var now = DateTimeOffset.UtcNow;
-                var hash = Extensions.QuavitoExtensions.MD5Hash(AppSettings.EmailAddress);
+                var hash = Extensions.QuavitoExtensions.MD5Hash(AppSettings.UserIdEmail.ToLower());
                 PropItem PostedItem;
                 if (type == "lexicon")
                 {
@@ -366,8 +370,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                         var result = await DisplayAlert(App.Name, $"The word '{vals[0]}' already exists in the dictionary.\n\nYou can improve that entry by commenting on it so that the contributor can amend it.\n\nGalatoomi!", "Add to Tentative List", AppStrings.OK);
                         if (result && vals.Length > 1)
                         {
-                            // Replaces the whole tentative list with this single key rather than
-                            // adding to it.
+                            // The settings store adds this key to the saved tentative list.
                             AppSettings.TentativeEntries = new Dictionary<string, string>
                             {
                                 [vals[1]] = vals[1],
@@ -618,8 +621,8 @@ namespace WelsaLin.Com.QUAVITO.Views
                     if (termAndGuid.Length > 1)
                     {
                         doneUid = termAndGuid[1];
-                        // This replaces the saved tentative entries with a dictionary holding only
-                        // this guid, used as both key and value.
+                        // The settings store adds this guid, used as both key and value, to the
+                        // saved tentative entries.
                         AppSettings.TentativeEntries = new Dictionary<string, string>() { [termAndGuid[1]] = termAndGuid[1] };
                     }
                 }

@@ -92,12 +92,12 @@ namespace WelsaLin.Com.QUAVITO.Views
             if (isEnglishOromo || App.Instance.WhereAt.Contains("English-Oromo"))
             {
                 this.CurrentPage = this.Children[0];
-                ShowWords("English", letter, sort);
+                ShowWords("English-Oromo", letter, sort);
             }
             else
             {
                 this.CurrentPage = this.Children[1];
-                ShowWords("Oromo", letter, sort);
+                ShowWords("Oromo-English", letter, sort);
             }
         }
 
@@ -147,11 +147,11 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 if (sortBy == "cat")
                 {
-                    items = DictPageViewModel.DictionaryWords.Where(x => x.ProposalType == "lexicon" && x.ProposedSolution.StartsWith(indexBy, StringComparison.InvariantCultureIgnoreCase)).OrderBy(x => string.IsNullOrWhiteSpace(x.MemberId)).ThenBy(x => x.MemberId).ThenBy(x => x.ProposedSolution).ToList();
+                    items = DictPageViewModel.DictionaryWords.Where(x => x.ProposalType == "lexicon" && (x.ProposedSolution ?? string.Empty).StartsWith(indexBy, StringComparison.InvariantCultureIgnoreCase)).OrderBy(x => string.IsNullOrWhiteSpace(x.MemberId)).ThenBy(x => x.MemberId).ThenBy(x => x.ProposedSolution).ToList();
                 }
                 else
                 {
-                    items = DictPageViewModel.DictionaryWords.Where(x => x.ProposalType == "lexicon" && x.ProposedSolution.StartsWith(indexBy, StringComparison.InvariantCultureIgnoreCase)).OrderBy(x => x.ProposedSolution).ToList();
+                    items = DictPageViewModel.DictionaryWords.Where(x => x.ProposalType == "lexicon" && (x.ProposedSolution ?? string.Empty).StartsWith(indexBy, StringComparison.InvariantCultureIgnoreCase)).OrderBy(x => x.ProposedSolution).ToList();
                 }
 
                 if (items.Count == 0 && indexBy.Length == 1)

@@ -125,7 +125,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
 				var utcNow = DateTimeOffset.UtcNow;
 				// Email holds a hash of the address, while MemberId keeps the address itself.
-				var emailMD5 = AppSettings.EmailAddress.MD5Hash();
+				var emailMD5 = AppSettings.UserIdEmail.ToLower().MD5Hash();
 
 				// RelatedGuid links the new item to the target entry, and title and entry are
 				// copied so it can be shown on its own.
@@ -156,8 +156,10 @@ namespace WelsaLin.Com.QUAVITO.Views
 			else
 				msg = isEditPrevious ? string.Format(AppStrings.SubmitedNItems, submittedCount) : string.Format(AppStrings.SubmitedNItemsWithThanks, submittedCount);
 
-			var array = new List<PropItem>(){ replyItem };
-			await Notification.SendAndLog(array);
+			// An edit is resubmitted without a notification, as edits from the contribution page
+			// are.
+			if (replyItem != null)
+				await Notification.SendAndLog(new List<PropItem>(){ replyItem });
 			await DisplayAlert(App.Name, msg, AppStrings.OK);
 
 			// The navigation stack is cleared, so Back cannot reopen this page and submit again.

@@ -556,7 +556,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 else
                 {
-                    await Navigation.PushAsync(new ReplyAndCommentPage() { BindingContext = cViewItem.MyItem });
+                    await Navigation.PushAsync(new ReplyAndCommentPage(cViewItem.MyItem, cViewItem.MyItem.ProposalType == "reply", true));
                 }
             }
         }
@@ -723,9 +723,9 @@ namespace WelsaLin.Com.QUAVITO.Views
                     }
                     continue;
                 }
-                // Only rows whose ProposalTitle is "lexicon" get the word-format, duplicate and
-                // multi-solution handling below. The test uses the title, not ProposalType.
-                bool CanAddToServer = anItem.MyItem.ProposalTitle == "lexicon" ? true : false;
+                // Only lexicon rows get the word-format, duplicate and multi-solution handling
+                // below.
+                bool CanAddToServer = anItem.MyItem.ProposalType == "lexicon" ? true : false;
                 string wrd = anItem.MyItem.ProposalEntry?.Trim()?.ToLower();
                 string solution = anItem.MyItem.ProposedSolution?.Trim()?.ToLower();
                 if (CanAddToServer == true)
@@ -756,7 +756,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // alert and skipped. It is not added to selCount, even when it is selected.
                 if (CanAddToServer == true && dictionaryEntries.ContainsKey(wrd) == true)
                 {
-                    existingWords.Add(wrd + " => " + dictionaryEntries[wrd]);
+                    existingWords.Add(dictionaryEntries[wrd]);
                     continue;
                 }
                 if (anItem.MyItem.IsSubmitted == false && CanAddToServer == true)
