@@ -752,11 +752,15 @@ namespace WelsaLin.Com.QUAVITO.Views
                     }
                     continue;
                 }
-                // A lexicon word that already exists in the cloud dictionary is collected for the
-                // alert and skipped. It is not added to selCount, even when it is selected.
+                // A selected lexicon word that already exists in the cloud dictionary is collected
+                // for the alert and skipped.
                 if (CanAddToServer == true && dictionaryEntries.ContainsKey(wrd) == true)
                 {
-                    existingWords.Add(dictionaryEntries[wrd]);
+                    if (anItem.IsSelected == true)
+                    {
+                        existingWords.Add(dictionaryEntries[wrd]);
+                        selCount += 1;
+                    }
                     continue;
                 }
                 if (anItem.MyItem.IsSubmitted == false && CanAddToServer == true)
