@@ -436,5 +436,55 @@ namespace WelsaLin.Com.Tests
             await CloudLexiconManager.DefaultManager.SynchronizeLexiconAsync();
             Assert.Empty(await OnServer("kettle"));
         }
+
+        static ListView Feed(MainPage main) => Host.Run(() => main.FindByName<ListView>("PropList"));
+
+        /// <summary>The feed's row item for the posted entry, once the feed shows it.</summary>
+        static PropItem InFeed(MainPage main, PropItem posted)
+        {
+            PropItem shown = null;
+            Assert.True(Host.WaitUntil(() => (shown = Host.Run(() => (Feed(main).ItemsSource as IEnumerable<PropItem>)?.FirstOrDefault(i => i.EntryGuid == posted.EntryGuid))) != null));
+            return shown;
+        }
+
+        [Fact]
+        public async Task Feed_CommentsOnAnEntryAndRepliesToAQuestion_OnceANicknameIsSet()
+        {
+            Host.UseQuavito();
+            var word = await Posted("lexicon", "sun", "aduu");
+            var question = await Posted("question", "Plural of sun", "Is it aduulee?");
+            var main = Start(nickName: string.Empty, email: "gadaa.test@example.com");
+            int seen = Dialogs.Shown.Count;
+
+            Menu(Feed(main), InFeed(main, word), "Comment");
+            var page = Shows<ReplyAndCommentPage>();
+            Submit(page);
+            seen = Alert(seen, "Please fill in the comment text");
+            Type(page, "CommentReplyEditor", "Aduu also names the daytime.");
+            // Without a nickname the app asks for one in Settings, which refuses one too short.
+            Submit(page);
+            seen = Alert(seen, "Please set your nickname.");
+            var settings = Shows<SettingsPage>();
+            Type(settings, "NickName", "gad");
+            Click(settings, "SaveButton");
+            seen = Alert(seen, "The text does not match the required pattern.");
+            Type(settings, "NickName", "gadaa");
+            Click(settings, "SaveButton");
+            seen = Alert(seen, "Your settings are saved.");
+            Assert.Same(page, Shows<ReplyAndCommentPage>());
+            Submit(page);
+            seen = Alert(seen, "1 item submitted. Thank you!");
+            var comment = (await Server.Where(i => i.RelatedGuid == word.EntryGuid).ToListAsync()).Single();
+            Assert.Equal(("comment", "gadaa", "Aduu also names the daytime."), (comment.ProposalType, comment.NickName, comment.ProposedSolution));
+
+            main = Shows<MainPage>();
+            Menu(Feed(main), InFeed(main, question), "Reply");
+            page = Shows<ReplyAndCommentPage>();
+            Type(page, "CommentReplyEditor", "Yes, aduulee.");
+            Submit(page);
+            Alert(seen, "1 item submitted. Thank you!");
+            var reply = (await Server.Where(i => i.RelatedGuid == question.EntryGuid).ToListAsync()).Single();
+            Assert.Equal(("reply", "gadaa", "Yes, aduulee."), (reply.ProposalType, reply.NickName, reply.ProposedSolution));
+        }
     }
 }
