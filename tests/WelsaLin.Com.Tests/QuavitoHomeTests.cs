@@ -211,6 +211,8 @@ namespace WelsaLin.Com.Tests
         {
             var main = Start();
             int all = Feed(main).Count;
+            // Other jobs (the drafts listing) may have put entries on the list before.
+            AppSettings.TentativeEntries = AppSettings.TentativeEntries.ToDictionary(e => e.Key, e => "-");
 
             Pick(main, Grammar, "Add to Tentatives");
             Assert.True(Toasted("Entry added to Tentatives List."));
