@@ -276,7 +276,7 @@ namespace WelsaLin.Com.Tests
             Dialogs.Answer("Add to Tentative List");
             Press(listing, "submit");
             seen = Alert(seen, "The word 'milk => aannan' already exists in the dictionary.");
-            Assert.True(AppSettings.TentativeEntries.ContainsKey(milk.Id));
+            Assert.True(Host.WaitUntil(() => AppSettings.TentativeEntries.ContainsKey(milk.Id)));
             Assert.Single(await OnServer("milk"));
 
             // Both Oromo words of a draft go as items of their own.
