@@ -17,6 +17,9 @@ namespace WelsaLin.Com.Tests
         public static Activity Start(string app) =>
             Launcher.Start(Assembly.Load(app == "quavito" ? "WelsaLin.Com.QUAVITO.Droid" : "WelsaLin.Com.Q2A.Droid"));
 
+        /// <summary>Presses Home: the home screen covers the running app, which pauses and stops.</summary>
+        public static void Home() => Launcher.Start(typeof(Activity));
+
         /// <summary>Starts QUAVITO as tapping its icon does and returns its MainActivity once the splash
         /// has started it (the App loaded).</summary>
         public static WelsaLin.Com.QUAVITO.Droid.MainActivity StartQuavito()

@@ -28,6 +28,8 @@ namespace WelsaLin.Com.Tests
         static MainPage Start(string text = "")
         {
             UseQ2A();
+            // The running Q2A is left first, as it keeps its typed text when it pauses.
+            Host.Home();
             Q2ASharedTests.OneDefaultDocument().Wait();
             TextDoc.Current.Save(text).Wait();
             Host.Start("q2a");
@@ -238,6 +240,9 @@ namespace WelsaLin.Com.Tests
             Assert.True(list.ToolbarItems.Single(t => t.Text == AppStrings.MenuDelete).IsEnabled);
             Press(list, AppStrings.MenuDelete);
             Assert.True(Host.WaitUntil(() => Rows(list).Count == 0));
+            // With nothing selected, neither Delete nor Save Here can act on a deleted row.
+            Assert.False(list.ToolbarItems.Single(t => t.Text == AppStrings.MenuDelete).IsEnabled);
+            Assert.False(list.ToolbarItems.Single(t => t.Text == AppStrings.MenuSaveHere).IsEnabled);
 
             Press(list, AppStrings.MenuHome);
             main = Shows<MainPage>();
@@ -408,9 +413,10 @@ namespace WelsaLin.Com.Tests
         }
 
         [Fact]
-        public void Back_AsksBeforeLeavingTheApp()
+        public void Back_AsksBeforeLeavingTheAppAndKeepsTheTypedText()
         {
-            Start();
+            var main = Start();
+            Type(main, "torba", "ቶርበ ");
             var activity = Launcher.Current;
             int seen = Dialogs.Shown.Count;
 
@@ -422,6 +428,8 @@ namespace WelsaLin.Com.Tests
             Launcher.PressBack();
             Assert.Equal(AppStrings.Yes, Alert(seen + 1).Answer);
             Assert.True(Host.WaitUntil(() => activity.IsFinishing));
+            // Leaving the app saves the text that was typed but not saved.
+            Assert.True(Host.WaitUntil(() => Stored == "torba"));
         }
 
         [Fact]

@@ -390,7 +390,7 @@ namespace WelsaLin.Com.Q2A.Views
 		}
 
 		/// <summary>
-		/// Rebuilds every row from the stored list, which resets any selection.
+		/// Rebuilds every row from the stored list, which resets any selection and the toolbar items that act on it.
 		/// </summary>
 		private async Task UpdateListViewBinding()
 		{
@@ -413,6 +413,8 @@ namespace WelsaLin.Com.Q2A.Views
 
 			// Adding is disabled once ten documents exist.
 			this.docNewToolBarItem.IsEnabled = textFileItems.Count < 10;
+			this.docDelToolBarItem.IsEnabled = this.docDefToolBarItem.IsEnabled = false;
+			defaultSavedDocItem = null;
 		}
 
 		private async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)

@@ -141,6 +141,8 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Appear(Application application) => Shown(application)?.SendAppearing();
 
+        internal static void Disappear(Application application) => Shown(application)?.SendDisappearing();
+
         static void Print(Page page)
         {
             var toolbar = new List<string>();

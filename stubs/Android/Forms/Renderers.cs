@@ -11,6 +11,7 @@ namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>An activity that shows a Forms application: LoadApplication makes it the current one;
     /// it gets Start when the activity first starts, Sleep when it stops and Resume when it comes back,
+    /// its page on screen gets Appearing when the activity resumes and Disappearing when it pauses,
     /// and the Back key goes to its pages before the activity.</summary>
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
@@ -55,6 +56,13 @@ namespace Xamarin.Forms.Platform.Android
             base.OnResume();
             if (application != null)
                 Platform.Appear(application);
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            if (application != null)
+                Platform.Disappear(application);
         }
 
         protected override void OnStop()
