@@ -258,6 +258,7 @@ namespace WelsaLin.Com.Tests
             await Draft("lexicon", "milk", "aannan");
             await Draft("lexicon", "house", "mana, manni");
             await Draft("question", "Word order", "Does the verb always come last?");
+            await Draft("lexicon", "ox", "qo");
             AppSettings.EmailAddress = AppSettings.UserIdEmail = string.Empty;
             var listing = Listing(main);
             int seen = Dialogs.Shown.Count;
@@ -278,6 +279,12 @@ namespace WelsaLin.Com.Tests
             seen = Alert(seen, "The word 'milk => aannan' already exists in the dictionary.");
             Assert.True(Host.WaitUntil(() => AppSettings.TentativeEntries.ContainsKey(milk.Id)));
             Assert.Single(await OnServer("milk"));
+
+            // With other drafts waiting, an incomplete one alone is not sent, and the alert says why.
+            Tap(listing, "translation: milk => aannan", "translation: ox => qo");
+            Press(listing, "submit");
+            seen = Alert(seen, "\n\nAlso ...\n\nYou selected incomplete items; they cannot be submitted.");
+            Tap(listing, "translation: ox => qo");
 
             // Both Oromo words of a draft go as items of their own.
             Tap(listing, "translation: house => mana, manni", "question: Word order");

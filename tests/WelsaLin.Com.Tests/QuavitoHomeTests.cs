@@ -2,9 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.MobileServices;
 using Plugin.Share;
+using Plugin.SimpleAudioPlayer;
 using WelsaLin.Com.QUAVITO;
 using WelsaLin.Com.QUAVITO.Constants;
 using WelsaLin.Com.QUAVITO.Extensions;
@@ -285,9 +287,12 @@ namespace WelsaLin.Com.Tests
             Assert.Equal("This can only be used with your personal listing.", Alert(seen).Message);
 
             AppSettings.IsAdminModeEnabled = true;
+            // An entry with a blank nickname rings the admin's "ding".
+            Server.InsertAsync(Item("lexicon", string.Empty, "sun " + Run, "aduu")).Wait();
             try
             {
                 main = Start();
+                Assert.True(Host.WaitUntil(() => { lock (SimpleAudioPlayerImplementation.Log) return SimpleAudioPlayerImplementation.Log.Contains("play Audio/Ding.mp3"); }, 30000));
                 Pick(main, Doomed, "Delete");
                 Assert.True(Host.WaitUntil(() => !Feed(main).Any(i => i.EntryGuid == Doomed.EntryGuid)));
                 PickOnPanel(main, "sync");
@@ -315,6 +320,15 @@ namespace WelsaLin.Com.Tests
             Pull(PropList(main));
             Assert.True(Host.WaitUntil(() => Feed(main).Any(i => i.EntryGuid == second.EntryGuid)));
             Assert.True(Host.WaitUntil(() => !Host.Run(() => PropList(main).IsRefreshing)));
+
+            // After a server pull, the App's timer has the feed refreshed once the app is back.
+            var third = Item("lexicon", Doomed.NickName, "earth " + Run, "biyyoo");
+            Server.InsertAsync(third).Wait();
+            Host.Home();
+            App.IsServerPullSyncDetected = true;
+            ((Task)typeof(App).GetMethod("TimedTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(App.Instance, null)).Wait();
+            Host.Run(() => Android.App.Launcher.Current.Finish());
+            Assert.True(Host.WaitUntil(() => Feed(main).Any(i => i.EntryGuid == third.EntryGuid)));
         }
 
         [Fact]

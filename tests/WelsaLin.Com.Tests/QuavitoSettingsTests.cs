@@ -146,13 +146,18 @@ namespace WelsaLin.Com.Tests
         }
 
         [Fact]
-        public void Settings_EachToggleKeepsItsSettingAndHomeLeads()
+        public void Settings_EachToggleAndTheFirstThemePickKeepTheirSettingAndHomeLeads()
         {
             Host.UseQuavito();
             TogglesOff();
+            AppSettings.AppColorSchemeIndex = -1;
             var page = OpenSettings();
+            int seen = Dialogs.Shown.Count;
 
             Host.Run(() => { foreach (var toggle in Toggles) page.FindByName<Switch>(toggle.Name).IsToggled = true; });
+            Host.Run(() => page.FindByName<Picker>("AppColorThemePicker").SelectedIndex = 1);
+            Assert.True(Alerted(seen, "Our design team is working on appropriate themes and this feature will be available with updates in near the future."));
+            Assert.Equal(1, AppSettings.AppColorSchemeIndex);
             Press(page, "home");
 
             Assert.All(Toggles, t => Assert.True(t.Setting(), t.Name));

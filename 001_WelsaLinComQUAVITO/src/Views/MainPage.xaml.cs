@@ -305,6 +305,13 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 await ManageStartupSync().ConfigureAwait(true);
             }
+            else if (App.Instance.IsToTrySyncRefresh)
+            {
+                // Set by the App's timer after a server pull or 30 minutes of inactivity; cleared
+                // first so the refresh runs once.
+                App.Instance.IsToTrySyncRefresh = false;
+                await TrySyncRefresh().ConfigureAwait(true);
+            }
 
             await DisplayTipMessages().ConfigureAwait(true);
 

@@ -933,7 +933,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     }
                 }
                 else if (incompleteCount >= selCount) {
-                    if (alert_msg.IsBlank() == false)
+                    if (alert_msg.IsBlank())
                     {
                         alert_msg += "\n\nAlso ...\n\n" + AppStrings.SelectedIncompleteItems;
                     }

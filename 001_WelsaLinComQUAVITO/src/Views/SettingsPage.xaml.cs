@@ -21,7 +21,8 @@ namespace WelsaLin.Com.QUAVITO.Views
         {
             InitializeComponent();
 
-            isStartupSetting = true;
+            // A stored index of -1 leaves the picker as it is, so no event would clear the flag.
+            isStartupSetting = Settings.AppSettings.AppColorSchemeIndex != -1;
             hasShownWarning = shownWarning;
             AppColorThemePicker.SelectedIndex = Settings.AppSettings.AppColorSchemeIndex;
         }
