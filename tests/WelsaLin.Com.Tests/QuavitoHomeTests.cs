@@ -280,6 +280,7 @@ namespace WelsaLin.Com.Tests
         [Fact]
         public void Delete_IsForAdminsAndKeepsCommentsOnOroNotes()
         {
+            Host.UseQuavito();
             AppSettings.IsAdminModeEnabled = false;
             var main = Start();
             int seen = Dialogs.Shown.Count;

@@ -49,7 +49,7 @@ namespace WelsaLin.Com.QUAVITO.Views
         private readonly int standardToolbarMenuCount = 8;
         static bool isToPromptSyncOnReturn;
         static bool isSimpleAudioPlayerLoaded;
-        ISimpleAudioPlayer audioPlayer;
+        static ISimpleAudioPlayer audioPlayer;
 
         private readonly Color adminPanelBackgroundColor = Color.Magenta;
         private readonly Color panelBackgroundColor = Color.DeepSkyBlue;
