@@ -328,7 +328,7 @@ namespace WelsaLin.Com.Tests
             Host.Home();
             App.IsServerPullSyncDetected = true;
             ((Task)typeof(App).GetMethod("TimedTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(App.Instance, null)).Wait();
-            Host.Run(() => Android.App.Launcher.Current.Finish());
+            Android.App.Launcher.PressBack();
             Assert.True(Host.WaitUntil(() => Feed(main).Any(i => i.EntryGuid == third.EntryGuid)));
         }
 
