@@ -66,11 +66,11 @@ namespace WelsaLin.Com.QUAVITO
         /// </summary>
         public async Task<string> GetIPv6Address()
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             string ip = null;
             try
             {
-                var response = await httpClient.GetAsync("https://api6.ipify.org/?format=json");
+                using var response = await httpClient.GetAsync("https://api6.ipify.org/?format=json");
                 ip = await response.Content.ReadAsStringAsync();
             }
             catch
@@ -87,11 +87,11 @@ namespace WelsaLin.Com.QUAVITO
         /// </summary>
         public async Task<string> GetIPv4Address()
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             string ip = null;
             try
             {
-                var response = await httpClient.GetAsync("https://api.ipify.org/?format=json");
+                using var response = await httpClient.GetAsync("https://api.ipify.org/?format=json");
                 ip = await response.Content.ReadAsStringAsync();
             }
             catch

@@ -89,12 +89,12 @@ namespace WelsaLin.Com.QUAVITO
             }
             else
             {
-                // Already signed in: the nickname lookup runs without a prompt, and true is
-                // returned even if it finds none.
+                // Already signed in: without a nickname, the result is the nickname lookup, which
+                // offers Settings when it finds none.
                 if (string.IsNullOrEmpty(AppSettings.NickName))
                 {
                     // try to get if it was previously set by this user.
-                    await TryToGetPreviousNickName(true);
+                    return await TryToGetPreviousNickName();
                 }
                 return true;
             }

@@ -175,6 +175,10 @@ namespace WelsaLin.Com.Tests
 
             Click(page, "LexiconSaveButton");
             seen = Alert(seen, "The title field must be filled in.");
+            Type(page, "LexiconTitle", "7up cola (drink)");
+            Type(page, "LexiconEntry", "kola");
+            Click(page, "LexiconSaveButton");
+            seen = Alert(seen, "The English word has invalid characters. Please correct this and try again.");
 
             Type(page, "LexiconTitle", "Water");
             Type(page, "LexiconEntry", "bishaan");

@@ -8,6 +8,7 @@ using Microsoft.WindowsAzure.MobileServices;
 using Plugin.Share;
 using Plugin.SimpleAudioPlayer;
 using WelsaLin.Com.QUAVITO;
+using WelsaLin.Com.QUAVITO.CloudData;
 using WelsaLin.Com.QUAVITO.Constants;
 using WelsaLin.Com.QUAVITO.Extensions;
 using WelsaLin.Com.QUAVITO.Models;
@@ -223,6 +224,15 @@ namespace WelsaLin.Com.Tests
 
             Pick(main, Grammar, "List All");
             Assert.True(Host.WaitUntil(() => Feed(main).Count >= all));
+
+            // A comment newer than the question it is on goes right under it, above the question's reply.
+            var remark = Item("comment", Gammachu, "on greeting " + Run, "Good question.", related: Question);
+            remark.SubmittedAt = DateTimeOffset.UtcNow;
+            Server.InsertAsync(remark).Wait();
+            CloudLexiconManager.DefaultManager.SynchronizeLexiconAsync().Wait();
+            AppSettings.TentativeEntries = new[] { Word, Question, Reply, remark }.Select(i => OnServer(i).Id).ToDictionary(id => id, id => id);
+            Pick(main, Grammar, "List Tentatives");
+            Assert.True(Host.WaitUntil(() => Feed(main).Select(i => i.EntryGuid).SequenceEqual(new[] { Word, Grammar, Question, remark, Reply }.Select(i => i.EntryGuid))));
         }
 
         [Fact]

@@ -110,12 +110,14 @@ namespace WelsaLin.Com.Tests
         #region Admin
 
         /// <summary>The admin dashboard's members tab, opened from the main page in admin mode.</summary>
-        static (AdminTabbedPage Page, ListView List) Members()
+        static (AdminTabbedPage Page, ListView List) Members(Action<AdminTabbedPage> onFirstTab = null)
         {
             Host.UseQuavito();
             AppSettings.IsAdminModeEnabled = true;
             Press(Start(), "admin");
             var page = Shows<AdminTabbedPage>();
+            if (onFirstTab != null)
+                Host.Run(() => onFirstTab(page));
             Host.Run(() => page.CurrentPage = page.Children[1]);
             return (page, page.FindByName<ListView>("MembersList"));
         }
@@ -140,7 +142,8 @@ namespace WelsaLin.Com.Tests
             Host.UseQuavito();
             await Backend.GetTable<PropItem>().InsertAsync(new PropItem { ProposalType = "lexicon", ProposalEntry = "bona " + id, ProposedSolution = "dry season", NickName = "Boontu7", Email = renamed.Email.MD5Hash(), EntryGuid = id, SubmittedAt = DateTimeOffset.UtcNow });
             await CloudLexiconManager.DefaultManager.SynchronizeLexiconAsync();
-            var (page, list) = Members();
+            // The header checkbox already works before the members tab has loaded its list.
+            var (page, list) = Members(p => { var box = p.FindByName<Image>("CheckBoxImage"); for (int i = 0; i < 2; i++) ((TapGestureRecognizer)box.GestureRecognizers[0]).SendTapped(box); });
             var rows = Rows<MemberViewModel>(list, r => r.Any(m => m.Email == leaving.Email));
             Button Button(string text) => Host.Run(() => Descendants<Button>(page).Single(b => b.Text == text));
             var checkBox = Host.Run(() => page.FindByName<Image>("CheckBoxImage"));

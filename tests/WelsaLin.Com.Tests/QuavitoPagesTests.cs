@@ -21,7 +21,7 @@ namespace WelsaLin.Com.Tests
         [InlineData("AdminTabbedPage", "AdminTabbedPage")]
         [InlineData("HelpAboutTabbedPage", "HelpAboutTabbedPage")]
         [InlineData("LoginGmailPage", "LoginGmailPage")]
-        [InlineData("LoginMSmailPage", "LoginGmailPage")]
+        [InlineData("LoginMSmailPage", "LoginMSmailPage")]
         [InlineData("MessageTabbedPage", "MessageTabbedPage")]
         [InlineData("ReplyAndCommentPage", "ReplyAndCommentPage")]
         [InlineData("SettingsPage", "SettingsPage")]

@@ -116,15 +116,32 @@ namespace WelsaLin.Com.Tests
             AppSettings.UserIdEmail = string.Empty;
             var page = OpenSettings();
             int seen = Dialogs.Shown.Count;
-
-            Save(page, "galata7", "Galata Bultum");
-            Assert.True(Host.WaitUntil(() => Host.Run(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault()) is PopUpPage));
-            Host.Run(() =>
+            PopUpPage PopUp() => Host.Run(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault()) as PopUpPage;
+            void Give(string email)
             {
-                var popUp = (PopUpPage)Application.Current.MainPage.Navigation.ModalStack.Last();
-                popUp.FindByName<Entry>("InputTextEntry").Text = "Galata@Example.com ";
-                popUp.FindByName<Button>("OkButton").SendClicked();
-            });
+                Save(page, "galata7", "Galata Bultum");
+                Assert.True(Host.WaitUntil(() => PopUp() != null));
+                Host.Run(() =>
+                {
+                    PopUp().FindByName<Entry>("InputTextEntry").Text = email;
+                    PopUp().FindByName<Button>("OkButton").SendClicked();
+                });
+            }
+
+            // A third wrong e-mail within two days: the nickname is then refused without asking.
+            AppSettings.NickNameConsolidateAttemptCount = 2;
+            AppSettings.LastNickNameConsolidateAttemped = DateTime.UtcNow;
+            Give("someone@example.com");
+            Assert.True(Alerted(seen, "The e-mail address does not match the nickname."));
+            Assert.True(Host.WaitUntil(() => PopUp() == null));
+            seen = Dialogs.Shown.Count;
+            Save(page, "galata7", "Galata Bultum");
+            Assert.True(Alerted(seen, "The e-mail address does not match the nickname."));
+            Assert.Null(PopUp());
+            // Two days on, the nickname's e-mail may be given again.
+            AppSettings.LastNickNameConsolidateAttemped = DateTime.UtcNow.AddDays(-3);
+            seen = Dialogs.Shown.Count;
+            Give("Galata@Example.com ");
 
             Assert.True(Alerted(seen, "The e-mail address matches the nickname galata7."));
             Assert.True(Alerted(seen, "Your nickname and full name will be shown with your postings. Continue?"));

@@ -41,6 +41,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         private IMobileServiceTable<PropItem> serverLexiconTable;
         private IMobileServiceTable<Member> serverMemberTable;
         private IMobileServiceTable<Message> serverMessageTable;
+        private Task storeInitialization;
 
         public MobileServiceClient CurrentClient { get; private set; }
         public bool IsOfflineEnabled => true; // Offline Sync support
@@ -68,9 +69,8 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             // server tables.
             store.DefineTable<PropItem>();
 
-            // Initialization is not awaited. Table reads or writes that arrive before it finishes
-            // run against a store that is not yet ready.
-            _ = CurrentClient.SyncContext.InitializeAsync(store, StoreTrackingOptions.NotifyLocalAndServerOperations);
+            // Initialization is not awaited here; a raw store read awaits it first.
+            storeInitialization = CurrentClient.SyncContext.InitializeAsync(store, StoreTrackingOptions.NotifyLocalAndServerOperations);
             // Events from both local and server operations reach the handler, because of the
             // tracking option passed to InitializeAsync.
             _ = CurrentClient.EventManager.Subscribe<StoreOperationCompletedEvent>(LocalStoreOperationEventHandler);
@@ -183,7 +183,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             { }
             return null;
         }
-        public async Task SaveLexiconItemAsync(PropItem item)
+        public async Task<bool> SaveLexiconItemAsync(PropItem item)
         {
             try
             {
@@ -211,10 +211,12 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                         await serverLexiconTable.UpdateAsync(item);
                     }
                 }
+                return true;
             }
             catch (Exception)
             {
             }
+            return false;
         }
         public async Task<bool> DeleteLexiconItemAsync(PropItem item)
         {
@@ -374,7 +376,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
 
                     // Only the first item's ProposalType decides this, so a batch is treated as
                     // all messages or none.
-                    if (items[0].ProposalType == "message")
+                    if (items.FirstOrDefault()?.ProposalType == "message")
                     {
                         // For Message - no need to sync
                         return items.Count;
@@ -492,12 +494,12 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         }
         public async Task GetUserInfoAsync()
         {
-            var serviceAccountCredentialsJson = JsonConvert.DeserializeObject<JObject>("{\"installed\":{\"client_id\":\"YOUR_CLIENT_ID.apps.googleusercontent.com\",\"project_id\":\"YOUR_PROJECT_ID\",\"auth_uri\":\"https://accounts.google.com/o/oauth2/auth\",\"token_uri\":\"https://oauth2.googleapis.com/token\",\"auth_provider_x509_cert_url\":\"https://www.googleapis.com/oauth2/v1/certs\",\"redirect_uris\":[\"urn:ietf:wg:oauth:2.0:oob\",\"http://localhost\"]}}");
+            var userToken = await DependencyService.Get<Contract.IAuthentication>().GetAuthTokenSilent();
 
             MobileServiceUser user = null;
             try
             {
-                user = await CurrentClient.LoginAsync(MobileServiceAuthenticationProvider.Google, serviceAccountCredentialsJson);
+                user = await CurrentClient.LoginAsync(MobileServiceAuthenticationProvider.Google, userToken);
             }
             catch (Exception)
             {
@@ -511,14 +513,14 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             var userId = user.UserId;
 
             // Create a new HttpClient and set the Request Header with the key ZUMO-AUTH and provide the mobileServiceAuthenticationToken value.
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // The Mobile Apps backend reads the session token from the X-ZUMO-AUTH header.
             httpClient.DefaultRequestHeaders.Add("X-ZUMO-AUTH", authToken);
 
             // Get a response with the 'me' info from Azure Mobile Service
             Uri uri = new Uri(ApplicationURL + "/.auth/me");
 
-            var response = await httpClient.GetAsync(uri);
+            using var response = await httpClient.GetAsync(uri);
             if (response.IsSuccessStatusCode)
             {
                 string result = response.Content.ReadAsStringAsync().Result;
@@ -529,6 +531,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         {
             // "__operations" is the sync store's queue of pending local changes. The raw JSON is
             // returned as is.
+            await storeInitialization;
             MobileServiceTableQueryDescription query = MobileServiceTableQueryDescription.Parse("__operations", null);
             return (await CurrentClient.SyncContext.Store.ReadAsync(query)).ToString();
         }
@@ -545,11 +548,12 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         {
             try
             {
-                // The whole member table is downloaded and filtered on the client. Email is
-                // compared exactly, with no hashing or case folding.
-                return (await serverMemberTable.ToEnumerableAsync())
-                    .OrderByDescending(d => d.SortingDateTime)
+                // The server filters the member table by e-mail. Email is compared exactly, with
+                // no hashing or case folding.
+                return (await serverMemberTable
                     .Where(x => x.Email == email)
+                    .OrderByDescending(d => d.SortingDateTime)
+                    .ToEnumerableAsync())
                     .FirstOrDefault();
 
             }
@@ -566,10 +570,12 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             try
             {
 
-                // ToDictionary throws on duplicate or null Email. The exception is caught, and the
-                // caller gets an empty dictionary.
+                // A member with several rows is keyed once, by its newest row. ToDictionary throws
+                // on a null Email; the exception is caught, and the caller gets an empty dictionary.
                 return (await serverMemberTable.ToEnumerableAsync())
-                    .ToDictionary(k => k.Email, v => v);
+                    .OrderByDescending(d => d.SortingDateTime)
+                    .GroupBy(k => k.Email)
+                    .ToDictionary(k => k.Key, v => v.First());
 
             }
             catch (MobileServiceInvalidOperationException)
@@ -751,7 +757,10 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                         UserEmail = Settings.AppSettings.UserIdEmail.ToLower().MD5Hash(),
                         SortingDateTime = now.UtcDateTime.ToString("yy-MM-dd HH:mm:ss.fff")
                     };
-                    await SaveMessageAsync(message);
+                    if (!await SaveMessageAsync(message))
+                    {
+                        continue;
+                    }
                     count++;
                     item.IsSubmitted = true;
                     item.SubmittedAt = now;

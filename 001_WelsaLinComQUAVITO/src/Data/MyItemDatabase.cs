@@ -28,17 +28,17 @@ namespace WelsaLin.Com.QUAVITO.Data
     // viewing all elements from the static singleton
     public override Task<List<PropItem>> GetAllItemsAsync()
     {
-      // Admins also see rows with flags other than Demo, such as Synced. Demo rows and deleted
-      // rows are still returned, because IsDeleted is not checked here.
+      // Admins also see rows with flags other than Demo, such as Synced and Message. Deleted rows
+      // are returned too: message drafts are saved as deleted, so only this listing shows them.
       if (AppSettings.IsAdminModeEnabled)
       {
         return Database.Conn.Table<PropItem>()
           .Where(i => (((DataIs)i.DataFlags) & DataIs.Demo) == DataIs.Default).ToListAsync();
       }
 
-      // Ordinary users see only rows with no flag bits set, whether deleted or not.
+      // Ordinary users see only rows with no flag bits set that are not deleted.
       return Database.Conn.Table<PropItem>()
-        .Where(i => i.DataFlags == (int)DataIs.Default).ToListAsync();
+        .Where(i => i.DataFlags == (int)DataIs.Default && !i.IsDeleted).ToListAsync();
     }
 
     public override Task<PropItem> GetItemByIdAsync(int id)
@@ -48,9 +48,8 @@ namespace WelsaLin.Com.QUAVITO.Data
 
     public override Task<List<PropItem>> GetItemByEmailAsync(string name)
     {
-      // Matches on ProposalTitle, not on Email, exactly as GetItemByTitleAsync does.
       return Database.Conn.Table<PropItem>()
-        .Where(i => i.ProposalTitle == name && i.DataFlags == (int)DataIs.Default && !i.IsDeleted).ToListAsync();
+        .Where(i => i.Email == name && i.DataFlags == (int)DataIs.Default && !i.IsDeleted).ToListAsync();
     }
 
     public override Task<List<PropItem>> GetItemByTitleAsync(string name)

@@ -36,7 +36,7 @@ namespace WelsaLin.Com.QUAVITO.Data
 
     public override Task<List<PropItem>> GetItemByEmailAsync ( string name )
     {
-      return Database.Conn.Table<PropItem>().Where(i => i.ProposalTitle == name && i.DataFlags == 0 && i.IsDeleted == false).ToListAsync();
+      return Database.Conn.Table<PropItem>().Where(i => i.Email == name && i.DataFlags == 0 && i.IsDeleted == false).ToListAsync();
     }
     public override Task<List<PropItem>> GetItemByTitleAsync ( string name )
     {

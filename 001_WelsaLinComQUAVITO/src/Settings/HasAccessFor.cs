@@ -23,6 +23,6 @@ namespace WelsaLin.Com.QUAVITO.Settings
         EditingPermission = 0x02,
 
         [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
-        DeletingPermission = 0x04,
+        DeletingPermission = 0x08,
     }
 }

@@ -22,7 +22,7 @@ namespace WelsaLin.Com.QUAVITO.TemplateSelectors
             {
                  if (entry.ProposalType == "question")
                     return QuestionTemplate;
-                else if ("comment reply".Contains(entry.ProposalType))
+                else if (entry.ProposalType == "comment" || entry.ProposalType == "reply")
                     return ReplyTemplate;
             }
             return DefaultTemplate;

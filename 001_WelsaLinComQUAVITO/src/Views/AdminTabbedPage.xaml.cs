@@ -42,8 +42,6 @@ namespace WelsaLin.Com.QUAVITO.Views
             checkBoxSelection.IsSelected = !checkBoxSelection.IsSelected;
             CheckBoxImage.Source = checkBoxSelection.ItemSelectionImage;
 
-            // memberList is null until the members tab has appeared once; iterating before that
-            // throws.
             foreach (var item in memberList)
             {
                 item.IsSelected = checkBoxSelection.IsSelected;
@@ -57,8 +55,6 @@ namespace WelsaLin.Com.QUAVITO.Views
         private async void MembersListButton_Clicked(object sender, EventArgs e)
         {
             List<Member> members = new List<Member>();
-            // memberList is null until the members tab has appeared once; iterating before that
-            // throws.
             foreach (var item in memberList)
             {
                 if (item.IsSelected) members.Add(item.MemberObject);
@@ -171,7 +167,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
         }
 
-        List<MemberViewModel> memberList;
+        List<MemberViewModel> memberList = new List<MemberViewModel>();
 
         /// <summary>
         /// A non-null member is deleted before the list is reloaded; null only reloads. The list is
@@ -333,9 +329,10 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
             }
 
-            // The upload list is shown again whatever the count, including zero, and uploadItems
-            // is kept, so pressing Submit again resends the same rows.
+            // The upload list is shown again whatever the count, including zero. Submit stays
+            // only when nothing was sent, so rows already sent are not sent twice.
             UploadList.IsVisible = true;
+            SubmitButton.IsVisible = rtnCount == 0;
             return rtnCount;
 
 

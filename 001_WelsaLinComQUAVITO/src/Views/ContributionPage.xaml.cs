@@ -349,7 +349,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     // Accepts one or two Latin-letter words joined by a space, dot or hyphen, with
                     // an optional trailing dot, optionally followed by a parenthesised note, e.g.
                     // "ice-cream (food)".
-                    Regex rxWord = new Regex(@"^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]?$|[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]? *\([a-zA-Z ]+\)$");
+                    Regex rxWord = new Regex(@"^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]?$|^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]? *\([a-zA-Z ]+\)$");
                     if ( ! rxWord.IsMatch(word))
                     {
                         await DisplayAlert(App.Name, "The English word has invalid characters. Please correct this and try again.", AppStrings.OK);
@@ -532,7 +532,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 {
                     // On confirmed replace, the existing row is looked up by title and updated
                     // field by field, unless it has already been submitted.
-                    var params1 = await MyItemDatabase.Instance.GetItemByEmailAsync(PostedItem.ProposalTitle);
+                    var params1 = await MyItemDatabase.Instance.GetItemByTitleAsync(PostedItem.ProposalTitle);
                     var dbexists = params1.FirstOrDefault();
                     if (dbexists != null && dbexists.IsSubmitted)
                     {

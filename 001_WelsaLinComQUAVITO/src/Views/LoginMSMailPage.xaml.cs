@@ -16,16 +16,16 @@ namespace WelsaLin.Com.QUAVITO.Views
             BindingContext = new LoginMSMailPageViewModel();
 
             this.Title = "Login";
-            // Records this page's activity under the name "LoginGmailPage", matching the name
-            // OnAppearing stores.
-            Stack.Push(new ActivityInfo("LoginGmailPage", DateTime.UtcNow));
+            // Records this page's activity under its own name, matching the name OnAppearing
+            // stores.
+            Stack.Push(new ActivityInfo("LoginMSmailPage", DateTime.UtcNow));
         }
 
         protected override async void OnAppearing()
         {
             base.OnAppearing();
 
-            App.CurrentPageName = "LoginGmailPage";
+            App.CurrentPageName = "LoginMSmailPage";
         }
 
         protected override bool OnBackButtonPressed()

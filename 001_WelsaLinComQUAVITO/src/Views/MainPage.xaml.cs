@@ -1021,9 +1021,8 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
 
             TimeSpan lapsedTime = DateTimeOffset.UtcNow.Subtract(dto.Value);
-            // Truncating to whole seconds means a timestamp in the future gives a negative count.
-            // That count is below MINUTE and shows as a negative number of seconds.
-            long timeSince = (long)lapsedTime.TotalSeconds;
+            // A timestamp slightly ahead of the device clock counts as 0 seconds ago.
+            long timeSince = Math.Max(0, (long)lapsedTime.TotalSeconds);
             const long SECOND = 1;
             const long MINUTE = 60 * SECOND;
             const long HOUR = 60 * MINUTE;
@@ -1236,12 +1235,11 @@ namespace WelsaLin.Com.QUAVITO.Views
                     items.Remove(pi);
                 }
 
-                // insert after related item
+                // insert after related item; the first comment looks up its target afresh, as
+                // removing the comments above has shifted the positions the reply loop found
+                relatedTableGuid = string.Empty;
                 foreach (PropItem pi in commentList) {
 
-                    // relatedTableGuid still holds the last target chosen by the reply loop, so
-                    // the first comment starts from that state. Only a comment with a different
-                    // RelatedGuid resets insertAfter and offSet.
                     if (relatedTableGuid?.Length > 20 && !targetList.ContainsKey(relatedTableGuid)) {
                         if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
                             await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
@@ -1305,7 +1303,8 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
             } catch (Exception) {
                 // Any failure in fetching or binding reports zero items. ManageStartupSync treats
-                // zero as an empty list and retries with a sync.
+                // zero as an empty list and retries with a sync. The list hidden above shows again.
+                PropList.IsVisible = true;
                 return 0;
             }
         }

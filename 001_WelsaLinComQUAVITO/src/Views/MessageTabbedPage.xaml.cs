@@ -134,7 +134,10 @@ namespace WelsaLin.Com.QUAVITO.Views
 
 			MessagesList.ItemsSource = new ObservableCollection<ServerMessageObject>(msgList);
 			if (msgList.Count == 0)
+			{
 				StatusLabel.Text = "There are no messages.";
+				StatusLabel.IsVisible = true;
+			}
 			else
 			{
 				StatusLabel.IsVisible = false;

@@ -740,7 +740,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // letters-and-spaces note. The solution must be letters or apostrophes with at
                 // most one comma between two runs. A selected row that fails either pattern counts
                 // as invalid and selected but is not sent.
-                if (CanAddToServer == true && (!new Regex(@"^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]?$|[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]? *\([a-zA-Z ]+\)$").IsMatch(wrd) || !new Regex(@"^[a-zA-Z']+[\.]? *[,]? *[a-zA-Z']+[\.]?$").IsMatch(solution)))
+                if (CanAddToServer == true && (!new Regex(@"^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]?$|^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]? *\([a-zA-Z ]+\)$").IsMatch(wrd) || !new Regex(@"^[a-zA-Z']+[\.]? *[,]? *[a-zA-Z']+[\.]?$").IsMatch(solution)))
                 {
                     if (anItem.IsSelected == true)
                     {

@@ -246,6 +246,12 @@ namespace WelsaLin.Com.QUAVITO.Views
                 Settings.AppSettings.LastNickNameConsolidateAttemped = DateTime.MinValue;
             }
 
+            if (Settings.AppSettings.NickNameConsolidateAttemptCount >= 3)
+            {
+                await DisplayAlert(App.Name, Strings.AppStrings.NickNameEmailMatchFailed, Strings.AppStrings.OK);
+                return false;
+            }
+
             await TextInput.GetAsync(string.Format(Strings.AppStrings.NickNameTypeAssociatedEmail, nickName), false, false, false, 
                 string.Format(Strings.AppStrings.NickNameTaken, nickName) + "\n\n" + string.Format(Strings.AppStrings.NickNameTakenBut, nickName));
 
