@@ -20,14 +20,23 @@ namespace WelsaLin.Com.QUAVITO.Droid
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
+            // A sticky service recreated after its process was killed gets no intent: the url is
+            // gone, so there is nothing left to download.
+            if (intent == null)
+            {
+                StopSelf();
+                return StartCommandResult.NotSticky;
+            }
+
             string url = intent.GetStringExtra("url");
 
             Task.Run(() =>
             {
                 // Sent from the continuation, after the download completes, carrying the saved
-                // path.
+                // path; the work is done then, so the service stops.
                 new ImageHelper().DownloadImageAsync(url).ContinueWith(filePath =>
                 {
+                    StopSelf();
                     MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = filePath.Result }, "DownloadFinishedMessage");
                 });
             });

@@ -10,7 +10,7 @@ namespace WelsaLin.Com.QUAVITO.Droid
         public System.Globalization.CultureInfo GetCurrentCultureInfo()
         {
             var androidLocale = Locale.Default;
-            var netLanguage = androidLocale.ToString().Replace("_", "-"); // turns pt_BR into pt-BR
+            var netLanguage = androidLocale.ToLanguageTag(); // turns pt_BR into pt-BR, zh_CN_#Hans into zh-Hans-CN
             // Throws CultureNotFoundException if the converted name has no matching .NET culture.
             return new System.Globalization.CultureInfo(netLanguage);
         }

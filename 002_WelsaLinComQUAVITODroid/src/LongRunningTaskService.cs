@@ -21,8 +21,8 @@ namespace WelsaLin.Com.QUAVITO.Droid
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            // Each start replaces the source, so OnDestroy cancels only the latest one.
-            _cts = new CancellationTokenSource();
+            // Every start shares one source, so OnDestroy cancels each counter the service runs.
+            _cts = _cts ?? new CancellationTokenSource();
 
             // Passing the token here means a cancel before the work starts skips the delegate and
             // sends no message.

@@ -35,7 +35,7 @@ namespace WelsaLin.Com.QUAVITO.Droid
             return 0;
         }
 
-        public long AppMemoryUsage => GetMemory("avail");
+        public long AppMemoryUsage => System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
 
         public long TotalMemory => GetMemory("total");
 

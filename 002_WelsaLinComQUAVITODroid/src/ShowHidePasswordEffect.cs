@@ -47,7 +47,7 @@ namespace WelsaLin.Com.QUAVITO.Droid
             {
                 // Only an Up event within the drawable's width of the right edge counts, so the
                 // toggle fires once per tap.
-                if (e.Action == MotionEventActions.Up && e.RawX >= (editText.Right - editText.GetCompoundDrawables()[2].Bounds.Width()))
+                if (e.Action == MotionEventActions.Up && e.GetX() >= (editText.Width - editText.GetCompoundDrawables()[2].Bounds.Width()))
                 {
                     // A null transformation means the text is visible, so this tap masks it and
                     // shows the hide icon.

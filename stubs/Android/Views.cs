@@ -29,6 +29,8 @@ namespace Android.Views
 
         public int Right { get; set; }
 
+        public int Width => Right - Left;
+
         /// <summary>The observer of the window the view is in (the root view's).</summary>
         public ViewTreeObserver ViewTreeObserver => Parent?.ViewTreeObserver ?? (observer ?? (observer = new ViewTreeObserver()));
 
@@ -150,9 +152,24 @@ namespace Android.Views
 
         public float RawY { get; private set; }
 
-        /// <summary>A touch at screen position (x, y).</summary>
+        float x, y;
+
+        /// <summary>Where the touch is in the coordinates of the view that gets it.</summary>
+        public float GetX() => x;
+
+        public float GetY() => y;
+
+        /// <summary>A touch at screen position (x, y); a view inside the window sees it moved by
+        /// OffsetLocation, as its parents hand it on.</summary>
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { Action = action, RawX = x, RawY = y };
+            new MotionEvent { Action = action, RawX = x, RawY = y, x = x, y = y };
+
+        /// <summary>Moves the touch's view coordinates; the screen position (RawX, RawY) stays.</summary>
+        public void OffsetLocation(float deltaX, float deltaY)
+        {
+            x += deltaX;
+            y += deltaY;
+        }
     }
 
     [Flags]

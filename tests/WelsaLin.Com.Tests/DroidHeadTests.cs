@@ -52,6 +52,25 @@ namespace WelsaLin.Com.Tests
         }
 
         [Fact]
+        public void Localize_TurnsADeviceLocaleWithAScriptIntoACulture()
+        {
+            Host.InitForms();
+            var saved = Locale.Default;
+            try
+            {
+                // Simplified Chinese in China, as Android names it.
+                Locale.Default = Locale.ForLanguageTag("zh-Hans-CN");
+                Assert.Equal("zh_CN_#Hans", Locale.Default.ToString());
+
+                Assert.Equal("zh-Hans-CN", DependencyService.Get<ILocalize>().GetCurrentCultureInfo().Name);
+            }
+            finally
+            {
+                Locale.Default = saved;
+            }
+        }
+
+        [Fact]
         public void ShowHidePasswordEffect_TapOnTheEyeTogglesMasking()
         {
             var activity = Host.InitForms();
@@ -74,6 +93,33 @@ namespace WelsaLin.Com.Tests
 
             Assert.True(Tap(MotionEventActions.Up, 229));
             Assert.Same(PasswordTransformationMethod.Instance, text.TransformationMethod);
+        }
+
+        [Fact]
+        public void ShowHidePasswordEffect_OnlyATapOnTheEyeTogglesWhenTheEntrySitsAwayFromTheScreensEdge()
+        {
+            var activity = Host.InitForms();
+            // The entry stands 20 px into a layout that is 100 px from the screen's left edge.
+            var text = new EditText(activity) { Left = 20, Right = 320, TransformationMethod = PasswordTransformationMethod.Instance };
+            var effect = Effect.Resolve("WelsaLin.Com.QUAVITO.ShowHidePasswordEffect");
+            var entry = new Entry { IsPassword = true };
+            entry.Effects.Add(effect);
+            ((IElementController)entry).EffectControlProvider = new Provider(text);
+            // The layouts hand the touch on in the entry's own coordinates.
+            bool Tap(float screenX)
+            {
+                var e = MotionEvent.Obtain(0, 0, MotionEventActions.Up, screenX, 10, 0);
+                e.OffsetLocation(-(100 + text.Left), 0);
+                return text.DispatchTouchEvent(e);
+            }
+
+            // The middle of the text.
+            Assert.False(Tap(100 + 20 + 150));
+            Assert.NotNull(text.TransformationMethod);
+
+            // The eye, at the entry's right end.
+            Assert.True(Tap(100 + 20 + 290));
+            Assert.Null(text.TransformationMethod);
         }
 
         [Fact]
@@ -101,6 +147,31 @@ namespace WelsaLin.Com.Tests
                 MessagingCenter.Unsubscribe<TickedMessage>(subscriber, "TickedMessage");
                 MessagingCenter.Unsubscribe<CancelledMessage>(subscriber, "CancelledMessage");
             }
+        }
+
+        [Fact]
+        public void DownloaderService_RecreatedWithoutAnIntentAfterItsProcessWasKilledStarts()
+        {
+            Host.InitForms();
+
+            // As Android recreates a sticky service: created, then started with no intent.
+            var service = new DownloaderService();
+            service.OnCreate();
+            service.OnStartCommand(null, 0, 1);
+        }
+
+        [Fact]
+        public void MemoryInfo_AppMemoryUsageGrowsWithWhatTheAppHolds()
+        {
+            Host.UseQuavito();
+            var memory = DependencyService.Get<IMemoryInfo>();
+            long before = memory.AppMemoryUsage;
+
+            var held = new byte[512 * 1024 * 1024];
+            System.Array.Fill(held, (byte)1);
+
+            Assert.True(memory.AppMemoryUsage - before > 256 * 1024 * 1024);
+            System.GC.KeepAlive(held);
         }
 
         [Fact]
