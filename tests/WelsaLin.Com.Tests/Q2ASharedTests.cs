@@ -6,6 +6,7 @@ using WelsaLin.Com.Q2A.Models;
 using WelsaLin.Com.Q2A.Settings;
 using WelsaLin.Com.Q2A.Strings;
 using WelsaLin.Com.Q2A.Utilities;
+using WelsaLin.Com.Q2A.ViewModels;
 using WelsaLin.Com.Q2A.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -100,6 +101,27 @@ namespace WelsaLin.Com.Tests
 
             Assert.False(isValid);
             Assert.Equal(AppStrings.PassCodeIncorrect, message);
+        }
+
+        [Fact]
+        public void LoginMSMail_CancelledSignInHidesTheWaitIndicator()
+        {
+            var account = System.Environment.GetEnvironmentVariable("GOOGLE_ACCOUNT_EMAIL");
+            // No account on the device: both the silent and the interactive sign-in give no user.
+            System.Environment.SetEnvironmentVariable("GOOGLE_ACCOUNT_EMAIL", null);
+            try
+            {
+                var viewModel = Host.Run(() => new LoginMSMailPageViewModel());
+
+                Host.Run(() => viewModel.LoginCommand.Execute(null));
+
+                Assert.True(Host.WaitUntil(() => !viewModel.IsPleaseWaitVisible, 3000));
+                Assert.False(viewModel.IsLoggedIn);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("GOOGLE_ACCOUNT_EMAIL", account);
+            }
         }
 
         [Fact]

@@ -98,13 +98,21 @@ namespace WelsaLin.Com.Q2A.ViewModels
         public bool IsIncomplete
         {
             get => this.isIncomplete;
-            set => Set(ref this.isIncomplete, value);
+            set
+            {
+                Set(ref this.isIncomplete, value);
+                this.RaisePropertyChanged("ItemStatusImage");
+            }
         }
 
         public bool IsSubmitted
         {
             get => this.isSubmitted;
-            set => Set(ref this.isSubmitted, value);
+            set
+            {
+                Set(ref this.isSubmitted, value);
+                this.RaisePropertyChanged("ItemStatusImage");
+            }
         }
 
         public Color TextColor => Color.Black;

@@ -37,8 +37,8 @@ namespace WelsaLin.Com.Q2A.ViewModels
 
         /// <summary>
         /// The silent token attempt may throw; any failure is swallowed and falls back to
-        /// interactive sign-in. If both give null, the wait indicator stays visible and nothing
-        /// else happens.
+        /// interactive sign-in. If both give null, the wait indicator is hidden and nothing else
+        /// happens.
         /// </summary>
         public async void LoginAsync()
         {
@@ -61,8 +61,8 @@ namespace WelsaLin.Com.Q2A.ViewModels
             {
                 var email = user["userPrincipalName"]?.ToString()?.Trim()?.ToLower();
                 // Unlike the e-mail lookup, these fields are read without null checks, so a
-                // missing displayName or surname throws here.
-                var givenName = user["displayName"].ToString().Trim();
+                // missing givenName, surname or displayName throws here.
+                var givenName = user["givenName"].ToString().Trim();
                 var surname = user["surname"].ToString().Trim();
                 var displayName = user["displayName"].ToString().Trim();
 
@@ -97,6 +97,8 @@ namespace WelsaLin.Com.Q2A.ViewModels
 
                 return;
             }
+
+            IsPleaseWaitVisible = false;
         }
 
 
