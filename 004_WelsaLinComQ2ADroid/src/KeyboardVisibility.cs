@@ -55,8 +55,14 @@ namespace WelsaLin.Com.Q2A.Droid
             if (inputMethodManager == null)
                 return false;
             
-            // Keyboard counts as shown whenever the input method is accepting text.
-            return inputMethodManager.IsAcceptingText;
+            // Accepting text stays true when the user hides the keyboard and the field keeps the
+            // focus, so the keyboard counts as shown only while it also covers the bottom of the
+            // window, by more than a navigation bar would.
+            var decorView = MainActivity.LocalContext.Window.DecorView;
+            var visibleFrame = new Rect();
+            decorView.GetWindowVisibleDisplayFrame(visibleFrame);
+
+            return inputMethodManager.IsAcceptingText && decorView.Height - visibleFrame.Bottom > decorView.Height * 0.15;
         }
 
         void GetInputMethodManager()

@@ -53,6 +53,15 @@ namespace Android.App
         /// <summary>Presses the hardware Back key.</summary>
         public static void PressBack() => Looper.MainLooper.Run(() => stack.LastOrDefault()?.OnBackPressed());
 
+        /// <summary>The user hides the soft keyboard with its own key; the focused field keeps the focus
+        /// (and the input method still accepts text). The window is laid out again.</summary>
+        public static void HideKeyboard() => Looper.MainLooper.Run(() =>
+        {
+            var activity = stack.LastOrDefault();
+            ((Views.InputMethods.InputMethodManager)activity.GetSystemService(Context.InputMethodService)).IsShown = false;
+            activity.Window.DecorView.ViewTreeObserver.DispatchOnGlobalLayout();
+        });
+
         internal static Activity Launch(Intent intent)
         {
             var previous = stack.LastOrDefault();

@@ -29,7 +29,13 @@ namespace Android.Views
 
         public int Right { get; set; }
 
+        public int Top { get; set; }
+
+        public int Bottom { get; set; }
+
         public int Width => Right - Left;
+
+        public int Height => Bottom - Top;
 
         /// <summary>The observer of the window the view is in (the root view's).</summary>
         public ViewTreeObserver ViewTreeObserver => Parent?.ViewTreeObserver ?? (observer ?? (observer = new ViewTreeObserver()));
@@ -37,6 +43,15 @@ namespace Android.Views
         ViewTreeObserver observer;
 
         public virtual void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
+
+        /// <summary>The part of the display the view's window is visible in: all of it, less the soft
+        /// keyboard while that is up.</summary>
+        public void GetWindowVisibleDisplayFrame(Graphics.Rect outRect)
+        {
+            var display = Context.Resources.DisplayMetrics;
+            var keyboard = (InputMethods.InputMethodManager)Context.GetSystemService(Content.Context.InputMethodService);
+            outRect.Set(0, 0, display.WidthPixels, display.HeightPixels - (keyboard.IsShown ? InputMethods.InputMethodManager.KeyboardHeight : 0));
+        }
 
         /// <summary>Delivers a touch: the touch listener gets it first.</summary>
         public virtual bool DispatchTouchEvent(MotionEvent e) => touchListener?.OnTouch(this, e) ?? false;
@@ -123,7 +138,9 @@ namespace Android.Views
     {
         public Window(Context context)
         {
-            DecorView = new ViewGroup(context);
+            // The window fills the display.
+            var display = context.Resources.DisplayMetrics;
+            DecorView = new ViewGroup(context) { Right = display.WidthPixels, Bottom = display.HeightPixels };
         }
 
         public View DecorView { get; }
@@ -195,9 +212,14 @@ namespace Android.Views.InputMethods
         Done = 6,
     }
 
-    /// <summary>The soft keyboard: it accepts text while an editor has the focus.</summary>
+    /// <summary>The soft keyboard: it accepts text while an editor has the focus, and is up (covering
+    /// the bottom of the display) from the focus until the focus goes or the user hides it.</summary>
     public class InputMethodManager : Java.Lang.Object
     {
+        internal const int KeyboardHeight = 800;
+
         public virtual bool IsAcceptingText { get; internal set; }
+
+        internal bool IsShown { get; set; }
     }
 }

@@ -125,7 +125,16 @@ namespace Android.Graphics
 
     public class Rect : Java.Lang.Object
     {
+        public Rect()
+        {
+        }
+
         public Rect(int left, int top, int right, int bottom)
+        {
+            Set(left, top, right, bottom);
+        }
+
+        public void Set(int left, int top, int right, int bottom)
         {
             Left = left;
             Top = top;

@@ -446,5 +446,20 @@ namespace WelsaLin.Com.Tests
             Assert.True(Host.WaitUntil(() => latinRow.Height.Equals(new GridLength(0.3, GridUnitType.Star))));
             Assert.False(Sabean(main).IsFocused);
         }
+
+        [Fact]
+        public void Keyboard_HiddenByTheUserGivesTheEditorsTheirRoomBackThoughTheLatinEditorKeepsTheFocus()
+        {
+            var main = Start();
+            var latinRow = main.FindByName<RowDefinition>("EditorRow1");
+            Host.Run(() => Latin(main).Focus());
+            Assert.True(Host.WaitUntil(() => latinRow.Height.Value == 0.125 * 731));
+
+            Launcher.HideKeyboard();
+
+            Assert.True(Host.WaitUntil(() => latinRow.Height.Equals(new GridLength(0.3, GridUnitType.Star))));
+            Assert.Equal(-1, main.FindByName<ScrollView>("LatinScrollView").HeightRequest);
+            Assert.True(Latin(main).IsFocused);
+        }
     }
 }

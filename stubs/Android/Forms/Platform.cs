@@ -200,7 +200,7 @@ namespace Xamarin.Forms.Platform.Android
             focused = args.Focus ? element : null;
             args.Result = true;
             var keyboard = (InputMethodManager)Forms.Context.GetSystemService(global::Android.Content.Context.InputMethodService);
-            keyboard.IsAcceptingText = args.Focus;
+            keyboard.IsAcceptingText = keyboard.IsShown = args.Focus;
             if (args.Focus && previous != null && previous != element)
                 ((IElementController)previous).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
