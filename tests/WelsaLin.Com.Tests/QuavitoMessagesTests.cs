@@ -244,17 +244,25 @@ namespace WelsaLin.Com.Tests
 
             // Chaltu's own device passes over her submission of two items...
             await QUAVITO.Services.Notification.SendAndLog(new List<PropItem> { item, item });
-            // ...while the push of her next one reaches the device Tolera uses.
-            var sent = QUAVITO.Services.Notification.SendAndLog(new List<PropItem> { item });
-            AppSettings.UserIdEmail = "tolera@example.com";
-            await sent;
+            // ...while the push of her next one reaches the device Tolera uses. This one device
+            // becomes Tolera's as the push leaves; a push that still finds Chaltu's address is
+            // passed over as hers, and she submits again.
+            bool Shown() { lock (NotificationManager.Posted) return NotificationManager.Posted.Any(n => n.ContentText == "Chaltu Gamachu submitted 1 item(s)."); }
+            for (int attempt = 0; attempt < 5 && !Shown(); attempt++)
+            {
+                AppSettings.UserIdEmail = "chaltu@example.com";
+                var sent = QUAVITO.Services.Notification.SendAndLog(new List<PropItem> { item });
+                AppSettings.UserIdEmail = "tolera@example.com";
+                await sent;
+                Host.WaitUntil(Shown, 3000);
+            }
 
             // Pushes arrive in order: once the second is shown, the first was passed over.
-            Assert.True(Host.WaitUntil(() => { lock (NotificationManager.Posted) return NotificationManager.Posted.Any(n => n.ContentText == "Chaltu Gamachu submitted 1 item(s)."); }));
+            Assert.True(Shown());
             lock (NotificationManager.Posted)
                 Assert.DoesNotContain(NotificationManager.Posted, n => n.ContentText == "Chaltu Gamachu submitted 2 item(s).");
-            Assert.True(Host.WaitUntil(() => MessageDatabase.Instance.GetAllItemsAsync().Result.Count(m => m.MessageText == "Chaltu Gamachu submitted 1 item(s).") == 2));
-            Assert.Contains(await MessageDatabase.Instance.GetAllItemsAsync(), m => m.MessageType == (int)MessageType.RxPNS && m.MessageText == "Chaltu Gamachu submitted 1 item(s).");
+            foreach (var type in new[] { MessageType.TxPNS, MessageType.RxPNS })
+                Assert.True(Host.WaitUntil(() => MessageDatabase.Instance.GetAllItemsAsync().Result.Any(m => m.MessageType == (int)type && m.MessageText == "Chaltu Gamachu submitted 1 item(s).")), type.ToString());
         }
 
         #endregion
