@@ -116,8 +116,7 @@ namespace WelsaLin.Com.Tests
             AppSettings.IsAdminModeEnabled = true;
             Press(Start(), "admin");
             var page = Shows<AdminTabbedPage>();
-            if (onFirstTab != null)
-                Host.Run(() => onFirstTab(page));
+            onFirstTab?.Invoke(page);
             Host.Run(() => page.CurrentPage = page.Children[1]);
             return (page, page.FindByName<ListView>("MembersList"));
         }
@@ -142,12 +141,16 @@ namespace WelsaLin.Com.Tests
             Host.UseQuavito();
             await Backend.GetTable<PropItem>().InsertAsync(new PropItem { ProposalType = "lexicon", ProposalEntry = "bona " + id, ProposedSolution = "dry season", NickName = "Boontu7", Email = renamed.Email.MD5Hash(), EntryGuid = id, SubmittedAt = DateTimeOffset.UtcNow });
             await CloudLexiconManager.DefaultManager.SynchronizeLexiconAsync();
+            void SelectAll(AdminTabbedPage admin) => Host.Run(() =>
+            {
+                var box = admin.FindByName<Image>("CheckBoxImage");
+                ((TapGestureRecognizer)box.GestureRecognizers[0]).SendTapped(box);
+            });
             // The header checkbox already works before the members tab has loaded its list.
-            var (page, list) = Members(p => { var box = p.FindByName<Image>("CheckBoxImage"); for (int i = 0; i < 2; i++) ((TapGestureRecognizer)box.GestureRecognizers[0]).SendTapped(box); });
+            var (page, list) = Members(p => { SelectAll(p); SelectAll(p); });
             var rows = Rows<MemberViewModel>(list, r => r.Any(m => m.Email == leaving.Email));
             Button Button(string text) => Host.Run(() => Descendants<Button>(page).Single(b => b.Text == text));
             var checkBox = Host.Run(() => page.FindByName<Image>("CheckBoxImage"));
-            void SelectAll() => Host.Run(() => ((TapGestureRecognizer)checkBox.GestureRecognizers[0]).SendTapped(checkBox));
 
             TapRow(list, rows.Single(m => m.Email == renamed.Email));
             Assert.Equal(new[] { renamed.Email }, rows.Where(m => m.IsSelected).Select(m => m.Email));
@@ -155,13 +158,13 @@ namespace WelsaLin.Com.Tests
             Assert.True(Host.WaitUntil(() => Stored(renamed).Result.Single().NickName == "Boontu7"));
 
             rows = Rows<MemberViewModel>(list, r => !r.Contains(rows[0]));
-            SelectAll();
+            SelectAll(page);
             bool all = Host.Run(() => ((FileImageSource)checkBox.Source).File) == "selected";
             Assert.All(rows, m => Assert.Equal(all, m.IsSelected));
-            SelectAll();
+            SelectAll(page);
             Assert.All(rows, m => Assert.Equal(!all, m.IsSelected));
             if (!all)
-                SelectAll();
+                SelectAll(page);
             TapRow(list, rows.Single(m => m.Email == leaving.Email));
             Assert.Equal(new[] { leaving.Email }, rows.Where(m => m.IsSelected).Select(m => m.Email));
             Host.Run(() => Button("Delete Selected").SendClicked());
