@@ -33,14 +33,14 @@ namespace WelsaLin.Com.Q2A.Views
 		private TextDocItem defaultSavedDocItem;
 		#endregion
 
-		public DocSaveListViewPage(string arg = null)
+		public DocSaveListViewPage(string mode = null)
 		{
 			this.Appearing += DocSaveListViewPage_Appearing;
 			this.Disappearing += DocSaveListViewPage_Disappearing;
 
 			// Only the exact argument "submit" sets this flag. Null or any other value leaves it
 			// false.
-			this.IsSubmitShow = arg == "submit";
+			this.IsSubmitShow = mode == "submit";
 
 			this.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
 			this.SetValue(AutomationProperties.HelpTextProperty, "Back");
@@ -118,35 +118,35 @@ namespace WelsaLin.Com.Q2A.Views
 			// The panel spans all five columns of the grid.
 			this.HeaderMessagePanel.SetValue(Grid.ColumnSpanProperty, 5);
 
-			var lblD1 = new Label
+			var lastSavedHeaderLabel = new Label
 			{
 				Text = AppStrings.DocLastSaved,
 				Margin = new Thickness(3, 0, 0, 0),
 				TextColor = Color.SteelBlue,
 				Style = (Style)Application.Current.Resources["SmallerTextFontStyle"]
 			};
-			lblD1.SetValue(Grid.RowProperty, 1);
-			lblD1.SetValue(Grid.ColumnProperty, 1);
+			lastSavedHeaderLabel.SetValue(Grid.RowProperty, 1);
+			lastSavedHeaderLabel.SetValue(Grid.ColumnProperty, 1);
 
-			var lblD2 = new Label
+			var sizeHeaderLabel = new Label
 			{
 				Text = AppStrings.DocSize,
 				Margin = new Thickness(0, 0, 0, 0),
 				TextColor = Color.SteelBlue,
 				Style = (Style)Application.Current.Resources["SmallerTextFontStyle"]
 			};
-			lblD2.SetValue(Grid.RowProperty, 1);
-			lblD2.SetValue(Grid.ColumnProperty, 2);
+			sizeHeaderLabel.SetValue(Grid.RowProperty, 1);
+			sizeHeaderLabel.SetValue(Grid.ColumnProperty, 2);
 
-			var lblD3 = new Label
+			var nameHeaderLabel = new Label
 			{
 				Text = AppStrings.DocName,
 				Margin = new Thickness(9, 0, 0, 0),
 				TextColor = Color.SteelBlue,
 				Style = (Style)Application.Current.Resources["SmallerTextFontStyle"]
 			};
-			lblD3.SetValue(Grid.RowProperty, 1);
-			lblD3.SetValue(Grid.ColumnProperty, 3);
+			nameHeaderLabel.SetValue(Grid.RowProperty, 1);
+			nameHeaderLabel.SetValue(Grid.ColumnProperty, 3);
 
 			// Set up the ListView to use the ObservableCollection and DataTemplate
 			DocListView.ItemsSource = ListItems;
@@ -182,9 +182,9 @@ namespace WelsaLin.Com.Q2A.Views
 				Children =
 				{
 					this.HeaderMessagePanel,
-					lblD1,
-					lblD2,
-					lblD3,
+					lastSavedHeaderLabel,
+					sizeHeaderLabel,
+					nameHeaderLabel,
 					DocListView //Also grid, with image, labels in need
 				}
 			};
@@ -493,11 +493,11 @@ namespace WelsaLin.Com.Q2A.Views
 				// All rows currently marked as selected are collected for deletion, including a
 				// default row.
 				List<TextDocItem> selectedDocs = new List<TextDocItem>();
-				foreach (var item1 in ListItems)
+				foreach (var listItem in ListItems)
 				{
-					if (item1.IsSelected)
+					if (listItem.IsSelected)
 					{
-						selectedDocs.Add(item1.MyItem);
+						selectedDocs.Add(listItem.MyItem);
 					}
 				}
 
@@ -641,11 +641,11 @@ namespace WelsaLin.Com.Q2A.Views
 						// The walk goes from the cell up through the ListView and the Grid to the
 						// page. If the layout nesting changes, rootPage becomes null here.
 						var rootPage = this.Parent?.Parent?.Parent as DocSaveListViewPage;
-						var txtNewTrimmed = boundViewModel.DocumentName;
+						var newName = boundViewModel.DocumentName;
 
 						// A blank or whitespace name is rejected. The entry gets back the stored
 						// name from MyItem, and nothing is saved.
-						if (string.IsNullOrWhiteSpace(txtNewTrimmed))
+						if (string.IsNullOrWhiteSpace(newName))
 						{
 							boundViewModel.DocumentName = boundViewModel.MyItem.DocumentName;
 							await rootPage.DisplayAlert(App.Name, AppStrings.DocNameCantBeBlank, AppStrings.OK);
@@ -655,7 +655,7 @@ namespace WelsaLin.Com.Q2A.Views
 
 						// The new name is passed together with the underlying item so the stored
 						// list can be updated.
-						await TextDoc.Current.UpdateList(boundViewModel.MyItem, txtNewTrimmed);
+						await TextDoc.Current.UpdateList(boundViewModel.MyItem, newName);
 					});
 				};
 			}
