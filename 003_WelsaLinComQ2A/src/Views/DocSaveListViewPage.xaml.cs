@@ -412,7 +412,7 @@ namespace WelsaLin.Com.Q2A.Views
 			}
 
 			// Adding is disabled once ten documents exist.
-			this.docNewToolBarItem.IsEnabled = textFileItems.Count < 10;
+			this.docNewToolBarItem.IsEnabled = textFileItems.Count < TextDoc.MaxDocuments;
 			this.docDelToolBarItem.IsEnabled = this.docDefToolBarItem.IsEnabled = false;
 			defaultSavedDocItem = null;
 		}
@@ -456,7 +456,7 @@ namespace WelsaLin.Com.Q2A.Views
 			// Ten is the ceiling: at Count 10 the add button is disabled, at 9 it is still
 			// enabled. The same rule appears in UpdateListViewBinding and must stay in step with
 			// it.
-			this.docNewToolBarItem.IsEnabled = this.ListItems.Count < 10;  // ONLY 10 DOCS ALLOWED, if more, users will have no space to type documentation
+			this.docNewToolBarItem.IsEnabled = this.ListItems.Count < TextDoc.MaxDocuments;  // ONLY 10 DOCS ALLOWED, if more, users will have no space to type documentation
 			this.docDelToolBarItem.IsEnabled = countOfSelected > 0;
 			this.docDefToolBarItem.IsEnabled = countOfSelectedNonDefault == 1;
 
