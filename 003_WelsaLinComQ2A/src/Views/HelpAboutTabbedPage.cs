@@ -123,11 +123,10 @@ namespace WelsaLin.Com.Q2A.Views {
 			return new ViewCell { View = grid };
 		}
 
-#pragma warning disable CS8981 // the template names the other half uses
 		/// <summary>
 		/// Grapheme row: the Latin letters, then their Ethiopic character in a larger size.
 		/// </summary>
-		private sealed class ac {
+		private sealed class GraphemeRowLoader {
 			internal object[] parentValues;
 			internal HelpAboutTabbedPage root;
 
@@ -139,7 +138,7 @@ namespace WelsaLin.Com.Q2A.Views {
 		/// <summary>
 		/// Glossary row: the Oromo term, then its English meaning.
 		/// </summary>
-		private sealed class ad {
+		private sealed class GlossaryRowLoader {
 			internal object[] parentValues;
 			internal HelpAboutTabbedPage root;
 
@@ -147,6 +146,5 @@ namespace WelsaLin.Com.Q2A.Views {
 				return NewTwoColumnRow ((ListView) parentValues [1], root, false);
 			}
 		}
-#pragma warning restore CS8981
 	}
 }

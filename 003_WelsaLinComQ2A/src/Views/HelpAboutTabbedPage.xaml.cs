@@ -258,7 +258,7 @@ namespace WelsaLin.Com.Q2A.Views {
 			GraphemesListView.IsPullToRefreshEnabled = false;
 			GraphemesListView.SelectionMode = ListViewSelectionMode.None;
 			GraphemesListView.VerticalOptions = LayoutOptions.StartAndExpand;
-			var graphemesTemplateLoader = new ac ();
+			var graphemesTemplateLoader = new GraphemeRowLoader ();
 			var graphemesTemplate = new DataTemplate (graphemesTemplateLoader.LoadDataTemplate);
 			// The array holds the template, the list, the grid, the page and this page, in that
 			// order.
@@ -398,7 +398,7 @@ namespace WelsaLin.Com.Q2A.Views {
 			GlossaryListView.HorizontalOptions = LayoutOptions.Center;
 			GlossaryListView.IsPullToRefreshEnabled = false;
 			GlossaryListView.VerticalScrollBarVisibility = ScrollBarVisibility.Never;
-			var glossaryTemplateLoader = new ad ();
+			var glossaryTemplateLoader = new GlossaryRowLoader ();
 			var glossaryTemplate = new DataTemplate (glossaryTemplateLoader.LoadDataTemplate);
 			glossaryTemplateLoader.parentValues = new object[] { glossaryTemplate, GlossaryListView, grid, page, this };
 			glossaryTemplateLoader.root = this;
