@@ -39,7 +39,7 @@ namespace WelsaLin.Com.Q2A.Views
         private const string transLiteratorOffTag = "\u200D";
 
         string deletedKey;
-        public MainPage(TextDocItem savedDocObj = null)
+        public MainPage(TextDocItem savedDoc = null)
         {
             InitializeComponent(); // Do XAML Components
         }
@@ -246,7 +246,7 @@ namespace WelsaLin.Com.Q2A.Views
             EditorRow1.Height = new GridLength(0.3, GridUnitType.Star);
         }
 
-        private int TestLatinTextEntry()
+        private int CountEthiopicCharacters()
         {
             var count = 0;
 
@@ -432,7 +432,7 @@ namespace WelsaLin.Com.Q2A.Views
                 LatinTextEditor.Text = string.Empty;
             }
 
-            if (checkInputLanguage && LatinTextEditor.Text.Trim().Length > 20 && TestLatinTextEntry() > 10)
+            if (checkInputLanguage && LatinTextEditor.Text.Trim().Length > 20 && CountEthiopicCharacters() > 10)
             {
                 await DisplayAlert(App.Name, AppStrings.InputIsForLatin, AppStrings.OK);
 
