@@ -48,8 +48,6 @@ namespace WelsaLin.Com.Q2A.Views
         {
             base.OnAppearing();
 
-            var stack = Navigation.NavigationStack;
-
             Title = App.Name;
 
             ViewModel.EditorFontSize = ViewModel.EditorFontSizeList[AppSettings.EditorFontSizeIndex];
@@ -104,9 +102,7 @@ namespace WelsaLin.Com.Q2A.Views
         System.IO.Stream GetStreamFromFile(string filename)
         {
             var assembly = typeof(App).GetTypeInfo().Assembly;
-            var stream = assembly.GetManifestResourceStream("WelsaLin.Com.Q2A/Audio/" + filename);
-
-            return stream;
+            return assembly.GetManifestResourceStream("WelsaLin.Com.Q2A/Audio/" + filename);
         }
 
         void DisplayStatusMessage(String msg)
@@ -275,9 +271,7 @@ namespace WelsaLin.Com.Q2A.Views
             // If one adding just one extra char 
             if (newLen == oldLen + 1 && newTextValue.Contains(oldTextValue))
             {
-                var pressedKey = newTextValue.Replace(oldTextValue, "");
-
-                return pressedKey;
+                return newTextValue.Replace(oldTextValue, "");
             }
 
             if ((newLen + 1 == oldLen) && (oldTextValue.Contains(newTextValue)))
