@@ -24,12 +24,12 @@ namespace WelsaLin.Com.Q2A.ViewModels
 
         public Command AppCommand
         {
-            // Named AppCommand, but backed by the property registered as CloseCommandProperty.
-            get => (Command)GetValue(CloseCommandProperty);
-            set => SetValue(CloseCommandProperty, value);
+            // Backed by the property registered as AppCommandProperty.
+            get => (Command)GetValue(AppCommandProperty);
+            set => SetValue(AppCommandProperty, value);
         }
 
-        public static readonly BindableProperty CloseCommandProperty = BindableProperty.Create("AppCommand", typeof(Command), typeof(MainPageViewModel));
+        public static readonly BindableProperty AppCommandProperty = BindableProperty.Create("AppCommand", typeof(Command), typeof(MainPageViewModel));
 
         /// <summary>
         /// The getter always reads the list through the saved index, so the value passed to the
