@@ -99,11 +99,11 @@ namespace WelsaLin.Com.Q2A
             double sqrWidth = screenWidth * screenWidth;
             double sqrHeight = screenHeight * screenHeight;
 
-            double sumOfSqr = Math.Sqrt(sqrWidth + sqrHeight);
+            double diagonal = Math.Sqrt(sqrWidth + sqrHeight);
 
             double scaleFactor = App.ScaleFactor;
 
-            double diagonalInPixels = sumOfSqr * scaleFactor;
+            double diagonalInPixels = diagonal * scaleFactor;
 
             double displaySize = diagonalInPixels / App.RawDpiX;
 
