@@ -11,14 +11,14 @@ namespace WelsaLin.Com.Q2A
         {
             // The link is built from the package name, so it matches the store listing of this
             // build.
-            var emailMessenger = new ShareMessage
+            var shareMessage = new ShareMessage
             {
                 Title = App.Name + " App",
                 Text = "Checkout the " + App.Name + " App at Google Play website with the link shown below.\n\n",
                 Url = "https://play.google.com/store/apps/details?id=" + App.PackageName
             };
             // Returns the share plugin's result to the caller.
-            return await CrossShare.Current.Share(emailMessenger);
+            return await CrossShare.Current.Share(shareMessage);
         }
         public static async Task GoToSettings(string arg)
         {
