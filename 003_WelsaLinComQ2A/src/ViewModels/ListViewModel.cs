@@ -12,7 +12,7 @@ namespace WelsaLin.Com.Q2A.ViewModels
         private string documentSize;
         private string documentIndex;
         private string lastSaved;
-        private bool isselected;
+        private bool isSelected;
         private bool isIncomplete;
         private bool isSubmitted;
         private readonly string imageSourceSelected;
@@ -86,10 +86,10 @@ namespace WelsaLin.Com.Q2A.ViewModels
         /// </summary>
         public bool IsSelected
         {
-            get => this.isselected;
+            get => this.isSelected;
             set
             {
-                this.Set(ref this.isselected, value);
+                this.Set(ref this.isSelected, value);
                 this.RaisePropertyChanged("IsSelected");
                 this.RaisePropertyChanged("ItemSelectionImage");
             }
