@@ -19,13 +19,13 @@ namespace WelsaLin.Com.Q2A.UserControls
         /// Same font setup as the parameterless constructor, and also sets the text, which is
         /// normally a glyph from FontIcon.
         /// </summary>
-        public FontAwesomeLabel(string fontAwesomeLabel = null)
+        public FontAwesomeLabel(string glyph = null)
         {
             this.FontFamily = Device.RuntimePlatform == "Android" ? FontAwesomeNameAndroid : FontAwesomeName;
 
             // for UWP sandboxed apps: Label.FontFamily="Assets/Fonts/fa-solid-900.ttf#Font Awesome 5 Free Solid"
 
-            this.Text = fontAwesomeLabel;
+            this.Text = glyph;
         }
     }
 }
