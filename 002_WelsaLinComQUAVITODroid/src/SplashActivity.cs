@@ -19,10 +19,10 @@ namespace WelsaLin.Com.QUAVITO.Droid
             SetContentView(Resource.Layout.splash);
 
             // Waiting off the UI thread lets OnCreate return so the splash layout can draw.
-            ThreadPool.QueueUserWorkItem(o => LoadActivity2());
+            ThreadPool.QueueUserWorkItem(o => LoadMainActivity());
         }
 
-        async void LoadActivity2()
+        async void LoadMainActivity()
         {
             await Task.Delay(3600);
             // NoHistory removes the splash from the back stack once the main screen starts.
