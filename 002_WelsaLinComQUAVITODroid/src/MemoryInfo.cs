@@ -14,22 +14,22 @@ namespace WelsaLin.Com.QUAVITO.Droid
         /// Takes a fresh snapshot on each call; "total" and "avail" are bytes, "low" gives 1 when
         /// memory is not low and 0 when it is, and any other key gives 0.
         /// </summary>
-        private long GetMemory(string arg)
+        private long GetMemory(string key)
         {
-            var mi = new ActivityManager.MemoryInfo();
+            var memoryInfo = new ActivityManager.MemoryInfo();
             var activityManager = (ActivityManager)MainActivity.Instance.GetSystemService(Context.ActivityService);
-            activityManager.GetMemoryInfo(mi);
+            activityManager.GetMemoryInfo(memoryInfo);
 
-            switch (arg)
+            switch (key)
             {
                 case "total":
-                    return mi.TotalMem;
+                    return memoryInfo.TotalMem;
 
                 case "avail":
-                    return mi.AvailMem;
+                    return memoryInfo.AvailMem;
 
                 case "low":
-                    return Convert.ToInt32(!mi.LowMemory);
+                    return Convert.ToInt32(!memoryInfo.LowMemory);
             }
 
             return 0;
