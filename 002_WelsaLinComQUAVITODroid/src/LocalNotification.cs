@@ -26,11 +26,11 @@ namespace WelsaLin.Com.QUAVITO.Droid
                 .SetSmallIcon(Resource.Drawable.finallogo)
                 .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Alarm));
 
-            var notif = builder.Build();
+            var notification = builder.Build();
             // Defaults are OR-ed onto the built notification, so flags already set by the builder
             // are kept.
-            notif.Defaults |= global::Android.App.NotificationDefaults.Vibrate;
-            notif.Defaults |= global::Android.App.NotificationDefaults.Sound;
+            notification.Defaults |= global::Android.App.NotificationDefaults.Vibrate;
+            notification.Defaults |= global::Android.App.NotificationDefaults.Sound;
 
             var notificationManager = MainActivity.Instance.GetSystemService(global::Android.Content.Context.NotificationService) as global::Android.App.NotificationManager;
 
@@ -39,17 +39,17 @@ namespace WelsaLin.Com.QUAVITO.Droid
 
             AppSettings.PushNotyificationUniqueId += 1;
 
-            notificationManager.Notify(uniqueId, notif);
+            notificationManager.Notify(uniqueId, notification);
         }
 
         /// <summary>
         /// Short duration is the default; the toast sits at the top center with no offset.
         /// </summary>
-        public void ShowToast(string msg, string title = "", bool isLongDuration = false)
+        public void ShowToast(string message, string title = "", bool isLongDuration = false)
         {
             var toast = !isLongDuration ?
-            global::Android.Widget.Toast.MakeText(MainActivity.Instance, msg, global::Android.Widget.ToastLength.Short) :
-            global::Android.Widget.Toast.MakeText(MainActivity.Instance, msg, global::Android.Widget.ToastLength.Long);
+            global::Android.Widget.Toast.MakeText(MainActivity.Instance, message, global::Android.Widget.ToastLength.Short) :
+            global::Android.Widget.Toast.MakeText(MainActivity.Instance, message, global::Android.Widget.ToastLength.Long);
             toast.SetGravity(global::Android.Views.GravityFlags.Top | global::Android.Views.GravityFlags.CenterHorizontal
                            , 0, 0);
             toast.Show();
