@@ -34,10 +34,10 @@ namespace WelsaLin.Com.QUAVITO.Droid
             {
                 // Sent from the continuation, after the download completes, carrying the saved
                 // path; the work is done then, so the service stops.
-                new ImageHelper().DownloadImageAsync(url).ContinueWith(filePath =>
+                new ImageHelper().DownloadImageAsync(url).ContinueWith(download =>
                 {
                     StopSelf();
-                    MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = filePath.Result }, "DownloadFinishedMessage");
+                    MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = download.Result }, "DownloadFinishedMessage");
                 });
             });
 
