@@ -2,7 +2,6 @@ using Android.Widget;
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
 using WelsaLin.Com.QUAVITO.Droid;
-using EText = Android.Widget.EditText;
 using Android.Graphics.Drawables;
 using Xamarin.Forms;
 
@@ -24,7 +23,7 @@ namespace WelsaLin.Com.QUAVITO.Droid
 
         private void ConfigureControl()
         {
-            EText entry = (EText)Control;
+            EditText entry = (EditText)Control;
 
             // Starts masked with the hide icon in the end slot; the touch listener sizes its hit
             // area from that slot, index 2.
