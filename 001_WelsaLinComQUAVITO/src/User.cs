@@ -44,24 +44,24 @@ namespace WelsaLin.Com.QUAVITO
             {
                 // A null result means there was no silent sign-in, and the user is sent to the
                 // login page.
-                JObject googleUser = await DependencyService.Get<IAuthentication>().GetAuthTokenSilent();
-                if (googleUser != null)
+                JObject token = await DependencyService.Get<IAuthentication>().GetAuthTokenSilent();
+                if (token != null)
                 {
                     // On UWP the token holds Microsoft Graph-style fields, so the GoogleUser is
                     // filled in by hand; a missing field throws here.
                     if (Device.RuntimePlatform == "UWP")
                     {
-                        GoogleUser googleUser1 = new GoogleUser();
-                        googleUser1.Email = googleUser["userPrincipalName"].ToString().Trim();
-                        googleUser1.Name = googleUser["displayName"].ToString().Trim();
-                        googleUser1.GivenName = googleUser["givenName"].ToString().Trim();
-                        googleUser1.Id = googleUser["id"].ToString().Trim();
-                        googleUser1.FamilyName = googleUser["surname"].ToString().Trim();
-                        SignedInUser = googleUser1;
+                        GoogleUser googleUser = new GoogleUser();
+                        googleUser.Email = token["userPrincipalName"].ToString().Trim();
+                        googleUser.Name = token["displayName"].ToString().Trim();
+                        googleUser.GivenName = token["givenName"].ToString().Trim();
+                        googleUser.Id = token["id"].ToString().Trim();
+                        googleUser.FamilyName = token["surname"].ToString().Trim();
+                        SignedInUser = googleUser;
                     }
                     else
                     {
-                        SignedInUser = googleUser.ToObject<GoogleUser>();
+                        SignedInUser = token.ToObject<GoogleUser>();
                     }
                 }
                 else
@@ -69,7 +69,7 @@ namespace WelsaLin.Com.QUAVITO
                     SignedInUser = null;
                 }
 
-                if (googleUser == null || SignedInUser?.Email == null)
+                if (token == null || SignedInUser?.Email == null)
                 {
                     isToLogin = true;
                 }
