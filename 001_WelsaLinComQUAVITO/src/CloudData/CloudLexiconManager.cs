@@ -107,11 +107,11 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                 MobileServiceTableQueryDescription query = MobileServiceTableQueryDescription.Parse("PropItem", null);
                 // This reads the raw store rows, including items flagged IsDeleted, which the
                 // typed queries below filter out.
-                List<PropItem> itemz = JsonConvert.DeserializeObject<List<PropItem>>((await CurrentClient.SyncContext.Store.ReadAsync(query)).ToString());
+                List<PropItem> storeItems = JsonConvert.DeserializeObject<List<PropItem>>((await CurrentClient.SyncContext.Store.ReadAsync(query)).ToString());
                 // Entries are grouped by ProposalEntry, so duplicate keys collapse to the first
                 // item. Each value has the form "entry => solution|id", so the Id can be split off
                 // after the last '|'.
-                Dictionary<string, string> entries = itemz
+                Dictionary<string, string> entries = storeItems
                     .GroupBy(x => x.ProposalEntry)
                     .ToDictionary(g => g.Key, g => $"{g.Key} => {g.First().ProposedSolution}|{g.First().Id}");
 
