@@ -67,19 +67,19 @@ namespace WelsaLin.Com.QUAVITO
         public async Task<string> GetIPv6Address()
         {
             using var httpClient = new HttpClient();
-            string ip = null;
+            string responseText = null;
             try
             {
                 using var response = await httpClient.GetAsync("https://api6.ipify.org/?format=json");
-                ip = await response.Content.ReadAsStringAsync();
+                responseText = await response.Content.ReadAsStringAsync();
             }
             catch
             {
                 return string.Empty;
             }
 
-            var json = JsonConvert.DeserializeObject<IpResult>(ip);
-            return json.Ip;
+            var ipResult = JsonConvert.DeserializeObject<IpResult>(responseText);
+            return ipResult.Ip;
         }
 
         /// <summary>
@@ -88,19 +88,19 @@ namespace WelsaLin.Com.QUAVITO
         public async Task<string> GetIPv4Address()
         {
             using var httpClient = new HttpClient();
-            string ip = null;
+            string responseText = null;
             try
             {
                 using var response = await httpClient.GetAsync("https://api.ipify.org/?format=json");
-                ip = await response.Content.ReadAsStringAsync();
+                responseText = await response.Content.ReadAsStringAsync();
             }
             catch
             {
                 return string.Empty;
             }
 
-            var json = JsonConvert.DeserializeObject<IpResult>(ip);
-            return json.Ip;
+            var ipResult = JsonConvert.DeserializeObject<IpResult>(responseText);
+            return ipResult.Ip;
         }
 
         /// <summary>
