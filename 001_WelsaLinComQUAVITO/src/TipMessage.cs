@@ -20,7 +20,7 @@ namespace WelsaLin.Com.QUAVITO
         /// arg selects the link action and is passed back to HideThisTipMessage, so callers must
         /// use the same key for both.
         /// </summary>
-        public static Label Get(string arg, string leadSTring, string hyperLink, string trailString, Action<string> HideThisTipMessage)
+        public static Label Get(string arg, string leadString, string hyperLink, string trailString, Action<string> HideThisTipMessage)
         {
             var tipMessageLabel = new Label
             {
@@ -32,7 +32,7 @@ namespace WelsaLin.Com.QUAVITO
             };
             var tipMessageText = new FormattedString();            
 
-            tipMessageText.Spans.Add(new Span() { Text = leadSTring, ForegroundColor = Color.Black });
+            tipMessageText.Spans.Add(new Span() { Text = leadString, ForegroundColor = Color.Black });
 
             // With a blank hyperLink no link span is added, and arg then only affects the dismiss
             // text.
