@@ -31,13 +31,13 @@ namespace WelsaLin.Com.QUAVITO.Services
             string parms = payload.ContainsKey("params") ? payload["params"].Trim() : string.Empty;
             if (payload.ContainsKey("message") && !string.IsNullOrEmpty(parms))
             {
-                string[] reqAudits = parms.Split(';');
+                string[] paramParts = parms.Split(';');
                 int reqCode = 0;
                 // A params string with no ';' leaves reqCode at 0, so none of the code-specific
                 // branches match.
-                if (reqAudits.Length > 1)
+                if (paramParts.Length > 1)
                 {
-                    int.TryParse(reqAudits[0], out reqCode);
+                    int.TryParse(paramParts[0], out reqCode);
                 }
 
                 bool allowMessage = false;
@@ -63,9 +63,9 @@ namespace WelsaLin.Com.QUAVITO.Services
                         // hash and this platform, so the sending device does not echo its own
                         // submission.
                         emailHash = Settings.AppSettings.UserIdEmail.ToLower().MD5Hash();
-                        if (reqAudits.Length > 2 && Regex.IsMatch(reqAudits[1], @"^[A-F0-9]{32}$"))
+                        if (paramParts.Length > 2 && Regex.IsMatch(paramParts[1], @"^[A-F0-9]{32}$"))
                         {
-                            if (reqAudits[1] != emailHash || reqAudits[2] != Device.RuntimePlatform)
+                            if (paramParts[1] != emailHash || paramParts[2] != Device.RuntimePlatform)
                             {
                                 allowMessage = true;
                             }
@@ -74,11 +74,11 @@ namespace WelsaLin.Com.QUAVITO.Services
                     else if (reqCode == (int)(RequestCode.SelfTestLog))
                     {
                         emailHash = Settings.AppSettings.UserIdEmail.ToLower().MD5Hash();
-                        if (reqAudits.Length > 2 && Regex.IsMatch(reqAudits[1], @"^[A-F0-9]{32}$"))
+                        if (paramParts.Length > 2 && Regex.IsMatch(paramParts[1], @"^[A-F0-9]{32}$"))
                         {
                             // Self-test logs, unlike Notifications, are shown only when the hash
                             // matches this user.
-                            if (reqAudits[1] == emailHash)
+                            if (paramParts[1] == emailHash)
                             {
                                 allowMessage = true;
                             }
@@ -91,9 +91,9 @@ namespace WelsaLin.Com.QUAVITO.Services
                         if (Settings.AppSettings.NickName.Length > 3)
                         {
                             emailHash = Settings.AppSettings.NickName.ToLower().MD5Hash();
-                            if (reqAudits.Length > 1 && Regex.IsMatch(reqAudits[1], @"^[A-F0-9]{32}$"))
+                            if (paramParts.Length > 1 && Regex.IsMatch(paramParts[1], @"^[A-F0-9]{32}$"))
                             {
-                                if (reqAudits[1] == emailHash)
+                                if (paramParts[1] == emailHash)
                                 {
                                     allowMessage = true;
                                 }
