@@ -64,11 +64,11 @@ namespace WelsaLin.Com.QUAVITO.Data
         .Where(i => i.ProposalType == type && i.DataFlags == (int)DataIs.Default && !i.IsDeleted).ToListAsync();
     }
 
-    public Task<List<PropItem>> GetItemsSubmittedAsync(bool flag)
+    public Task<List<PropItem>> GetItemsSubmittedAsync(bool isSubmitted)
     {
       // false lists drafts not yet sent and true lists sent rows. Both leave out flagged rows and
       // deleted rows.
-      if (flag == false)
+      if (isSubmitted == false)
       {
         return Database.Conn.Table<PropItem>().Where(i => 
         (i.IsSubmitted == false && i.DataFlags == (int)DataIs.Default && i.IsDeleted == false)).ToListAsync();
@@ -137,7 +137,7 @@ namespace WelsaLin.Com.QUAVITO.Data
       string emailMd5Hash  = "demo@sample.example".MD5Hash();
 
       // The Demo flag keeps these rows out of the ordinary user queries.
-      PropItem d1        = new()
+      PropItem demoItem  = new()
       {
         EntryGuid        = Guid.NewGuid().ToString(),                  ProposalType     = "lexicon",
         ProposalTitle    = "decimal",                                  ProposalEntry = "decimal",
@@ -147,10 +147,10 @@ namespace WelsaLin.Com.QUAVITO.Data
         SortingDateTime  = date.ToString("yy-MM-dd HH:mm:ss.fff")
       };
       // Only saves that return a positive id are counted, so the result is 0 to 2.
-      if (await SaveItemAsync(d1) > 0)
+      if (await SaveItemAsync(demoItem) > 0)
         count++;
 
-      d1                 = new()
+      demoItem           = new()
       {
         EntryGuid        = Guid.NewGuid().ToString(),                  ProposalType     = "grammar",
         ProposalTitle    = AppStrings.DemoGrammarEntry.ToLower(),      ProposalEntry    = AppStrings.DemoGrammarEntry,
@@ -159,7 +159,7 @@ namespace WelsaLin.Com.QUAVITO.Data
         UpdatedAt        = date,                                       SubmittedAt     = date,
         SortingDateTime  = date.ToString("yy-MM-dd HH:mm:ss.fff")
       };
-      if (await SaveItemAsync(d1) > 0)
+      if (await SaveItemAsync(demoItem) > 0)
         count++;
 
       return count;
