@@ -36,11 +36,11 @@ namespace WelsaLin.Com.QUAVITO.Utilities
             }
             else
             {
-                var newItem = new ContributionPage(item.ProposalType)
+                var contributionPage = new ContributionPage(item.ProposalType)
                 {
                     BindingContext = item,
                 };
-                await Application.Current.MainPage.Navigation.PushAsync(newItem);
+                await Application.Current.MainPage.Navigation.PushAsync(contributionPage);
             }
         }
 
