@@ -18,14 +18,14 @@ namespace WelsaLin.Com.QUAVITO.Converters
                 return Color.Transparent;
             }
 
-            ListView lst = (ListView)parameter;
+            ListView listView = (ListView)parameter;
             // Copies the whole item list on every call, so the cost grows with the list length.
-            List<object> items = lst.ItemsSource.Cast<object>().ToList();
+            List<object> items = listView.ItemsSource.Cast<object>().ToList();
             // An item not in the list gives -1, and -1 % 2 is -1, so it gets the second colour.
-            int idx = items.IndexOf(value);
+            int index = items.IndexOf(value);
 
             // Return alternating colors
-            return (idx % 2 == 0) ? (Xamarin.Forms.Color.FromHex("#9cdaf1")) : Color.Honeydew;
+            return (index % 2 == 0) ? (Xamarin.Forms.Color.FromHex("#9cdaf1")) : Color.Honeydew;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
