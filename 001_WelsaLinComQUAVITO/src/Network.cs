@@ -117,8 +117,7 @@ namespace WelsaLin.Com.QUAVITO
             {
                 port = Uri.TryCreate(hostname, UriKind.Absolute, out var uri) ? uri.Port : 443;
             }
-            var IsReachable = await CrossConnectivity.Current.IsRemoteReachable(hostname, port, 5000);
-            return IsReachable;
+            return await CrossConnectivity.Current.IsRemoteReachable(hostname, port, 5000);
         }
 
     }

@@ -43,7 +43,7 @@ namespace WelsaLin.Com.QUAVITO
                     else
                     {
                         SecureStorage.Remove("cipher");
-                        var val = await SecureStorage.GetAsync("cipher");
+                        await SecureStorage.GetAsync("cipher");
                     }
                     // Cleared after storing so the password does not stay in the shared field.
                     App.Instance.PopUpInputText = string.Empty;

@@ -95,9 +95,8 @@ namespace WelsaLin.Com.QUAVITO
                     Url = "https://play.google.com/store/apps/details?id=com.companyname.WelsaLin.Com.QUAVITO"
                 };
             }
-            var result = await CrossShare.Current.Share(shareMessage);
             // End Share With Community
-            return result;
+            return await CrossShare.Current.Share(shareMessage);
         }
         /// <summary>
         /// arg is not used; it keeps the signature in line with the other tap handlers.

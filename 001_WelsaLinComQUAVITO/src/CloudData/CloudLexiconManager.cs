@@ -101,7 +101,6 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         }
         public async Task<Dictionary<string, string>> GetDictionaryEntriesAsync()
         {
-            var localItems = new List<PropItem>();
             try
             {
                 MobileServiceTableQueryDescription query = MobileServiceTableQueryDescription.Parse("PropItem", null);
@@ -403,8 +402,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                 {
                     // This takes the nickname from the first local entry with this hash. The
                     // result is null rather than empty when no entry matches.
-                    var result = (await localLexiconTable.Where(item => item.Email == emailMd5Hash).ToEnumerableAsync()).FirstOrDefault()?.NickName;
-                    return result;
+                    return (await localLexiconTable.Where(item => item.Email == emailMd5Hash).ToEnumerableAsync()).FirstOrDefault()?.NickName;
                 }
                 else
                 {
@@ -428,13 +426,11 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             {
                 if (IsOfflineEnabled)
                 {
-                    var result = (await localLexiconTable.Where(item => item.Email == emailMd5Hash).ToEnumerableAsync()).FirstOrDefault()?.NickName;
-                    return result;
+                    return (await localLexiconTable.Where(item => item.Email == emailMd5Hash).ToEnumerableAsync()).FirstOrDefault()?.NickName;
                 }
                 else
                 {
-                    var result = (await serverLexiconTable.Where(item => item.Email == emailMd5Hash).ToEnumerableAsync()).FirstOrDefault()?.NickName;
-                    return result;
+                    return (await serverLexiconTable.Where(item => item.Email == emailMd5Hash).ToEnumerableAsync()).FirstOrDefault()?.NickName;
                 }
             }
             catch
@@ -447,13 +443,11 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             {
                 if (IsOfflineEnabled)
                 {
-                    var result = (await localLexiconTable.Where(item => item.NickName == nickName).ToEnumerableAsync()).FirstOrDefault()?.Email;
-                    return result;
+                    return (await localLexiconTable.Where(item => item.NickName == nickName).ToEnumerableAsync()).FirstOrDefault()?.Email;
                 }
                 else
                 {
-                    var result = (await serverLexiconTable.Where(item => item.NickName == nickName).ToEnumerableAsync()).FirstOrDefault()?.Email;
-                    return result;
+                    return (await serverLexiconTable.Where(item => item.NickName == nickName).ToEnumerableAsync()).FirstOrDefault()?.Email;
                 }
             }
             catch
@@ -479,8 +473,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
                 }
                 else
                 {
-                    var result = await PropItemDatabase.Instance.IsNickNameExistsAsync(nickName);
-                    return result;
+                    return await PropItemDatabase.Instance.IsNickNameExistsAsync(nickName);
                 }
             }
             catch (Exception)
@@ -510,7 +503,6 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             }
 
             var authToken = user.MobileServiceAuthenticationToken;
-            var userId = user.UserId;
 
             // Create a new HttpClient and set the Request Header with the key ZUMO-AUTH and provide the mobileServiceAuthenticationToken value.
             using var httpClient = new HttpClient();

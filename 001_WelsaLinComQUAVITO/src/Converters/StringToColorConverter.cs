@@ -18,8 +18,7 @@ namespace WelsaLin.Com.QUAVITO.Converters
             }
 
             // Return brand color
-            string val = value.ToString();
-            switch (val)
+            switch (value.ToString())
             {
                 case "lexicon":
                     return Color.RoyalBlue;

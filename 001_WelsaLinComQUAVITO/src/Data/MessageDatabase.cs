@@ -116,8 +116,7 @@ namespace WelsaLin.Com.QUAVITO.Data
         SubmittedAt = DateTime.UtcNow                   // Submitted timing
       };
       // Returns the new row id, 0 on a constraint failure, or -1 on any other error.
-      int nrows = await SaveItemAsync ( msgItem );
-      return nrows;
+      return await SaveItemAsync ( msgItem );
     }
   }
 }

@@ -139,7 +139,7 @@ namespace WelsaLin.Com.QUAVITO.Services
 
             try
             {
-                var returnMessage = (await CloudLexiconManager.DefaultManager.CurrentClient.InvokeApiAsync(
+                (await CloudLexiconManager.DefaultManager.CurrentClient.InvokeApiAsync(
                     "Notification",
                     templateParams,
                     HttpMethod.Post,
@@ -175,8 +175,7 @@ namespace WelsaLin.Com.QUAVITO.Services
             {
                 title = $"{sendItems[0].ProposalType} submission";
                 message = $"{userName} submitted {sendItems.Count} item(s).";
-                string proposalType = sendItems[0].ProposalType;
-                switch (proposalType)
+                switch (sendItems[0].ProposalType)
                 {
                     case "comment":
                         title = $"User comment";
