@@ -10,7 +10,7 @@ namespace WelsaLin.Com.QUAVITO.Data
 {
   /// <summary>
   /// A second singleton over the same PropItem table as MyItemDatabase, with flag checks written as
-  /// plain 0 comparisons.
+  /// plain DataIs.Default comparisons.
   /// </summary>
   public class PropItemDatabase : DatabaseQueryBase<PropItem, long>
   {
@@ -26,7 +26,7 @@ namespace WelsaLin.Com.QUAVITO.Data
     // viewing all elements from the static singleton
     public override Task<List<PropItem>> GetAllItemsAsync ()
     {
-      return Database.Conn.Table<PropItem>().Where(i => i.DataFlags == 0 && i.IsDeleted == false).ToListAsync ();
+      return Database.Conn.Table<PropItem>().Where(i => i.DataFlags == (int)DataIs.Default && i.IsDeleted == false).ToListAsync ();
     }
 
     public override Task<PropItem> GetItemByIdAsync ( int id )
@@ -36,15 +36,15 @@ namespace WelsaLin.Com.QUAVITO.Data
 
     public override Task<List<PropItem>> GetItemByEmailAsync ( string name )
     {
-      return Database.Conn.Table<PropItem>().Where(i => i.Email == name && i.DataFlags == 0 && i.IsDeleted == false).ToListAsync();
+      return Database.Conn.Table<PropItem>().Where(i => i.Email == name && i.DataFlags == (int)DataIs.Default && i.IsDeleted == false).ToListAsync();
     }
     public override Task<List<PropItem>> GetItemByTitleAsync ( string name )
     {
-      return Database.Conn.Table<PropItem>().Where(i => i.ProposalTitle == name && i.DataFlags == 0 && i.IsDeleted == false).ToListAsync();
+      return Database.Conn.Table<PropItem>().Where(i => i.ProposalTitle == name && i.DataFlags == (int)DataIs.Default && i.IsDeleted == false).ToListAsync();
     }
     public override Task<List<PropItem>> GetItemByTypeAsync ( string type )
     {
-      return Database.Conn.Table<PropItem>().Where(i => i.ProposalType == type && i.DataFlags == 0 && i.IsDeleted == false).ToListAsync();
+      return Database.Conn.Table<PropItem>().Where(i => i.ProposalType == type && i.DataFlags == (int)DataIs.Default && i.IsDeleted == false).ToListAsync();
     }
     public Task<List<PropItem>> GetItemsSyncedAsync ()
     {
