@@ -143,12 +143,12 @@ namespace WelsaLin.Com.QUAVITO.Data
             try
             {
 
-                var item = await Database.Conn.QueryAsync<DbSettingItem>(
+                var rows = await Database.Conn.QueryAsync<DbSettingItem>(
                     "SELECT * FROM [DbSettingItem] WHERE Key = ?", key);
 
-                if (item?.Count > 0)
+                if (rows?.Count > 0)
                 {
-                    return item[0];
+                    return rows[0];
                 }
             }
             catch { }
