@@ -67,19 +67,19 @@ namespace WelsaLin.Com.QUAVITO
         public async Task<string> GetIPv6Address()
         {
             using var httpClient = new HttpClient();
-            string ip = null;
+            string responseText = null;
             try
             {
                 using var response = await httpClient.GetAsync("https://api6.ipify.org/?format=json");
-                ip = await response.Content.ReadAsStringAsync();
+                responseText = await response.Content.ReadAsStringAsync();
             }
             catch
             {
                 return string.Empty;
             }
 
-            var json = JsonConvert.DeserializeObject<IpResult>(ip);
-            return json.Ip;
+            var ipResult = JsonConvert.DeserializeObject<IpResult>(responseText);
+            return ipResult.Ip;
         }
 
         /// <summary>
@@ -88,19 +88,19 @@ namespace WelsaLin.Com.QUAVITO
         public async Task<string> GetIPv4Address()
         {
             using var httpClient = new HttpClient();
-            string ip = null;
+            string responseText = null;
             try
             {
                 using var response = await httpClient.GetAsync("https://api.ipify.org/?format=json");
-                ip = await response.Content.ReadAsStringAsync();
+                responseText = await response.Content.ReadAsStringAsync();
             }
             catch
             {
                 return string.Empty;
             }
 
-            var json = JsonConvert.DeserializeObject<IpResult>(ip);
-            return json.Ip;
+            var ipResult = JsonConvert.DeserializeObject<IpResult>(responseText);
+            return ipResult.Ip;
         }
 
         /// <summary>
@@ -117,8 +117,7 @@ namespace WelsaLin.Com.QUAVITO
             {
                 port = Uri.TryCreate(hostname, UriKind.Absolute, out var uri) ? uri.Port : 443;
             }
-            var IsReachable = await CrossConnectivity.Current.IsRemoteReachable(hostname, port, 5000);
-            return IsReachable;
+            return await CrossConnectivity.Current.IsRemoteReachable(hostname, port, 5000);
         }
 
     }

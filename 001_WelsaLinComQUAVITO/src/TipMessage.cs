@@ -20,7 +20,7 @@ namespace WelsaLin.Com.QUAVITO
         /// arg selects the link action and is passed back to HideThisTipMessage, so callers must
         /// use the same key for both.
         /// </summary>
-        public static Label Get(string arg, string leadSTring, string hyperLink, string trailString, Action<string> HideThisTipMessage)
+        public static Label Get(string arg, string leadString, string hyperLink, string trailString, Action<string> HideThisTipMessage)
         {
             var tipMessageLabel = new Label
             {
@@ -32,7 +32,7 @@ namespace WelsaLin.Com.QUAVITO
             };
             var tipMessageText = new FormattedString();            
 
-            tipMessageText.Spans.Add(new Span() { Text = leadSTring, ForegroundColor = Color.Black });
+            tipMessageText.Spans.Add(new Span() { Text = leadString, ForegroundColor = Color.Black });
 
             // With a blank hyperLink no link span is added, and arg then only affects the dismiss
             // text.
@@ -95,9 +95,8 @@ namespace WelsaLin.Com.QUAVITO
                     Url = "https://play.google.com/store/apps/details?id=com.companyname.WelsaLin.Com.QUAVITO"
                 };
             }
-            var result = await CrossShare.Current.Share(shareMessage);
             // End Share With Community
-            return result;
+            return await CrossShare.Current.Share(shareMessage);
         }
         /// <summary>
         /// arg is not used; it keeps the signature in line with the other tap handlers.
