@@ -89,14 +89,6 @@ namespace WelsaLin.Com.QUAVITO.Views
                 Priority = 1,
                 Order = ToolbarItemOrder.Primary
             };
-
-            delToolBarItem = new ToolbarItem
-            {
-                Text = "delete",
-                IconImageSource = Device.RuntimePlatform == "UWP" ? "Assets/Icons/delete.png" : "delete",
-                Priority = 1,
-                Order = ToolbarItemOrder.Primary
-            };
             this.ToolbarItems.Add(delToolBarItem);
 
             demoToolBarItem = new ToolbarItem
