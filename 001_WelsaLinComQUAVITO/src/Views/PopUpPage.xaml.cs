@@ -39,7 +39,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             CompareTextEntry.IsVisible = _isValidateMatchAndStrength;
             CompareTextEntry.Placeholder = AppStrings.RetypeToConfirm;
             // The header is shown only for non-empty text.
-            HeaderTextLabel.IsVisible = (!string.IsNullOrEmpty(_headerText)) ? true : false;
+            HeaderTextLabel.IsVisible = !string.IsNullOrEmpty(_headerText);
             HeaderTextLabel.Text = _headerText;
         }
 

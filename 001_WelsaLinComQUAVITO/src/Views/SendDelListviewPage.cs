@@ -56,7 +56,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             // Only the exact argument "submit" turns on the submit hint; null or any other value
             // leaves the page in plain listing mode.
-            IsSubmitShow = arg == "submit" ? true : false;
+            IsSubmitShow = arg == "submit";
 
             // for accessibility
             AutomationProperties.SetIsInAccessibleTree(this, true);
@@ -384,7 +384,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     // An entry is incomplete when its entry text or its proposed solution is blank
                     // or shorter than 3 characters. For example, "ox" => "bull" counts as
                     // incomplete.
-                    bool isIncomplete = anItem.ProposalEntry.IsBlank() || anItem.ProposalEntry.Length < 3 || anItem.ProposedSolution.IsBlank() || anItem.ProposedSolution.Length < 3 ? true : false;
+                    bool isIncomplete = anItem.ProposalEntry.IsBlank() || anItem.ProposalEntry.Length < 3 || anItem.ProposedSolution.IsBlank() || anItem.ProposedSolution.Length < 3;
 
                     if (anItem.ProposalRemarks == null)
                     {
@@ -511,7 +511,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 item.IsMultiSelectMode = true;
             }
-            selectButton.IsVisible = ListItems.Count > 2 ? true : false;
+            selectButton.IsVisible = ListItems.Count > 2;
         }
 
         private async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
@@ -717,7 +717,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 // Only lexicon rows get the word-format, duplicate and multi-solution handling
                 // below.
-                bool CanAddToServer = anItem.MyItem.ProposalType == "lexicon" ? true : false;
+                bool CanAddToServer = anItem.MyItem.ProposalType == "lexicon";
                 string wrd = anItem.MyItem.ProposalEntry?.Trim()?.ToLower();
                 string solution = anItem.MyItem.ProposedSolution?.Trim()?.ToLower();
                 if (CanAddToServer == true)
