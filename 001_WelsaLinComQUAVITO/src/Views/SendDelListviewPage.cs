@@ -45,7 +45,7 @@ namespace WelsaLin.Com.QUAVITO.Views
         readonly bool IsSubmitShow;
         string selectedTitle;
 
-        public SendDelListviewPage(string arg = null)
+        public SendDelListviewPage(string mode = null)
         {
             // Records this page on the activity stack with a UTC timestamp. The delete and submit
             // handlers push the same entry again.
@@ -56,7 +56,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             // Only the exact argument "submit" turns on the submit hint; null or any other value
             // leaves the page in plain listing mode.
-            IsSubmitShow = arg == "submit";
+            IsSubmitShow = mode == "submit";
 
             // for accessibility
             AutomationProperties.SetIsInAccessibleTree(this, true);
@@ -295,13 +295,13 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // not, everything is cleared and then inverted, so all rows end up selected. If
                 // all rows are selected, they all become deselected. If none are selected, they
                 // all become selected.
-                var m = ListItems.Where(x => x.IsSelected == true).FirstOrDefault();
-                var n = ListItems.Where(x => x.IsSelected == false).FirstOrDefault();
-                if (m != null && n != null)
+                var anySelected = ListItems.Where(x => x.IsSelected == true).FirstOrDefault();
+                var anyUnselected = ListItems.Where(x => x.IsSelected == false).FirstOrDefault();
+                if (anySelected != null && anyUnselected != null)
                 {
-                    foreach (var y in ListItems)
+                    foreach (var item in ListItems)
                     {
-                        y.IsSelected = false;
+                        item.IsSelected = false;
                     }
                 }
                 foreach (var x in ListItems)
@@ -359,14 +359,14 @@ namespace WelsaLin.Com.QUAVITO.Views
         /// </summary>
         private async Task UpdateListViewBinding()
         {
-            List<PropItem> cItem;
+            List<PropItem> propItems;
             if (isDemoShow == true)
             {
-                cItem = await MyItemDatabase.Instance.GetDemoItemsAsync();
+                propItems = await MyItemDatabase.Instance.GetDemoItemsAsync();
             }
             else
             {
-                cItem = await MyItemDatabase.Instance.GetAllItemsAsync();
+                propItems = await MyItemDatabase.Instance.GetAllItemsAsync();
             }
 
             // Clearing first keeps rows from being duplicated when the list is rebuilt after a
@@ -377,9 +377,9 @@ namespace WelsaLin.Com.QUAVITO.Views
             int incompletedCount = 0;
             int waitingToSubmitCount = 0;
             int activeCount = 0;
-            if (cItem != null && cItem.Count > 0)
+            if (propItems != null && propItems.Count > 0)
             {
-                foreach (PropItem anItem in cItem)
+                foreach (PropItem anItem in propItems)
                 {
                     // An entry is incomplete when its entry text or its proposed solution is blank
                     // or shorter than 3 characters. For example, "ox" => "bull" counts as
@@ -603,9 +603,9 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
             List<PropItem> delItems = new List<PropItem>();
 
-            // Despite its name, this counts the selected items that are NOT yet submitted, because
+            // This counts the selected items that are NOT yet submitted, because
             // those are the ones whose content would be lost.
-            int cSubmittedCountBeingDel = 0;
+            int unsubmittedCountBeingDeleted = 0;
             foreach (ListViewModel anItem in ListItems)
             {
                 if (anItem.IsSelected == true)
@@ -613,7 +613,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     delItems.Add(anItem.MyItem);
                     if (anItem.MyItem.IsSubmitted == false)
                     {
-                        cSubmittedCountBeingDel += 1;
+                        unsubmittedCountBeingDeleted += 1;
                     }
                 }
             }
@@ -631,28 +631,28 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
             // Confirmation is asked only when at least one unsubmitted item is selected. If every
             // selected item is already submitted, they are deleted without a prompt.
-            if (cSubmittedCountBeingDel > 0)
+            if (unsubmittedCountBeingDeleted > 0)
             {
-                bool IsDelItem = false;
+                bool isDeleteConfirmed = false;
                 // If every selected item is unsubmitted, the message states the exact number that
                 // will be lost.
-                if (delItems.Count == cSubmittedCountBeingDel)
+                if (delItems.Count == unsubmittedCountBeingDeleted)
                 {
-                    IsDelItem = await DisplayAlert(App.Name, $"You are about to delete {cSubmittedCountBeingDel} non-submitted item(s) and will be lost.\n\nAre you sure to delete?", AppStrings.OK, AppStrings.Cancel);
+                    isDeleteConfirmed = await DisplayAlert(App.Name, $"You are about to delete {unsubmittedCountBeingDeleted} non-submitted item(s) and will be lost.\n\nAre you sure to delete?", AppStrings.OK, AppStrings.Cancel);
                 }
-                else if (cSubmittedCountBeingDel>1)
+                else if (unsubmittedCountBeingDeleted>1)
                 {
-                    IsDelItem = await DisplayAlert(App.Name, $"There are {cSubmittedCountBeingDel} items in your selected list that are not submitted and will be lost.\n\nAre you sure to delete?", AppStrings.OK, AppStrings.Cancel);
+                    isDeleteConfirmed = await DisplayAlert(App.Name, $"There are {unsubmittedCountBeingDeleted} items in your selected list that are not submitted and will be lost.\n\nAre you sure to delete?", AppStrings.OK, AppStrings.Cancel);
 
                 }
-                else if(cSubmittedCountBeingDel==1)
+                else if(unsubmittedCountBeingDeleted==1)
                 {
-                    IsDelItem = await DisplayAlert(App.Name, $"There is one item in your selected list that is not submitted and will be lost.\n\nAre you sure to delete?", AppStrings.OK, AppStrings.Cancel);
+                    isDeleteConfirmed = await DisplayAlert(App.Name, $"There is one item in your selected list that is not submitted and will be lost.\n\nAre you sure to delete?", AppStrings.OK, AppStrings.Cancel);
                 }
                 else {
-                    IsDelItem = await DisplayAlert(App.Name, $"All the item(s) selected are already submitted and safe to delete.\n\nProceed to delete?", AppStrings.OK, AppStrings.Cancel);
+                    isDeleteConfirmed = await DisplayAlert(App.Name, $"All the item(s) selected are already submitted and safe to delete.\n\nProceed to delete?", AppStrings.OK, AppStrings.Cancel);
                 }
-                if (IsDelItem == false)
+                if (isDeleteConfirmed == false)
                 {
                     return;
                 }
@@ -717,10 +717,10 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 // Only lexicon rows get the word-format, duplicate and multi-solution handling
                 // below.
-                bool CanAddToServer = anItem.MyItem.ProposalType == "lexicon";
-                string wrd = anItem.MyItem.ProposalEntry?.Trim()?.ToLower();
+                bool isLexicon = anItem.MyItem.ProposalType == "lexicon";
+                string word = anItem.MyItem.ProposalEntry?.Trim()?.ToLower();
                 string solution = anItem.MyItem.ProposedSolution?.Trim()?.ToLower();
-                if (CanAddToServer == true)
+                if (isLexicon == true)
                 {
                     // Spaces are removed so that "cat, feline" becomes "cat,feline", which the
                     // solution pattern accepts and the comma/semicolon split separates cleanly.
@@ -732,7 +732,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // letters-and-spaces note. The solution must be letters or apostrophes with at
                 // most one comma between two runs. A selected row that fails either pattern counts
                 // as invalid and selected but is not sent.
-                if (CanAddToServer == true && (!new Regex(@"^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]?$|^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]? *\([a-zA-Z ]+\)$").IsMatch(wrd) || !new Regex(@"^[a-zA-Z']+[\.]? *[,]? *[a-zA-Z']+[\.]?$").IsMatch(solution)))
+                if (isLexicon == true && (!new Regex(@"^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]?$|^[a-zA-Z]+[ \.-]?[a-zA-Z]+[\.]? *\([a-zA-Z ]+\)$").IsMatch(word) || !new Regex(@"^[a-zA-Z']+[\.]? *[,]? *[a-zA-Z']+[\.]?$").IsMatch(solution)))
                 {
                     if (anItem.IsSelected == true)
                     {
@@ -746,53 +746,53 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 // A selected lexicon word that already exists in the cloud dictionary is collected
                 // for the alert and skipped.
-                if (CanAddToServer == true && dictionaryEntries.ContainsKey(wrd) == true)
+                if (isLexicon == true && dictionaryEntries.ContainsKey(word) == true)
                 {
                     if (anItem.IsSelected == true)
                     {
-                        existingWords.Add(dictionaryEntries[wrd]);
+                        existingWords.Add(dictionaryEntries[word]);
                         selCount += 1;
                     }
                     continue;
                 }
-                if (anItem.MyItem.IsSubmitted == false && CanAddToServer == true)
+                if (anItem.MyItem.IsSubmitted == false && isLexicon == true)
                 {
                     // Each comma- or semicolon-separated solution counts as one item to send. For
                     // example, "cat;feline" adds 2 to sendCount.
-                    string[] sols = solution.Split(new string[] { ",", ";" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] solutions = solution.Split(new string[] { ",", ";" }, StringSplitOptions.RemoveEmptyEntries);
                     // sendCount also includes rows that are not selected. It only decides whether
                     // anything at all is waiting to be submitted.
-                    sendCount += sols.Length;
+                    sendCount += solutions.Length;
                     if (anItem.IsSelected == true)
                     {
 
-                        if (sols.Length == 1)
+                        if (solutions.Length == 1)
                         {
                             // A single solution is written back onto the stored item, already
                             // trimmed and lower-cased. The word also becomes the title.
-                            anItem.MyItem.ProposalTitle = wrd;
-                            anItem.MyItem.ProposalEntry = wrd;
+                            anItem.MyItem.ProposalTitle = word;
+                            anItem.MyItem.ProposalEntry = word;
                             anItem.MyItem.ProposedSolution = solution;
                             sendItems.Add(anItem.MyItem);
                         }
-                        else if (sols.Length > 1)
+                        else if (solutions.Length > 1)
                         {
                             // Several solutions become separate new items with fresh GUIDs, in
                             // sorted order. Only the first keeps the original remarks; the others
                             // point to the first pair. For example, "feline,cat" gives "cat" with
                             // the remarks and "feline" with "See remarks for 'word' => 'cat'.".
-                            Array.Sort(sols);
-                            string str = sols[0];
-                            for (int i = 0; i < sols.Length; i++)
+                            Array.Sort(solutions);
+                            string firstSolution = solutions[0];
+                            for (int i = 0; i < solutions.Length; i++)
                             {
                                 PropItem propItem = new PropItem
                                 {
-                                    ProposalTitle = wrd,
-                                    ProposalEntry = wrd,
+                                    ProposalTitle = word,
+                                    ProposalEntry = word,
                                     ProposalType = anItem.MyItem.ProposalType,
-                                    ProposedSolution = sols[i].ToLower(),
+                                    ProposedSolution = solutions[i].ToLower(),
                                     MemberId = anItem.MyItem.MemberId,
-                                    ProposalRemarks = i == 0 ? anItem.MyItem.ProposalRemarks : "See remarks for '" + wrd + "' => '" + str + "'.",
+                                    ProposalRemarks = i == 0 ? anItem.MyItem.ProposalRemarks : "See remarks for '" + word + "' => '" + firstSolution + "'.",
                                     Email = anItem.MyItem.Email,
                                     EntryGuid = Guid.NewGuid().ToString(),
                                     UpdatedAt = anItem.MyItem.UpdatedAt
@@ -882,23 +882,23 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 // A dictionary value may carry a GUID after a '|'. The text before it is shown in
                 // the alert, and the GUID is kept for the tentative list.
-                var strArr = existingWords[0].Split(new Char[] { '|' });
-                if (strArr.Length > 1)
+                var wordAndGuid = existingWords[0].Split(new Char[] { '|' });
+                if (wordAndGuid.Length > 1)
                 {
-                    guids.Add(strArr[1]);
+                    guids.Add(wordAndGuid[1]);
                 }
-                alert_msg = "The word '" + strArr[0] + "' already exists in the dictionary.";
+                alert_msg = "The word '" + wordAndGuid[0] + "' already exists in the dictionary.";
             }
             else if (existingWords.Count > 1)
             {
                 alert_msg = "The following words already exist in the dictionary:\n";
                 for (int i = 0; i < existingWords.Count; i++)
                 {
-                    var strArr = existingWords[i].Split(new Char[] { '|' });
-                    alert_msg += strArr[0] + ", ";
-                    if (strArr.Length > 1)
+                    var wordAndGuid = existingWords[i].Split(new Char[] { '|' });
+                    alert_msg += wordAndGuid[0] + ", ";
+                    if (wordAndGuid.Length > 1)
                     {
-                        guids.Add(strArr[1]);
+                        guids.Add(wordAndGuid[1]);
                     }
                 }
                 // This removes the trailing ", " left by the loop.
@@ -915,12 +915,12 @@ namespace WelsaLin.Com.QUAVITO.Views
                     {
                         alert_msg += "\nYou've also selected incomplete item(s) that cannot be submitted.";
                     }
-                    var no = await DisplayAlert(App.Name, alert_msg, "Add to Tentative List", AppStrings.OK);
-                    if (no == true && guids.Count > 0)
+                    var addToTentative = await DisplayAlert(App.Name, alert_msg, "Add to Tentative List", AppStrings.OK);
+                    if (addToTentative == true && guids.Count > 0)
                     {
-                        foreach (string g in guids)
+                        foreach (string guid in guids)
                         {
-                            QUAVITO.Settings.AppSettings.TentativeEntries = new Dictionary<string,string>(){{ g, g }};
+                            QUAVITO.Settings.AppSettings.TentativeEntries = new Dictionary<string,string>(){{ guid, guid }};
                         }                       
                     }
                 }
