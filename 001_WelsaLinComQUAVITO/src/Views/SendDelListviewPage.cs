@@ -43,7 +43,6 @@ namespace WelsaLin.Com.QUAVITO.Views
         ToolbarItem homeToolBarItem, sendToolBarItem, delToolBarItem, demoToolBarItem;
         bool isDemoShow;
         readonly bool IsSubmitShow;
-        string selectedTitle;
 
         public SendDelListviewPage(string mode = null)
         {
@@ -698,7 +697,6 @@ namespace WelsaLin.Com.QUAVITO.Views
             // lower-cased, trimmed entry word.
             var dictionaryEntries = await CloudLexiconManager.DefaultManager.GetDictionaryEntriesAsync();
             List<string> existingWords = new List<string>();
-            OrderedDictionary od = new OrderedDictionary();
             foreach (ListViewModel anItem in ListItems)
             {
                 // Incomplete rows never count toward sendCount. They add to incompleteCount and
@@ -1049,7 +1047,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
         private RadioButton CreateRadioButton(string title)
         {
-            var cRadioButton = new RadioButton
+            return new RadioButton
             {
                 Title = title,
                 IsChecked = false,
@@ -1059,7 +1057,6 @@ namespace WelsaLin.Com.QUAVITO.Views
                 CheckedForegroundImageSource = Device.RuntimePlatform == "UWP" ? "Assets/Icons/RBChecked.png" : "RBChecked",
                 CheckedBackgroundImageSource = "",
             };
-            return cRadioButton;
         }
 
         #endregion
