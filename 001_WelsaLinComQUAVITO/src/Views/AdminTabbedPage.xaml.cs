@@ -279,61 +279,61 @@ namespace WelsaLin.Com.QUAVITO.Views
             await SubmitUploadedItems(uploadItems);
         }
 
-        private async Task<int> SubmitUploadedItems(List<LexiconItem> upldItems)
+        private async Task<int> SubmitUploadedItems(List<LexiconItem> uploadedItems)
         {
             UploadList.IsVisible = false;
 
-            int rtnCount = 0;
-            var submitProp = new List<PropItem>();
+            int submittedCount = 0;
+            var submitItems = new List<PropItem>();
             var submitTimestamp = DateTimeOffset.UtcNow;
 
-            string email = AppSettings.UserIdEmail.MD5Hash();
+            string emailHash = AppSettings.UserIdEmail.MD5Hash();
 
             // Each spreadsheet row becomes one PropItem with a fresh EntryGuid. All rows share one
             // UpdatedAt, so one submission can be identified by its timestamp.
-            for (int i = 0; i < upldItems.Count; i++)
+            for (int i = 0; i < uploadedItems.Count; i++)
             {
                 // ProposalEntry is "word (info)" when extra info exists, otherwise the bare word;
                 // for example, "run" with info "verb" gives "run (verb)".
-                string extraInfo = upldItems[i].LexiconInfo.IsBlank() ? upldItems[i].EnglishWord : upldItems[i].EnglishWord + " (" + upldItems[i].LexiconInfo + ")";
+                string entryText = uploadedItems[i].LexiconInfo.IsBlank() ? uploadedItems[i].EnglishWord : uploadedItems[i].EnglishWord + " (" + uploadedItems[i].LexiconInfo + ")";
                 var prop = new PropItem()
                 {
                     EntryGuid = Guid.NewGuid().ToString(),
                     ProposalType = "lexicon",
-                    ProposalTitle = upldItems[i].EnglishWord,
-                    ProposalEntry = extraInfo,
-                    ProposedSolution = upldItems[i].OromoWord,
-                    MemberId = upldItems[i].Category,
-                    ProposalRemarks = upldItems[i].Remarks,
-                    Email = email,
+                    ProposalTitle = uploadedItems[i].EnglishWord,
+                    ProposalEntry = entryText,
+                    ProposedSolution = uploadedItems[i].OromoWord,
+                    MemberId = uploadedItems[i].Category,
+                    ProposalRemarks = uploadedItems[i].Remarks,
+                    Email = emailHash,
                     UpdatedAt = submitTimestamp,
                     DataFlags = 0,
                 };
-                submitProp.Add(prop);
+                submitItems.Add(prop);
             }
 
             using (var s = new ActivityIndicatorScope(UploadBusyIndicator, true))
             {
 
-                rtnCount = await CloudLexiconManager.DefaultManager.SubmitLexiconItemsAsync(submitProp, false, true, "ReviewerOne");
+                submittedCount = await CloudLexiconManager.DefaultManager.SubmitLexiconItemsAsync(submitItems, false, true, "ReviewerOne");
 
                 // Exactly one item uses the singular string; zero and any larger count use the
                 // formatted plural string.
-                if(rtnCount == 1)
+                if(submittedCount == 1)
                 {
                     await Application.Current.MainPage.DisplayAlert(App.Name, AppStrings.Submited1Item, AppStrings.OK);
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert(App.Name, string.Format(AppStrings.SubmitedNItems, rtnCount), AppStrings.OK);
+                    await Application.Current.MainPage.DisplayAlert(App.Name, string.Format(AppStrings.SubmitedNItems, submittedCount), AppStrings.OK);
                 }
             }
 
             // The upload list is shown again whatever the count, including zero. Submit stays
             // only when nothing was sent, so rows already sent are not sent twice.
             UploadList.IsVisible = true;
-            SubmitButton.IsVisible = rtnCount == 0;
-            return rtnCount;
+            SubmitButton.IsVisible = submittedCount == 0;
+            return submittedCount;
 
 
         }
