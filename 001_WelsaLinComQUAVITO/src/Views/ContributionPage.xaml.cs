@@ -321,8 +321,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // and becomes currentData only if it still exists in the local database.
                 if (boundData != null)
                 {
-                    PropItem curItem = await MyItemDatabase.Instance.GetItemByIdAsync(boundData.DbId);
-                    dbPosted = curItem;
+                    dbPosted = await MyItemDatabase.Instance.GetItemByIdAsync(boundData.DbId);
                     // Demo items are read-only and must never be overwritten by a local save.
                     if (dbPosted?.DataFlags == (int)DataIs.Demo)
                     {
@@ -562,8 +561,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 {
                     // After a fresh save the stored row becomes currentData, so a second press
                     // with the same title updates it instead of duplicating.
-                    var saved = await MyItemDatabase.Instance.GetItemByIdAsync(saveAs);
-                    currentData = saved;
+                    currentData = await MyItemDatabase.Instance.GetItemByIdAsync(saveAs);
                 }
                 // The save-as-new buttons are hidden after any save attempt that reaches this
                 // point.

@@ -82,8 +82,7 @@ namespace WelsaLin.Com.QUAVITO.Views
         {
             // WhereAt is expected as "page;language;letter"; only the third part is used, so a
             // restored view keeps the letter last chosen but not the sort order.
-            var (_, _, indexBy) = App.Instance.WhereAt.To3TupleValues(";");
-            string letter = indexBy;
+            var (_, _, letter) = App.Instance.WhereAt.To3TupleValues(";");
 
             string sort = isSortByCat ? "cat" : string.Empty;
 

@@ -778,12 +778,10 @@ namespace WelsaLin.Com.QUAVITO.Views
         {
             if ((sender as ContentPage).Title == "Contributors")
             {
-                List<AuthorInfo> keyList = new List<AuthorInfo>();
-
                 // Authors are sorted by count, highest first, with ties ordered by name. For
                 // example, {"b":1, "a":3} produces "A 3 items" followed by "B 1 item", and the
                 // total row reads "4 items".
-                keyList = AuthorContrib.OrderByDescending(x => x.Value).ThenBy(n => n.Key).Select(y => new AuthorInfo
+                List<AuthorInfo> keyList = AuthorContrib.OrderByDescending(x => x.Value).ThenBy(n => n.Key).Select(y => new AuthorInfo
                 {
                     AuthorName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(y.Key),
                     ContribCount = y.Value == 1 ? string.Format("{0} item", y.Value) :string.Format("{0} items", y.Value)
@@ -907,7 +905,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             try
             {
-                int result = await RefreshItems(true);
+                await RefreshItems(true);
             }
             catch (Exception ex)
             {
