@@ -52,15 +52,15 @@ namespace WelsaLin.Com.QUAVITO.Views
         /// </summary>
         string doneUid = "*****random**non-Uid-string****";
 
-        public ContributionPage(string arg = null)
+        public ContributionPage(string editItemType = null)
         {
             InitializeComponent();
             // The argument is compared with the lower-cased tab titles ("lexicon", "grammar",
             // "oronotes", "question", "message") to find the one tab being edited.
-            editSubmittedItemType = arg;
+            editSubmittedItemType = editItemType;
             // Any non-null argument puts the page in edit mode. Edit mode skips the duplicate
             // checks on save and labels the edited tab's button "Submit".
-            isEditSubmitted = arg != null;
+            isEditSubmitted = editItemType != null;
             tabbedSwitch++;
             // Push one activity record each time a page is created. CustomEditor_Focused pushes
             // another each time an editor gains focus.
@@ -335,8 +335,8 @@ namespace WelsaLin.Com.QUAVITO.Views
                     boundData = null;
                 }
                 var now = DateTimeOffset.UtcNow;
-                var hash = Extensions.QuavitoExtensions.MD5Hash(AppSettings.UserIdEmail.ToLower());
-                PropItem PostedItem;
+                var emailHash = Extensions.QuavitoExtensions.MD5Hash(AppSettings.UserIdEmail.ToLower());
+                PropItem postedItem;
                 if (type == "lexicon")
                 {
                     var word = this.LexiconTitle.Text?.ToLower().Trim();
@@ -362,64 +362,64 @@ namespace WelsaLin.Com.QUAVITO.Views
                     word = word.Replace("  ", " ");
                     // A non-empty result means the word is already in the dictionary; the text is
                     // "word|key", and the key part may be absent.
-                    var exists = this.IsEntryExists(word);
-                    if ( ! string.IsNullOrEmpty(exists))
+                    var existingEntry = this.FindExistingEntry(word);
+                    if ( ! string.IsNullOrEmpty(existingEntry))
                     {
-                        var vals = exists.Split('|');
-                        var result = await DisplayAlert(App.Name, $"The word '{vals[0]}' already exists in the dictionary.\n\nYou can improve that entry by commenting on it so that the contributor can amend it.\n\nGalatoomi!", "Add to Tentative List", AppStrings.OK);
-                        if (result && vals.Length > 1)
+                        var wordAndKey = existingEntry.Split('|');
+                        var result = await DisplayAlert(App.Name, $"The word '{wordAndKey[0]}' already exists in the dictionary.\n\nYou can improve that entry by commenting on it so that the contributor can amend it.\n\nGalatoomi!", "Add to Tentative List", AppStrings.OK);
+                        if (result && wordAndKey.Length > 1)
                         {
                             // The settings store adds this key to the saved tentative list.
                             AppSettings.TentativeEntries = new Dictionary<string, string>
                             {
-                                [vals[1]] = vals[1],
+                                [wordAndKey[1]] = wordAndKey[1],
                             };
                         }
                         return;
                     }
-                    var defi = this.LexiconEntry.Text?.ToLower().Trim();
-                    if ( ! defi.IsBlank())
+                    var definition = this.LexiconEntry.Text?.ToLower().Trim();
+                    if ( ! definition.IsBlank())
                     {
                         // Semicolons become commas and separators are re-spaced, so "a;b" ends as
                         // "a, b" before the pattern check.
-                        defi = defi.Replace(";",",");
-                        defi = defi.Replace(",", ", ");
-                        defi = defi.Replace("(", " (");
-                        defi = defi.Replace("  ", " ");
-                        defi = defi.Replace(" ,", ",");
-                        defi = defi.Replace("( ", "(");
-                        defi = defi.Replace(" )", ")");
-                        if ( ! defi.Contains(". ") && ! defi.EndsWith(".")) defi = defi.ToLower();
+                        definition = definition.Replace(";",",");
+                        definition = definition.Replace(",", ", ");
+                        definition = definition.Replace("(", " (");
+                        definition = definition.Replace("  ", " ");
+                        definition = definition.Replace(" ,", ",");
+                        definition = definition.Replace("( ", "(");
+                        definition = definition.Replace(" )", ")");
+                        if ( ! definition.Contains(". ") && ! definition.EndsWith(".")) definition = definition.ToLower();
                         // The definition may hold at most two words, apostrophes allowed,
                         // separated by an optional comma; a blank definition skips this check and
                         // is stored as is.
                         Regex rxDef = new Regex(@"^[a-zA-Z']+[\.]? *[,]? *[a-zA-Z']+[\.]?$");
-                        if ( ! rxDef.IsMatch(defi))
+                        if ( ! rxDef.IsMatch(definition))
                         {
                             await DisplayAlert(App.Name, "The Oromo word has invalid characters. Please correct this and try again.", AppStrings.OK);
                             return;
                         }
                     }
-                    var cths = this.LexiconCategories.Text?.Trim();
+                    var categories = this.LexiconCategories.Text?.Trim();
                     // Categories are stored in title case, e.g. "food items" becomes "Food Items".
-                    if ( ! string.IsNullOrEmpty(cths)) cths = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(cths);
-                    PostedItem = new PropItem()
+                    if ( ! string.IsNullOrEmpty(categories)) categories = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(categories);
+                    postedItem = new PropItem()
                     {
                         EntryGuid = Guid.NewGuid().ToString(),
                         ProposalType = type,
                         ProposalTitle = title,
                         ProposalEntry = word,
-                        ProposedSolution = defi,
+                        ProposedSolution = definition,
                         ProposalRemarks = this.LexiconRemarks.Text?.Trim(),
-                        Email = hash,
-                        MemberId = cths,
+                        Email = emailHash,
+                        MemberId = categories,
                         UpdatedAt = now,
                         DataFlags = (int)DataIs.Default,
                     };
                 }
                 else if (type == "grammar")
                 {
-                    PostedItem = new PropItem()
+                    postedItem = new PropItem()
                     {
                         EntryGuid = Guid.NewGuid().ToString(),
                         ProposalType = type,
@@ -427,7 +427,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                         ProposalEntry = this.GrammarTitle.Text?.Trim(),
                         ProposedSolution = this.GrammarEntry.Text?.Trim(),
                         ProposalRemarks = this.GrammarRemarks.Text?.Trim(),
-                        Email = hash,
+                        Email = emailHash,
                         MemberId = string.Empty,
                         UpdatedAt = now,
                         SortingDateTime = DateTime.UtcNow.ToString("yy-MM-dd HH:mm:ss.fff"),
@@ -436,7 +436,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 else if (type == "oronotes")
                 {
-                    PostedItem = new PropItem()
+                    postedItem = new PropItem()
                     {
                         EntryGuid = Guid.NewGuid().ToString(),
                         ProposalType = type,
@@ -444,7 +444,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                         ProposalEntry = this.OroNotesTitle.Text?.Trim(),
                         ProposedSolution = this.OroNotesEntry.Text?.Trim(),
                         ProposalRemarks = string.Empty,
-                        Email = hash,
+                        Email = emailHash,
                         MemberId = string.Empty,
                         UpdatedAt = now,
                         SortingDateTime = DateTime.UtcNow.ToString("yy-MM-dd HH:mm:ss.fff"),
@@ -453,7 +453,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 else if (type == "question")
                 {
-                    PostedItem = new PropItem()
+                    postedItem = new PropItem()
                     {
                         EntryGuid = Guid.NewGuid().ToString(),
                         ProposalType = type,
@@ -461,7 +461,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                         ProposalEntry = this.QuestionTitle.Text?.Trim(),
                         ProposedSolution = this.QuestionEntry.Text?.Trim(),
                         ProposalRemarks = string.Empty,
-                        Email = hash,
+                        Email = emailHash,
                         MemberId = string.Empty,
                         UpdatedAt = now,
                         SortingDateTime = DateTime.UtcNow.ToString("yy-MM-dd HH:mm:ss.fff"),
@@ -470,17 +470,17 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
                 else if (type == "message")
                 {
-                    var aud = this.MessageCasting.Text?.Trim();
-                    PostedItem = new PropItem()
+                    var audience = this.MessageCasting.Text?.Trim();
+                    postedItem = new PropItem()
                     {
                         EntryGuid = Guid.NewGuid().ToString(),
                         ProposalType = type,
                         ProposalTitle = title,
                         ProposalEntry = this.MessageTitle.Text?.Trim(),
                         ProposedSolution = this.MessageEntry.Text?.Trim(),
-                        MemberId = !aud.IsBlank() ? aud : "D41D8CD98F00B204E9800998ECF8427E",
+                        MemberId = !audience.IsBlank() ? audience : "D41D8CD98F00B204E9800998ECF8427E",
                         ProposalRemarks = this.MessageDetails.Text?.Trim(),
-                        Email = hash,
+                        Email = emailHash,
                         UpdatedAt = now,
                         SortingDateTime = DateTime.UtcNow.ToString("yy-MM-dd HH:mm:ss.fff"),
                         DataFlags = (int)DataIs.Message,
@@ -491,7 +491,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 {
                     // Unknown types reuse the item read from the database, which is null when
                     // boundData was not set.
-                    PostedItem = dbPosted;
+                    postedItem = dbPosted;
                 }
                 if (currentData != null)
                 {
@@ -506,15 +506,15 @@ namespace WelsaLin.Com.QUAVITO.Views
                         }
                         else
                         {
-                            PostedItem.DbId = currentData.DbId;
+                            postedItem.DbId = currentData.DbId;
                         }
                     }
                 }
                 // SaveItemAsync returns -1 on failure, 0 when an entry with the same key exists,
                 // otherwise the new row id.
-                var saveAs = await MyItemDatabase.Instance.SaveItemAsync(PostedItem);
+                var saveResult = await MyItemDatabase.Instance.SaveItemAsync(postedItem);
                 var replaceItem = -1; //no
-                switch (saveAs)
+                switch (saveResult)
                 {
                     case -1:
                         await DisplayAlert(App.Name, AppStrings.UnexpectedSaveError, AppStrings.OK);
@@ -531,22 +531,22 @@ namespace WelsaLin.Com.QUAVITO.Views
                 {
                     // On confirmed replace, the existing row is looked up by title and updated
                     // field by field, unless it has already been submitted.
-                    var params1 = await MyItemDatabase.Instance.GetItemByTitleAsync(PostedItem.ProposalTitle);
-                    var dbexists = params1.FirstOrDefault();
-                    if (dbexists != null && dbexists.IsSubmitted)
+                    var sameTitleItems = await MyItemDatabase.Instance.GetItemByTitleAsync(postedItem.ProposalTitle);
+                    var existingItem = sameTitleItems.FirstOrDefault();
+                    if (existingItem != null && existingItem.IsSubmitted)
                     {
-                        var since = dbexists.SubmittedAt == null ? string.Empty : dbexists.SubmittedAt.Value.Date.ToShortDateString();
+                        var since = existingItem.SubmittedAt == null ? string.Empty : existingItem.SubmittedAt.Value.Date.ToShortDateString();
                         await DisplayAlert(App.Name, string.Format(AppStrings.AlreadySubmitted, since), AppStrings.OK);
                         return;
                     }
-                    else if (dbexists != null)
+                    else if (existingItem != null)
                     {
-                        dbexists.ProposalEntry = PostedItem.ProposalEntry;
-                        dbexists.ProposedSolution = PostedItem.ProposedSolution;
-                        dbexists.ProposalRemarks = PostedItem.ProposalRemarks;
-                        dbexists.MemberId = PostedItem.MemberId;
-                        dbexists.UpdatedAt = DateTimeOffset.UtcNow;
-                        var updated = await MyItemDatabase.Instance.SaveItemAsync(dbexists);
+                        existingItem.ProposalEntry = postedItem.ProposalEntry;
+                        existingItem.ProposedSolution = postedItem.ProposedSolution;
+                        existingItem.ProposalRemarks = postedItem.ProposalRemarks;
+                        existingItem.MemberId = postedItem.MemberId;
+                        existingItem.UpdatedAt = DateTimeOffset.UtcNow;
+                        var updated = await MyItemDatabase.Instance.SaveItemAsync(existingItem);
                         if (updated > 0)
                         {
                             DisplayStatusMessage($"entry has been updated.");
@@ -557,11 +557,11 @@ namespace WelsaLin.Com.QUAVITO.Views
                         }
                     }
                 }
-                else if (saveAs > 0)
+                else if (saveResult > 0)
                 {
                     // After a fresh save the stored row becomes currentData, so a second press
                     // with the same title updates it instead of duplicating.
-                    currentData = await MyItemDatabase.Instance.GetItemByIdAsync(saveAs);
+                    currentData = await MyItemDatabase.Instance.GetItemByIdAsync(saveResult);
                 }
                 // The save-as-new buttons are hidden after any save attempt that reaches this
                 // point.
@@ -605,7 +605,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             if (String.IsNullOrWhiteSpace(lexiconTitle)) return;
 
             // A match is stored as "term|guid". An empty string means the word was not found.
-            var entryWithUuid = IsEntryExists(lexiconTitle.Trim());
+            var entryWithUuid = FindExistingEntry(lexiconTitle.Trim());
             if (!string.IsNullOrEmpty(entryWithUuid) && entryWithUuid.Contains(doneUid) == false)
             {
                 var termAndGuid = entryWithUuid.Split('|');
@@ -627,7 +627,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
         }
 
-        string IsEntryExists(string entry)
+        string FindExistingEntry(string entry)
         {
             // This trims a part-of-speech suffix from the field itself, for example "word (n)"
             // becomes "word". It only applies when "(" is not the first character.
@@ -708,31 +708,31 @@ namespace WelsaLin.Com.QUAVITO.Views
         void ContentPage_Appearing(object sender, EventArgs e)
         {
             
-            var contentPage = (sender as ContentPage)?.Title?.ToLower();
+            var tabTitle = (sender as ContentPage)?.Title?.ToLower();
 
             // In edit mode only the edited tab's button changes, reading "Submit" instead of
             // "Save".
-            string saveStr = isEditSubmitted ? "Submit" : "Save";
-            switch (contentPage)
+            string saveButtonText = isEditSubmitted ? "Submit" : "Save";
+            switch (tabTitle)
             {
                 case "lexicon":
                 {
-                    if (editSubmittedItemType == contentPage)
-                        LexiconSaveButton.Text = saveStr;
+                    if (editSubmittedItemType == tabTitle)
+                        LexiconSaveButton.Text = saveButtonText;
                     break;
                 }
 
                 case "grammar":
                 {
-                    if (editSubmittedItemType == contentPage)
-                        GrammarSaveButton.Text =  saveStr;
+                    if (editSubmittedItemType == tabTitle)
+                        GrammarSaveButton.Text =  saveButtonText;
                     break;
                 }
 
                 case "oronotes":
                 {
-                    if (editSubmittedItemType == contentPage)
-                        OroNotesSaveButton.Text =  saveStr;
+                    if (editSubmittedItemType == tabTitle)
+                        OroNotesSaveButton.Text =  saveButtonText;
                     // The tip shows until OnDisappearing marks it as seen.
                     OroNotesTipTextLabel.IsVisible = !AppSettings.IsOroNotesTipMessageShown;
                     break;
@@ -740,15 +740,15 @@ namespace WelsaLin.Com.QUAVITO.Views
 
                 case "question":
                 {
-                    if (editSubmittedItemType == contentPage)
-                        QuestionSaveButton.Text = saveStr;
+                    if (editSubmittedItemType == tabTitle)
+                        QuestionSaveButton.Text = saveButtonText;
                     break;
                 }
 
                 case "message":
                 {
-                    if (editSubmittedItemType == contentPage)
-                        MessageSaveButton.Text = saveStr;
+                    if (editSubmittedItemType == tabTitle)
+                        MessageSaveButton.Text = saveButtonText;
                     break;
                 }
             }
@@ -778,7 +778,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             await Navigation.PushAsync(new DictionaryPage(false));
         }
 
-        void setControls()
+        void SelectStatusControls()
         {
             // The tab order maps to status panels 1 to 4. Any other page, including a fifth admin
             // tab, uses panel 5.
@@ -811,7 +811,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
         void DisplayStatusMessage(string msg)
         {
-            setControls();
+            SelectStatusControls();
 
             // A height of 32 opens the bar. ClearStatusMessage collapses it back to 0.
             statusStackLayout.HeightRequest = 32;
@@ -837,16 +837,16 @@ namespace WelsaLin.Com.QUAVITO.Views
             var rot1 = new Animation(v => statusBarLabel.Rotation = v, statusBarLabel.Rotation, statusBarLabel.Rotation + 360, Easing.SpringOut,
                 ClearStatusMessage);
             var yAxisExt = new Animation(v => statusBarLabel.TranslationX = v, 0, width, Easing.SpringIn, null);
-            var xExpand = new Animation(v => statusBarLabel.TranslationX = v, width / 2, 0, Easing.Linear, null);
-            var xExpand1 = new Animation(v => statusBarLabel.TranslationX = v, 0, 0, Easing.Linear,
+            var slideIn = new Animation(v => statusBarLabel.TranslationX = v, width / 2, 0, Easing.Linear, null);
+            var holdThenClear = new Animation(v => statusBarLabel.TranslationX = v, 0, 0, Easing.Linear,
                 ClearStatusMessage);
             var yWave = new Animation(v => statusBarLabel.TranslationY = v, 10, 0, Easing.BounceOut, null);
 
             var animShow = new Animation();
             // For the first 10% (350 ms) the label slides in from half the screen width. It then
             // holds at 0, and when that segment finishes ClearStatusMessage runs.
-            animShow.Add(0, 0.1, xExpand);
-            animShow.Add(0.1, 1, xExpand1);
+            animShow.Add(0, 0.1, slideIn);
+            animShow.Add(0.1, 1, holdThenClear);
 
             animShow.Commit(statusBarLabel, "StatusMessage", 16, length);
         }
