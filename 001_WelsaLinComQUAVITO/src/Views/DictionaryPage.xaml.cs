@@ -57,10 +57,10 @@ namespace WelsaLin.Com.QUAVITO.Views
             // Both tab pages share this handler; the tapped tab's Title ("English-Oromo" or
             // "Oromo-English") becomes the language passed to ShowWords, which only checks its
             // first letter.
-            if (!(sender is ContentPage tp))
+            if (!(sender is ContentPage tabPage))
                 return;
 
-            this.tabTitle = tp.Title;
+            this.tabTitle = tabPage.Title;
 
             AddIndexingLetters();
 
@@ -219,9 +219,9 @@ namespace WelsaLin.Com.QUAVITO.Views
 
         private async void DictionaryEntry_Clicked(object sender, EventArgs e)
         {
-            var mi = ((MenuItem)sender);
-            PropItem lexItem = mi.CommandParameter as PropItem;
-            string action = mi.Text;
+            var menuItem = ((MenuItem)sender);
+            PropItem lexItem = menuItem.CommandParameter as PropItem;
+            string action = menuItem.Text;
 
             if (action == "Edit")
             {
@@ -245,14 +245,14 @@ namespace WelsaLin.Com.QUAVITO.Views
 
         private void ContentGrid_SizeChanged(object sender, EventArgs e)
         {
-            if (!(sender is Grid grd))
+            if (!(sender is Grid grid))
                 return;
 
             // Caps the content grid at 720 units on wide screens; narrower grids keep their layout
             // width.
-            if (grd.Width > 720)
+            if (grid.Width > 720)
             {
-                grd.WidthRequest = 720;
+                grid.WidthRequest = 720;
             }
         }
 
@@ -261,14 +261,14 @@ namespace WelsaLin.Com.QUAVITO.Views
             if (!(sender is Label lbl))
                 return;
 
-            if (!(e is TappedEventArgs ea))
+            if (!(e is TappedEventArgs tappedArgs))
                 return;
 
             // The first span's text tells the sort column ("Categories" contains "Cat"); the tap
             // parameter, "eng:english" or "cat:english", tells the tab, and both English-Oromo
             // parameters contain "eng".
             bool isSortByCat = lbl.FormattedText.Spans[0].Text.Contains("Cat");
-            bool isEnglishOromo = ea.Parameter.ToString().Contains("eng");
+            bool isEnglishOromo = tappedArgs.Parameter.ToString().Contains("eng");
 
             ShowDicWords(isSortByCat, isEnglishOromo);
         }
