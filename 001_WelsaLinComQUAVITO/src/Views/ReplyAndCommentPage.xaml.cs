@@ -28,16 +28,16 @@ namespace WelsaLin.Com.QUAVITO.Views
 		private bool isReply;
 		private bool isEditPrevious;
 		/// <summary>
-		/// arg is the item answered or edited, flag picks reply over comment, and isPrevious edits
-		/// arg itself. A null arg only shows the info label.
+		/// target is the item answered or edited, asReply picks reply over comment, and isPrevious edits
+		/// target itself. A null target only shows the info label.
 		/// </summary>
-		public ReplyAndCommentPage(PropItem arg = null, bool flag = false, bool isPrevious = false)
+		public ReplyAndCommentPage(PropItem target = null, bool asReply = false, bool isPrevious = false)
 		{
 			InitializeComponent();
 			Activity.Stack.Push(new ActivityInfo("ReplyAndCommentPage", DateTime.UtcNow));
 
-			targetItem = arg;
-			isReply = flag;
+			targetItem = target;
+			isReply = asReply;
 			isEditPrevious = isPrevious;
 
 			if (targetItem is null)
