@@ -334,7 +334,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             // The handler is detached only when the first toolbar item carries the "admin" text
             // and the admin item was created on this page instance.
-            if (((MenuItem)ToolbarItems[0]).Text == "admin" && adminToolBarItem != null)
+            if (ToolbarItems[0].Text == "admin" && adminToolBarItem != null)
             {
                 adminToolBarItem.Clicked -= AdminToolBarItem_Clicked;
 
@@ -352,7 +352,7 @@ namespace WelsaLin.Com.QUAVITO.Views
         /// </summary>
         void DemoteAdmin( bool isPageLoad = false )
         {
-            if (((MenuItem)ToolbarItems[0]).Text == "admin")
+            if (ToolbarItems[0].Text == "admin")
             {
                 ToolbarItems.RemoveAt(0);
             }
@@ -817,7 +817,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
             // Parameters that occur as a substring of "header ___" are treated as non-actions and
             // ignored.
-            if( menuItem == null || (string.Format("header ___").Contains(menuItem.CommandParameter.ToString()))) 
+            if( menuItem == null || ("header ___".Contains(menuItem.CommandParameter.ToString()))) 
             {
                 return;
             }
