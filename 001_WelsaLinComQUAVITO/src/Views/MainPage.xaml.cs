@@ -67,7 +67,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             // Feed rows are the code-built cells with their menus: entries get the full menu,
             // questions the one with Reply, comments and replies the one headed by their kind.
             var rowTemplates = (ListItemsTemplateSelector)Resources["listItemsTemplateSelector"];
-            rowTemplates.DefaultTemplate = new DataTemplate(new cu(this).LoadDataTemplate);
+            rowTemplates.DefaultTemplate = new DataTemplate(new EntryTemplateLoader(this).LoadDataTemplate);
             rowTemplates.QuestionTemplate = CreateListItemDataTemplate();
             rowTemplates.ReplyTemplate = CreatePropListItemTemplate();
             PropList3.ItemTemplate = new DataTemplate(CreateAuthorCell);
@@ -1573,11 +1573,11 @@ namespace WelsaLin.Com.QUAVITO.Views
             });
         }
 
-        private sealed partial class cu
+        private sealed partial class EntryTemplateLoader
         {
             private readonly MainPage root;
 
-            internal cu(MainPage root)
+            internal EntryTemplateLoader(MainPage root)
             {
                 this.root = root;
             }
