@@ -507,15 +507,15 @@ namespace WelsaLin.Com.QUAVITO.Views
         }
 
         /// <summary>
-        /// Marks the tip named by arg as seen, then redraws the panel. The work is posted to the
-        /// main thread because it changes views. An unknown arg changes no setting but still
+        /// Marks the tip named by tipName as seen, then redraws the panel. The work is posted to the
+        /// main thread because it changes views. An unknown tipName changes no setting but still
         /// triggers the redraw.
         /// </summary>
-        public void HideThisTipMessage(string arg)
+        public void HideThisTipMessage(string tipName)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                    switch (arg)
+                    switch (tipName)
                     {
                         case "account":
                             AppSettings.IsAccountLoginTipMessageShown = true;
@@ -566,16 +566,16 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // dictionary.
                 AppSettings.FavoriteEntries = new Dictionary<string, string> { { item.Id, item.Id } };
 
-                var settings = DependencyService.Get<ILocalNotification>();
-                settings.ShowToast("Entry added to Favorites List.", "");
+                var notification = DependencyService.Get<ILocalNotification>();
+                notification.ShowToast("Entry added to Favorites List.", "");
 
             }
             else if (command.StartsWith("Add to Tent"))
             {
                 AppSettings.TentativeEntries = new Dictionary<string, string> { { item.Id, item.Id } };
 
-                var settings = DependencyService.Get<ILocalNotification>();
-                settings.ShowToast("Entry added to Tentatives List.", "");
+                var notification = DependencyService.Get<ILocalNotification>();
+                notification.ShowToast("Entry added to Tentatives List.", "");
             }
             else if (command == "Like")
             {
@@ -657,8 +657,8 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // An empty list gets a toast instead of an empty binding.
                 if (AppSettings.FavoriteEntries.Keys.Count == 0)
                 {
-                    var settings = DependencyService.Get<ILocalNotification>();
-                    settings.ShowToast("You have no saved Favorites items.", "");
+                    var notification = DependencyService.Get<ILocalNotification>();
+                    notification.ShowToast("You have no saved Favorites items.", "");
                 }
                 else
                 {
@@ -669,8 +669,8 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 if (AppSettings.TentativeEntries.Keys.Count == 0)
                 {
-                    var settings = DependencyService.Get<ILocalNotification>();
-                    settings.ShowToast("You have no saved Tentatives items.", "");
+                    var notification = DependencyService.Get<ILocalNotification>();
+                    notification.ShowToast("You have no saved Tentatives items.", "");
                 }
                 else
                 {
@@ -728,11 +728,11 @@ namespace WelsaLin.Com.QUAVITO.Views
 
         void ToolbarExit_Clicked (Object sender, EventArgs e)
         {
-            var myService = DependencyService.Get<IExitApplication>();
-            myService?.ExitApp();
+            var exitService = DependencyService.Get<IExitApplication>();
+            exitService?.ExitApp();
         }
 
-        bool isWorking = false;
+        bool isCheckingForUpdate = false;
 
         /// <summary>
         /// Ignores taps while an update check is already running, so a single tap never runs
@@ -740,16 +740,16 @@ namespace WelsaLin.Com.QUAVITO.Views
         /// </summary>
         async void ToolbarCheckUpdate_Clicked(Object sender, EventArgs e)
         {
-            if( isWorking)
+            if( isCheckingForUpdate)
             {
                 return;
             }
 
-            isWorking = true;
+            isCheckingForUpdate = true;
 
             await Check.ForUpdate(true);
 
-            isWorking = false;
+            isCheckingForUpdate = false;
         }
 
        void PropList_ItemSelected(Object sender, SelectedItemChangedEventArgs e)
@@ -781,7 +781,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // Authors are sorted by count, highest first, with ties ordered by name. For
                 // example, {"b":1, "a":3} produces "A 3 items" followed by "B 1 item", and the
                 // total row reads "4 items".
-                List<AuthorInfo> keyList = AuthorContrib.OrderByDescending(x => x.Value).ThenBy(n => n.Key).Select(y => new AuthorInfo
+                List<AuthorInfo> authorRows = AuthorContrib.OrderByDescending(x => x.Value).ThenBy(n => n.Key).Select(y => new AuthorInfo
                 {
                     AuthorName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(y.Key),
                     ContribCount = y.Value == 1 ? string.Format("{0} item", y.Value) :string.Format("{0} items", y.Value)
@@ -796,16 +796,16 @@ namespace WelsaLin.Com.QUAVITO.Views
 
                 // The person count is taken before the TOTAL row is appended, so that row is not
                 // counted as a contributor.
-                int personCount = keyList.Count;
+                int personCount = authorRows.Count;
 
-                keyList.Add( new AuthorInfo
+                authorRows.Add( new AuthorInfo
                 {
                     AuthorName = "TOTAL:",
                     ContribCount = string.Format("{0} items", totalCount),
                     EntryType = "count"
                 });
 
-                PropList3.ItemsSource = new ObservableCollection<AuthorInfo>(keyList);
+                PropList3.ItemsSource = new ObservableCollection<AuthorInfo>(authorRows);
 
                 ContributorsLabel.Text = string.Format("Contributors Since 1st June 2019 [ {0} Persons ]", personCount);
             }
@@ -894,9 +894,9 @@ namespace WelsaLin.Com.QUAVITO.Views
 
         private async void PropList_Refreshing(object sender, EventArgs e)
         {
-            var lv = sender as ListView;
+            var listView = sender as ListView;
 
-            if (lv == null)
+            if (listView == null)
             {
                 return;
             }
@@ -915,7 +915,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             {
                 // EndRefresh sits in finally so the pull-to-refresh spinner stops even when the
                 // refresh throws.
-                lv.EndRefresh();
+                listView.EndRefresh();
             }
 
             if (error != null)
@@ -1071,7 +1071,7 @@ namespace WelsaLin.Com.QUAVITO.Views
             commentList = new List<PropItem>();
 
             // lookup for reply's RelatedGuid
-            var targetList = new Dictionary<string, PropItem>();
+            var targetsByGuid = new Dictionary<string, PropItem>();
 
             // Favorite and tentative listings show only a subset, so the per-author counts that
             // the Contributors tab reads are kept from the last full listing.
@@ -1098,26 +1098,26 @@ namespace WelsaLin.Com.QUAVITO.Views
                     switch (item.ProposalType) {
                         case "suggestion":
                             verb = "posted a suggestion";
-                            targetList.Add(item.EntryGuid, item);
+                            targetsByGuid.Add(item.EntryGuid, item);
                             break;
                         case "lexicon":
                             verb = "posted a translation";
                             // Dictionary.Add throws on a duplicate EntryGuid, and on a null one.
                             // The catch below then swallows it, so verb keeps its assigned text
                             // but the first item stays the target for that key.
-                            targetList.Add(item.EntryGuid, item);
+                            targetsByGuid.Add(item.EntryGuid, item);
                             break;
                         case "grammar":
                             verb = "posted a grammar recommendation";
-                            targetList.Add(item.EntryGuid, item);
+                            targetsByGuid.Add(item.EntryGuid, item);
                             break;
                         case "oronotes":
                             verb = "posted OroNotes";
-                            targetList.Add(item.EntryGuid, item);
+                            targetsByGuid.Add(item.EntryGuid, item);
                             break;
                         case "question":
                             verb = "posted a question";
-                            targetList.Add(item.EntryGuid, item);
+                            targetsByGuid.Add(item.EntryGuid, item);
                             break;
                         case "comment":
                             verb = "posted a comment";
@@ -1131,7 +1131,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                             break;
                         default:
                             verb = "posted a suggestion";
-                            targetList.Add(item.EntryGuid, item);
+                            targetsByGuid.Add(item.EntryGuid, item);
                             break;
                     }
                 } catch (Exception) {
@@ -1180,35 +1180,35 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
 
                 // remove from normal flow
-                foreach (PropItem pi in replyList) {
-                    items.Remove(pi);
+                foreach (PropItem reply in replyList) {
+                    items.Remove(reply);
                 }
 
                 // insert after related item
-                foreach (PropItem pi in replyList) {
+                foreach (PropItem reply in replyList) {
                     // handle 'orphaned' 'reply' items
 
                     // some replies are orphaned, no reason found yet
                     // just delete them if admin mode is enabled
-                    if (relatedTableGuid?.Length > 20 && !targetList.ContainsKey(relatedTableGuid)) {
+                    if (relatedTableGuid?.Length > 20 && !targetsByGuid.ContainsKey(relatedTableGuid)) {
                         if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
-                            await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
+                            await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(reply);
                         }
                         continue;
                     }
 
-                    if (relatedTableGuid != pi.RelatedGuid && targetList.ContainsKey(pi.RelatedGuid)) {
-                        relatedTableGuid = pi.RelatedGuid;
+                    if (relatedTableGuid != reply.RelatedGuid && targetsByGuid.ContainsKey(reply.RelatedGuid)) {
+                        relatedTableGuid = reply.RelatedGuid;
                         // The index is looked up again for each new target because earlier
                         // insertions shift positions in items. IndexOf returns -1 if the target
                         // was removed from items, so insertion then starts at index 0.
-                        insertAfter = items.IndexOf(targetList[relatedTableGuid]);
+                        insertAfter = items.IndexOf(targetsByGuid[relatedTableGuid]);
                         offSet = 1;
                     } else {
-                        if (!targetList.ContainsKey(pi.RelatedGuid)) {
+                        if (!targetsByGuid.ContainsKey(reply.RelatedGuid)) {
                             // handle missing target
                             if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
-                                await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
+                                await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(reply);
                             }
                             continue;
                         }
@@ -1216,7 +1216,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     // For the first reply of a target, offSet is 1, so it lands directly after the
                     // target. Each following reply goes one slot further down. For a target at
                     // index 4, replies go to 5, 6, 7.
-                    items.Insert(insertAfter + offSet, pi);
+                    items.Insert(insertAfter + offSet, reply);
                     offSet++;
                 }
             }
@@ -1229,31 +1229,31 @@ namespace WelsaLin.Com.QUAVITO.Views
                 }
 
                 // remove from normal flow
-                foreach (PropItem pi in commentList) {
-                    items.Remove(pi);
+                foreach (PropItem comment in commentList) {
+                    items.Remove(comment);
                 }
 
                 // insert after related item; the first comment looks up its target afresh, as
                 // removing the comments above has shifted the positions the reply loop found
                 relatedTableGuid = string.Empty;
-                foreach (PropItem pi in commentList) {
+                foreach (PropItem comment in commentList) {
 
-                    if (relatedTableGuid?.Length > 20 && !targetList.ContainsKey(relatedTableGuid)) {
+                    if (relatedTableGuid?.Length > 20 && !targetsByGuid.ContainsKey(relatedTableGuid)) {
                         if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
-                            await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
+                            await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(comment);
                         }
                         continue;
                     }
 
-                    if (relatedTableGuid != pi.RelatedGuid && targetList.ContainsKey(pi.RelatedGuid)) {
-                        relatedTableGuid = pi.RelatedGuid;
-                        insertAfter = items.IndexOf(targetList[relatedTableGuid]);
+                    if (relatedTableGuid != comment.RelatedGuid && targetsByGuid.ContainsKey(comment.RelatedGuid)) {
+                        relatedTableGuid = comment.RelatedGuid;
+                        insertAfter = items.IndexOf(targetsByGuid[relatedTableGuid]);
                         offSet = 1;
                     } else {
-                        if (!targetList.ContainsKey(pi.RelatedGuid)) {
+                        if (!targetsByGuid.ContainsKey(comment.RelatedGuid)) {
                             // handle missing target
                             if (AppSettings.IsAdminModeEnabled && !isFavoritesOrTentatives) {
-                                await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(pi);
+                                await CloudLexiconManager.DefaultManager.DeleteLexiconItemAsync(comment);
                             }
                             continue;
                         }
@@ -1261,7 +1261,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                     // Comments are inserted after replies, so the first comment of a target takes
                     // the slot right after the target. Any replies already placed there are pushed
                     // below the comments.
-                    items.Insert(insertAfter + offSet, pi);
+                    items.Insert(insertAfter + offSet, comment);
                     offSet++;
                 }
             }
@@ -1330,12 +1330,12 @@ namespace WelsaLin.Com.QUAVITO.Views
             }
         }
 
-        private void OneShotTimer(Func<string, Task> callBack, string arg, int afterTimeSecs) {
+        private void OneShotTimer(Func<string, Task> callBack, string timerName, int afterTimeSecs) {
 
             Device.StartTimer(TimeSpan.FromSeconds(afterTimeSecs), () => {
                 // The callback's task is not awaited. The timer callback returns immediately and
                 // the continuation discards the result.
-                callBack(arg).ContinueWith(t => { return true; });
+                callBack(timerName).ContinueWith(t => { return true; });
                 // Returning false means the timer fires only once.
                 return false; // true = repeat again, false = stop the timer
             });
@@ -1739,12 +1739,12 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // All four menu items share PropList_Clicked, so the handler can tell them apart
                 // only by the sender, for example its Text; renaming Copy, Edit, Like or Reply
                 // changes what the handler sees.
-                var menuItemContextGetValue = new MenuItem();
-                menuItemContextGetValue.Clicked += PropList_Clicked;
+                var menuItemContextCopyValue = new MenuItem();
+                menuItemContextCopyValue.Clicked += PropList_Clicked;
                 // Binding "." passes the row's whole binding context as CommandParameter, so the
                 // handler gets the item itself rather than one property.
-                menuItemContextGetValue.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-                menuItemContextGetValue.Text = "Copy";
+                menuItemContextCopyValue.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+                menuItemContextCopyValue.Text = "Copy";
 
                 var menuItemContextEditValue = new MenuItem();
                 menuItemContextEditValue.Clicked += PropList_Clicked;
@@ -1799,7 +1799,7 @@ namespace WelsaLin.Com.QUAVITO.Views
 
 
                 // Create & Add Count Label to grid
-                var labelH1_CL = new Label
+                var likeCountLabel = new Label
                 {
                     Style = FindStyle("TinyTextFontStyle"),
                     HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -1808,23 +1808,23 @@ namespace WelsaLin.Com.QUAVITO.Views
                     TextColor = Color.White,
                     VerticalTextAlignment = TextAlignment.End
                 };
-                labelH1_CL.SetBinding(Label.TextProperty, "BindingLikeCountLabel");
-                labelH1_CL.Margin = new Thickness(0, 3d);
+                likeCountLabel.SetBinding(Label.TextProperty, "BindingLikeCountLabel");
+                likeCountLabel.Margin = new Thickness(0, 3d);
                 // Column 1 is only 28 units wide and the text does not wrap, so a long count
                 // string is cut off rather than widening the row.
-                grid.Children.Add(labelH1_CL, 1, 0);
+                grid.Children.Add(likeCountLabel, 1, 0);
 
 
                 // Create & Add Complementary image to grid
-                var imageVZ = new Image
+                var likeImage = new Image
                 {
                     Margin = new Thickness(0, 6, 2, 0),
                     MinimumHeightRequest = 16
                 };
                 // The image has no fixed width of its own, so the 16-unit column and
                 // MinimumHeightRequest set its size.
-                imageVZ.SetBinding(Image.SourceProperty, "BindingLikeImageSource");
-                grid.Children.Add(imageVZ, 2, 0);
+                likeImage.SetBinding(Image.SourceProperty, "BindingLikeImageSource");
+                grid.Children.Add(likeImage, 2, 0);
 
 
                 // Create & Add Complementary StackLayout to grid
@@ -1900,7 +1900,7 @@ namespace WelsaLin.Com.QUAVITO.Views
                 // The context actions appear in the order listed here: Copy, Edit, Like, Reply.
                 return new ViewCell
                 {
-                    ContextActions = { menuItemContextGetValue, menuItemContextEditValue, menuItemContextLikeValue, menuItemContextResponseValue },
+                    ContextActions = { menuItemContextCopyValue, menuItemContextEditValue, menuItemContextLikeValue, menuItemContextResponseValue },
                     View = grid
                 };
             });
