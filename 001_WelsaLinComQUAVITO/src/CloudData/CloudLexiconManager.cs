@@ -69,7 +69,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             // server tables.
             store.DefineTable<PropItem>();
 
-            // Initialization is not awaited here; a raw store read awaits it first.
+            // Initialization is not awaited here; every raw store read (ReadStoreAsync) awaits it first.
             storeInitialization = CurrentClient.SyncContext.InitializeAsync(store, StoreTrackingOptions.NotifyLocalAndServerOperations);
             // Events from both local and server operations reach the handler, because of the
             // tracking option passed to InitializeAsync.
@@ -103,10 +103,9 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         {
             try
             {
-                MobileServiceTableQueryDescription query = MobileServiceTableQueryDescription.Parse("PropItem", null);
                 // This reads the raw store rows, including items flagged IsDeleted, which the
                 // typed queries below filter out.
-                List<PropItem> storeItems = JsonConvert.DeserializeObject<List<PropItem>>((await CurrentClient.SyncContext.Store.ReadAsync(query)).ToString());
+                List<PropItem> storeItems = JsonConvert.DeserializeObject<List<PropItem>>((await ReadStoreAsync("PropItem")).ToString());
                 // Entries are grouped by ProposalEntry, so duplicate keys collapse to the first
                 // item. Each value has the form "entry => solution|id", so the Id can be split off
                 // after the last '|'.
@@ -129,8 +128,7 @@ namespace WelsaLin.Com.QUAVITO.CloudData
             var localItems = new List<PropItem>();
             try
             {
-                MobileServiceTableQueryDescription query = MobileServiceTableQueryDescription.Parse("PropItem", null);
-                return JsonConvert.DeserializeObject<List<PropItem>>((await CurrentClient.SyncContext.Store.ReadAsync(query)).ToString());
+                return JsonConvert.DeserializeObject<List<PropItem>>((await ReadStoreAsync("PropItem")).ToString());
             }
             catch (Exception)
             { }
@@ -523,9 +521,16 @@ namespace WelsaLin.Com.QUAVITO.CloudData
         {
             // "__operations" is the sync store's queue of pending local changes. The raw JSON is
             // returned as is.
+            return (await ReadStoreAsync("__operations")).ToString();
+        }
+
+        /// <summary>
+        /// Reads a table of the sync store as raw JSON, once the store's initialization is done.
+        /// </summary>
+        private async Task<JToken> ReadStoreAsync(string tableName)
+        {
             await storeInitialization;
-            MobileServiceTableQueryDescription query = MobileServiceTableQueryDescription.Parse("__operations", null);
-            return (await CurrentClient.SyncContext.Store.ReadAsync(query)).ToString();
+            return await CurrentClient.SyncContext.Store.ReadAsync(MobileServiceTableQueryDescription.Parse(tableName, null));
         }
         public async Task<bool> DropTable()
         {
