@@ -64,7 +64,7 @@ namespace Java.Util
     {
         readonly string language, country, variant, script;
 
-        public Locale(string language, string country = "", string variant = "") : this(language, "", country, variant)
+        public Locale(string language, string country = "") : this(language, "", country, "")
         {
         }
 

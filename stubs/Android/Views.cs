@@ -169,23 +169,20 @@ namespace Android.Views
 
         public float RawY { get; private set; }
 
-        float x, y;
+        float x;
 
         /// <summary>Where the touch is in the coordinates of the view that gets it.</summary>
         public float GetX() => x;
 
-        public float GetY() => y;
-
         /// <summary>A touch at screen position (x, y); a view inside the window sees it moved by
         /// OffsetLocation, as its parents hand it on.</summary>
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { Action = action, RawX = x, RawY = y, x = x, y = y };
+            new MotionEvent { Action = action, RawX = x, RawY = y, x = x };
 
-        /// <summary>Moves the touch's view coordinates; the screen position (RawX, RawY) stays.</summary>
+        /// <summary>Moves the touch's view position (only X is kept); the screen position (RawX, RawY) stays.</summary>
         public void OffsetLocation(float deltaX, float deltaY)
         {
             x += deltaX;
-            y += deltaY;
         }
     }
 
